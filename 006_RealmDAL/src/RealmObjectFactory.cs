@@ -9,6 +9,8 @@ using RealmDAL.Models.Maintenance;
 using RealmDAL.Models.Profile;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RealmDAL.RealmObjectFactory))]
+
 namespace RealmDAL
 {
     /// <summary>

@@ -14,6 +14,8 @@ using RealmDAL.Models.Profile;
 using RealmDAL.Repository;
 using Realms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RealmDAL.RealmRepositoryHelper))]
+
 namespace RealmDAL
 {
 	/// <summary>

@@ -61,12 +61,11 @@ namespace RealmDAL.Models.Profile
             if (_repo == null)
                 _repo = new RealmRepository<RealmBoatProfile>();
 
-            var engineRepo = new RealmRepository<RealmEngineInfo>();
+            var sessionRepo = new RealmRepository<RealmProfileSession>();
             var parametersRepo = new RealmRepository<RealmModuleData>();
 
-            // Engine records are matched by SessionId against the profile Id, not by a ProfileId
-            // field.
-            foreach(var e in engineRepo.FindBy(f => f.SessionId == Id))
+            // Sessions are matched by ProfileId; each session removes its own engine records.
+            foreach(var e in sessionRepo.FindBy(f => f.ProfileId == Id))
             {
                 e.Remove();
             }
