@@ -23,14 +23,12 @@ namespace MobileDiagnosticApp.Core.AppCenter
         {
             if (includeConnectionStatus)
             {
-                // When the flag is set the suffixes are added twice, because the line below
-                // appends them again.
                 eventName = eventName + GetConnectionStatus() + GetOrientation();
             }
 
             var properties = new Dictionary<string, string>
             {
-                { "Event", (eventName + GetConnectionStatus() + GetOrientation()).Trim() }
+                { "Event", eventName.Trim() }
             };
             Analytics.TrackEvent(eventCategory.ToString(), properties);
         }

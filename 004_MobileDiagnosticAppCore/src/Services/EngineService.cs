@@ -18,6 +18,7 @@ using ServiceState = MobileDiagnosticApp.Core.Models.Enums.EngineServiceStates;
 using EngineSCData = MobileDiagnosticApp.Core.Models.Engine.SmartCraftData;
 using EngineSCDataItem = MobileDiagnosticApp.Core.Models.Engine.SmartCraftDataItem;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.EngineService))]
 namespace MobileDiagnosticApp.Core.Services
 {
     /// <summary>
@@ -910,11 +911,11 @@ namespace MobileDiagnosticApp.Core.Services
             // The page id is cast to a byte, so values above 255 wrap, for example 256 becomes 0.
             // A failed delete is retried once after 200 ms. If the delete still fails, the page is
             // left unchanged.
-            var success = DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.PageConfigDelete, (byte)pageId); // Clear page channel configs
+            var success = DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.EraseConfigPage, (byte)pageId, null); // Clear page channel configs
             if (!success)
             {
                 await Task.Delay(200);
-                success = DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.PageConfigDelete, (byte)pageId); // Clear page channel configs
+                success = DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.EraseConfigPage, (byte)pageId, null); // Clear page channel configs
             }
 
             if (success)
@@ -935,7 +936,7 @@ namespace MobileDiagnosticApp.Core.Services
         public async Task RemovePageChannelConfig(int pageId)
         {
             // Its result is not checked and there is no retry, unlike the edit path.
-            DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.PageConfigDelete, (byte)pageId); // Clear page channel configs
+            DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.EraseConfigPage, (byte)pageId, null); // Clear page channel configs
             await Task.Delay(100);
         }
 

@@ -14,6 +14,7 @@ using MobileDiagnosticApp.Core.Services.Helpers;
 using MobileDiagnosticApp.Globalization.Resx;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.FaultService))]
 namespace MobileDiagnosticApp.Core.Services
 {
     /// <summary>
@@ -284,7 +285,7 @@ namespace MobileDiagnosticApp.Core.Services
             if (isRefreshing)
             {
                 //check if is included
-                _activeFaults.Remove(tmpFault);
+                RemoveActiveFault(tmpFault);
             }
             SystemLog.Instance.Debug($"Add Active Fault {fault.FaultId}");
 
@@ -522,7 +523,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                 //Refresh the log requirement
                 var session = _profileService.CurrentSession;
-                var engine = session.GetEngineInfo((int)(byte)fault.Position);
+                var engine = session.GetEngineInfo(FaultHelper.GetFaultEngineIdByPosition(fault.Position));
 
                 var timeStamp = engine.FaultLogTimestamp;
                 // Duration gives the absolute difference, so a timestamp more than one minute away
@@ -532,7 +533,7 @@ namespace MobileDiagnosticApp.Core.Services
                 if(refreshTime > new TimeSpan(0,1,0))
                 {
                     var log = DependencyService.Get<IModuleService>();
-                    log.DownloadLog(ModuleCommands.DownloadFaultLog, (byte)fault.Position);
+                    log.DownloadLog(ModuleCommands.DownloadFaultLog, FaultHelper.GetFaultEngineIdByPosition(fault.Position));
                 }
             }
             catch(Exception ex)

@@ -9,6 +9,7 @@ using PCLStorage;
 using Xamarin.Forms;
 using FileAccess = PCLStorage.FileAccess;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.FileManager))]
 namespace MobileDiagnosticApp.Core.Services
 {
     public class FileManager : IFileManager

@@ -17,6 +17,7 @@ using MobileDiagnosticApp.Core.Models.Enums;
 using System.Text;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.ModuleService))]
 namespace MobileDiagnosticApp.Core.Services
 {
     /// <summary>
@@ -398,9 +399,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                 if (UserSentCommand)
                 {
-                    // Only the on result is reported, even when the request was to switch
-                    // broadcasting off.
-                    MessagingCenter.Send<ModuleService, string>(this, ModuleConstants.MODULE_USER_COMMAND_RESPONSE, _broadcastOnSuccess.ToString());
+                    MessagingCenter.Send<ModuleService, string>(this, ModuleConstants.MODULE_USER_COMMAND_RESPONSE, (_broadcastOff ? _broadcastOffSuccess : _broadcastOnSuccess).ToString());
                 }
                 if (bcd?.Data?.Length > 2)
                 {
@@ -499,7 +498,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                 if (_readingCommands && _didWrite && _currentCommand == ModuleCommands.EraseConfigPage)
                 {
-                    if (bcd.Data[1] == 0x31 && bcd.Data[2] == 0x00)
+                    if (bcd.Data[1] == 0x22 && bcd.Data[2] == 0x00)
                     {
                         SystemLog.Instance.Debug("EraseConfigPage Failed");
                         response = "Failure";
@@ -1496,7 +1495,7 @@ namespace MobileDiagnosticApp.Core.Services
         public async Task DownloadLog(ModuleCommands command, int engine)
         {
             DownloadInProgress = true;
-            MessagingCenter.Send<ModuleService>(this, "DOWNLOAD_IN_PROGRESS");
+            MessagingCenter.Send<IModuleService>(this, ModuleConstants.MODULE_DOWNLOAD_IN_PROGRESS);
 
             SystemLog.Instance.Debug("*************Download :**********" + command.ToString());
 

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.Linq;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.ProfileService))]
 namespace MobileDiagnosticApp.Core.Services
 {
     /// <summary>
@@ -526,7 +527,7 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // send a clear log command
             DependencyService.Get<global::MobileDiagnosticApp.Core.Contracts.IModuleService>()
-                .ExecuteModuleCommand(Core.Models.BLE.ModuleCommands.ClearLog, 0x0f, 0x01);
+                .ExecuteModuleCommand(Core.Models.BLE.ModuleCommands.ResetFaultLog, 0x0f, 0x01);
 
             // ToList takes a snapshot so removing items does not change the collection while it is
             // being looped over.

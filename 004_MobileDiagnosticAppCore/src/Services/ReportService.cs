@@ -23,6 +23,7 @@ using Plugin.Permissions;
 using Style = MigraDocCore.DocumentObjectModel.Style;
 using ImageSource = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.ReportService))]
 namespace MobileDiagnosticApp.Core.Services
 {
     /// <summary>

@@ -35,5 +35,8 @@ namespace MobileDiagnosticApp.Core.Models.BLE
         /// </summary>
         DISCONNECT,
         BONDED,
+
+        CONNECTION_LOST,
+        STOPPED_SCANNING,
     }
 }

@@ -45,10 +45,8 @@ namespace MobileDiagnosticApp.Core.Models.Enums
                     return "Engine Runtime Perm";
                 case OptionalSensors.ActualGear:
                     return "Actual Gear";
-                // Manifold vacuum shares the manifold pressure label, so the two cannot be told
-                // apart by name.
                 case OptionalSensors.ManifoldVacuum:
-                    return "Manifold Pressure";
+                    return "Manifold Vacuum";
                 case OptionalSensors.PitotSpeed:
                     return "Pitot Speed";
                 case OptionalSensors.PaddleSpeed:

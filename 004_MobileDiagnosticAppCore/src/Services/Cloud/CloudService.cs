@@ -25,6 +25,7 @@ using GenericDataAccess;
 using GenericDataAccess.Faults;
 using MobileDiagnosticApp.Globalization.Resx;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.Cloud.CloudService))]
 namespace MobileDiagnosticApp.Core.Services.Cloud
 {
     [Preserve(AllMembers = true)]
@@ -582,7 +583,7 @@ namespace MobileDiagnosticApp.Core.Services.Cloud
                     return null;
                 }
 
-                return await $"{MercuryCloudUrl}/UpdateService/v1/Updates/{APP_VERSION}"
+                return await $"{MercuryCloudUrl}UpdateService/v1/Updates/{APP_VERSION}"
                       .GetJsonAsync<UpdateCheckResponse>();
             }
             catch (FlurlHttpTimeoutException)

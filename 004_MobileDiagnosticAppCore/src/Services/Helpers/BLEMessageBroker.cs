@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.Helpers.BLEMessageBroker))]
 namespace MobileDiagnosticApp.Core.Services.Helpers
 {
     /// <summary>

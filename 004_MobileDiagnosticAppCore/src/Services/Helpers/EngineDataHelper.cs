@@ -66,7 +66,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
         public void UnsubscribeFromMessages()
         {
-            Xamarin.Forms.MessagingCenter.Unsubscribe<UserSettings>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
+            Xamarin.Forms.MessagingCenter.Unsubscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
         }
 
         public List<EngineData> GetCurrentEngineData()
@@ -80,7 +80,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             _UnitConversion = UnitType.STANDARD;
             _oldEngineCount = -1;
 
-            Xamarin.Forms.MessagingCenter.Unsubscribe<UserSettings>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
+            Xamarin.Forms.MessagingCenter.Unsubscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
             Xamarin.Forms.MessagingCenter.Subscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated, (sender, arg) =>
             {
                 UnitOfMeasureSettingChanged(arg);
@@ -293,7 +293,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                         {
                             // Volume and flow go to US or UK gallons by the user's selection; 100
                             // L gives 26.42 US gal or 22.00 UK gal.
-                            double conv_value = orig.ConvertedData[i] * ((_userSettings.UnitsOfMeasureSelection == UnitsOfMeasureOptions.US) ? LITERS_TO_GALLONS : LITERS_TO_UKGALLONS);
+                            double conv_value = orig.ConvertedData[i] * ((_userSettings.UnitsOfMeasureSelection == UnitsOfMeasure.Imperial) ? LITERS_TO_GALLONS : LITERS_TO_UKGALLONS);
                             converted.ConvertedData[i] = conv_value;
                         }
                     }

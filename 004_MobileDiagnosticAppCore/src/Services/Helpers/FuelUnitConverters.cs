@@ -16,7 +16,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 // The factors match the LITERS_TO_GALLONS and LITERS_TO_UKGALLONS constants in
                 // EngineDataHelper. The result is rounded to one decimal place, so 10 L shows as
                 // 2.6 US gal.
-                value = (userSettingsSvc.UnitsOfMeasureSelection == UnitsOfMeasureOptions.US)
+                value = (userSettingsSvc.UnitsOfMeasureSelection == UnitsOfMeasure.Imperial)
                     ? (liters * 0.264172)
                     : (liters * 0.219969);
             }
@@ -37,7 +37,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             {
                 // These are the reverse factors for the rounded display value, so a round trip can
                 // differ slightly: 2.6 US gal gives 9.84 L, not 10.
-                return (userSettingsSvc.UnitsOfMeasureSelection == UnitsOfMeasureOptions.US)
+                return (userSettingsSvc.UnitsOfMeasureSelection == UnitsOfMeasure.Imperial)
                     ? value * 3.78541178
                     : value * 4.54609;
             }

@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Linq;
-using MobileDiagnosticApp.Cloud.DTO;
-using MobileDiagnosticApp.Core.Models.MCSP;
 
 namespace MobileDiagnosticApp.Core.Services.Helpers
 {
@@ -218,10 +216,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                                 SystemLog.Instance.Error("ModuleDataHelper.ParseCommand DownloadLog - Indication size wrong - length mismatch. " + logCodes);
                                 return COMMAND_ERROR;
                             }
-                            // This compares the payload length alone against 20, not length + 5,
-                            // so payloads of 16 to 20 bytes fall through to the count check below
-                            // and return an error or an empty string rather than "more".
-                            if (_length > 20)
+                            if (_length + 2 + 3 > 20)
                             {
                                 return "more";
                             }
@@ -309,7 +304,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                         var engine3 = ((cfg >> 2) & 0x01) == 0x01;
                         var engine4 = ((cfg >> 3) & 0x01) == 0x01;
                         // Data rate is from 4 bits from first byte and 8 bits of next one, all of it shifted to right by 4bits.
-                        var data_rate = (ushort)((((cfg >> 4) & 0x0F) + (data[9 - 2] << 4)) & 0x3F0);
+                        var data_rate = (ushort)((((cfg >> 4) & 0x0F) + (data[9 - 2] << 4)) & 0x3FF);
                         var lower_limit = (ushort)data[10 - 2];
                         var upper_limit = data[11 - 2];
 
@@ -439,7 +434,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     {
                         return COMMAND_ERROR;
                     }
-                    if (_length > 20)
+                    if (_length + 2 + 2 > 20)
                     {
                         return "more";
                     }

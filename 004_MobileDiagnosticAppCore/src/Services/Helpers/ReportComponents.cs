@@ -29,8 +29,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 			{
 				var band = runtimeBands[i];
 				runHistCells[i+1] = band == lastRuntime
-					? new[] { band.RpmLow + "-" + band.RpmLow + "+", System.Math.Round(band.TimeInMinutes / 60.0).ToString("F1") + " " + Globalization.Resx.AppResources.HoursAbbreviation }
-					: new[] { band.RpmLow + "-" + band.RpmHigh, System.Math.Round(band.TimeInMinutes / 60.0).ToString("F1") + " " + Globalization.Resx.AppResources.HoursAbbreviation };
+					? new[] { band.RpmLow + "+", (band.TimeInMinutes / 60.0).ToString("F1") + " " + Globalization.Resx.AppResources.HoursAbbreviation }
+					: new[] { band.RpmLow + "-" + band.RpmHigh, (band.TimeInMinutes / 60.0).ToString("F1") + " " + Globalization.Resx.AppResources.HoursAbbreviation };
 			}
 			// The total comes from the engineHours argument, not from summing the bands, so it can
 			// differ from the sum of the rows above it.
@@ -259,10 +259,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 				var lastRuntime = bands.Any() ? bands.Last() : null;
 				foreach(var band in bands)
 				{
-					series.Add(System.Math.Round(band.TimeInMinutes / 60.0));
+					series.Add(System.Math.Round(band.TimeInMinutes / 60.0, 1));
 					if(band == lastRuntime)
 					{
-						xSeries.Add(band.RpmLow + "-" + band.RpmLow + "+");
+						xSeries.Add(band.RpmLow + "+");
 						continue;
 					}
 

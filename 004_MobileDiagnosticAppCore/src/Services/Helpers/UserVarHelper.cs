@@ -168,7 +168,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 {
                     // A failure here leaves the lists partly filled; reading goes on with whatever
                     // was sorted.
-                    SystemLog.Instance.Info(message: e.Message);
+                    SystemLog.Instance.Info(msg: e.Message);
                 }
             }
             _userVarData = new EngineUserVarData();

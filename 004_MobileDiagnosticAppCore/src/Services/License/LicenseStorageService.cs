@@ -2,8 +2,10 @@ using MobileDiagnosticApp.Core.Contracts;
 using GenericDataAccess;
 using Mercury.Licensing.Infrastructure.Models;
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.License.LicenseStorageService))]
 namespace MobileDiagnosticApp.Core.Services.License
 {
     /// <summary>
@@ -65,17 +67,16 @@ namespace MobileDiagnosticApp.Core.Services.License
                 _helper.SetProperty(_licenseKeyKey, license.LicenseKey);
                 _helper.SetProperty(_activationKeyKey, license.ActivationKey);
                 _helper.SetProperty(_hardwareIdKey, license.HardwareId);
-                // MM/dd/yyyy is formatted with the current culture, so a culture whose date
-                // separator differs from "/" stores text ReadDate may fail to parse.
-                _helper.SetProperty(_expirationDateKey, license.ExpirationDate.ToString(DateFormat));
-                _helper.SetProperty(_lastValidationDateKey, license.LastValidationDate.ToString(DateFormat));
+                // Invariant culture, so the text reads back whatever the app's culture is then.
+                _helper.SetProperty(_expirationDateKey, license.ExpirationDate.ToString(DateFormat, CultureInfo.InvariantCulture));
+                _helper.SetProperty(_lastValidationDateKey, license.LastValidationDate.ToString(DateFormat, CultureInfo.InvariantCulture));
                 _helper.SetProperty(_extensionLengthKey, license.ExtensionLength.ToString());
                 _helper.SetProperty(_validationIntervalKey, license.ValidationInterval.ToString());
                 // Status is stored as its integer value, so reordering or renumbering
                 // LicenseStatus members changes the meaning of saved data.
                 _helper.SetProperty(_statusKey, ((int)license.Status).ToString());
                 _helper.SetProperty(_usedExtensionKey, license.UsedExtension.ToString());
-                _helper.SetProperty(_extensionStartDateKey, license.ExtensionStartDate.ToString(DateFormat));
+                _helper.SetProperty(_extensionStartDateKey, license.ExtensionStartDate.ToString(DateFormat, CultureInfo.InvariantCulture));
             }
             catch (Exception)
             {
@@ -145,9 +146,7 @@ namespace MobileDiagnosticApp.Core.Services.License
         {
             if (_helper.GetProperty(key) != null)
             {
-                // A null format provider means the current culture is used, matching how Save
-                // wrote the date.
-                return DateTime.ParseExact(_helper.GetProperty(key), DateFormat, null);
+                return DateTime.ParseExact(_helper.GetProperty(key), DateFormat, CultureInfo.InvariantCulture);
             }
 
             return default(DateTime);

@@ -5,6 +5,7 @@ using System;
 using Mercury.Licensing.Infrastructure.Services;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Core.Services.License.LocalLicenseStateService))]
 namespace MobileDiagnosticApp.Core.Services.License
 {
     /// <summary>
