@@ -15,6 +15,8 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
+
 namespace MobileDiagnosticApp
 {
     public partial class App : Application
@@ -146,7 +148,7 @@ namespace MobileDiagnosticApp
 
         protected override async void OnStart()
         {
-            PhoneStatus.ApplicationState = AppState.AppState_Active;
+            PhoneStatus.ApplicationState = AppState.Foreground;
 
             // Handlers for status changes (optional)
             AppCenter.LogLevel = LogLevel.Verbose;
@@ -267,12 +269,12 @@ namespace MobileDiagnosticApp
 
         protected override void OnSleep()
         {
-            PhoneStatus.ApplicationState = AppState.AppState_InBackground;
+            PhoneStatus.ApplicationState = AppState.Background;
         }
 
         protected override void OnResume()
         {
-            PhoneStatus.ApplicationState = AppState.AppState_Active;
+            PhoneStatus.ApplicationState = AppState.Foreground;
         }
         #endregion Protected Base Members
 
@@ -293,7 +295,7 @@ namespace MobileDiagnosticApp
                 return;
             }
 
-            if (connectionStatus.ConnectionStatus == InternetConnectionStatusEnum.MercuryServersNotReached)
+            if (connectionStatus.ConnectionStatus == InternetConnectionStatusEnum.MercuryServerOffline)
             {
                 MainPage = new RegistrationErrorPage("Can not reach Mercury Servers.");
                 return;

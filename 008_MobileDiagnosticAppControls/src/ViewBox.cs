@@ -7,8 +7,13 @@ namespace MobileDiagnosticApp.Controls
     /// Scales its Content down to fit the space it is given, keeping its proportions; content that
     /// fits keeps its own size.
     /// </summary>
+    public enum ScaleMode { Uniform }
+
     public class ViewBox : ContentView
     {
+        /// <summary>How the content is scaled: Uniform keeps its proportions.</summary>
+        public ScaleMode ScaleMode { get; set; }
+
         protected override void LayoutChildren(double x, double y, double width, double height)
         {
             if (Content == null)

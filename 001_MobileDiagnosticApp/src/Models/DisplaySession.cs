@@ -3,7 +3,6 @@ using GenericDataAccess.Profile;
 using MobileDiagnosticApp.Controls.Popups;
 using MobileDiagnosticApp.Globalization;
 using MobileDiagnosticApp.Globalization.Resx;
-using MobileDiagnosticApp.Services;
 using MobileDiagnosticApp.ViewModels;
 using MobileDiagnosticApp.Views;
 using Rg.Plugins.Popup.Services;

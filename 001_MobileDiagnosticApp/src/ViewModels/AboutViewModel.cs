@@ -2,20 +2,16 @@ using Flurl.Http;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Dependencies;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Models.License;
 using MobileDiagnosticApp.Globalization.Resx;
-using MobileDiagnosticApp.Utility;
 using MobileDiagnosticApp.Views;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MobileDiagnosticApp.Core.Exceptions;
 using Xamarin.Forms;
 using MobileDiagnosticApp.Controls.Popups;
-using GenericDataAccess.Common;
 using Xamarin.Essentials;
 
 namespace MobileDiagnosticApp.ViewModels

@@ -1,9 +1,7 @@
 using MobileDiagnosticApp.Controls;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Exceptions;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Globalization.Resx;
-using MobileDiagnosticApp.Utility;
 using Xamarin.Forms;
 
 namespace MobileDiagnosticApp.ViewModels

@@ -61,7 +61,7 @@ namespace MobileDiagnosticApp.ViewModels
       // adding a member to OptionalSensors without a case here makes this constructor fail for it.
       switch (sensor)
       {
-        case OptionalSensors.CurrentFuelFlow:
+        case OptionalSensors.FuelFlowTotal:
           Text = Resx.AppResources.CurrentFuelFlow;
           Uom = isMetric ? "L/h" : "GPH";
           break;
@@ -73,7 +73,7 @@ namespace MobileDiagnosticApp.ViewModels
           Text = Resx.AppResources.RPM;
           Uom = Resx.AppResources.RPM;
           break;
-        case OptionalSensors.IntakePressure:
+        case OptionalSensors.ManifoldPressure:
           Text = "* Intake Pressure";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
@@ -87,19 +87,19 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "*" + Resx.AppResources.OilTemp;
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.IntakeTemp:
+        case OptionalSensors.ManifoldTemp:
           Text = "* Intake Temperature";
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.GuardianPowerLimit:
+        case OptionalSensors.PowerSetPoint:
           Text = "Guardian Power Limit";
           Uom = "On/Off";
           break;
-        case OptionalSensors.GuardianPowerAvailable:
+        case OptionalSensors.Guardian:
           Text = "Guardian Power Available";
           Uom = "%";
           break;
-        case OptionalSensors.SeaTemp:
+        case OptionalSensors.SeawaterTemperature:
           Text = "Seawater Temperature";
           Uom = isMetric ? "°C" : "°F";
           break;
@@ -107,21 +107,21 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Block Pressure";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
-        case OptionalSensors.CoolantTemp:
+        case OptionalSensors.StbdCoolantTemperature:
           Text = Resx.AppResources.CoolantTemperature;
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.EngineHours:
+        case OptionalSensors.EngineRunTime:
           Text = "Engine Hours";
           Uom = "h";
           break;
-        case OptionalSensors.BreakInHoursTotal:
+        case OptionalSensors.BreakInTimeReq:
           Text = "Break In Time Req";
           // Upper-cased with the current culture's rules, so the unit can differ between device
           // locales.
           Uom = Resx.AppResources.HoursAbbreviation.ToUpper();
           break;
-        case OptionalSensors.BreakInHoursUsed:
+        case OptionalSensors.AccumBreakInTime:
           Text = "Accumulated Break In Time";
           Uom = Resx.AppResources.HoursAbbreviation.ToUpper();
           break;
@@ -129,16 +129,16 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "*" + "Fuel Pressure";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
-        case OptionalSensors.TankSensor1:
+        case OptionalSensors.FuelLevel1:
           Text = "Fuel Level 1";
           // Both branches give the same unit, so the setting has no effect on tank levels.
           Uom = isMetric ? "%" : "%";
           break;
-        case OptionalSensors.TankSensor2:
+        case OptionalSensors.FuelLevel2:
           Text = "Fuel Level 2";
           Uom = isMetric ? "%" : "%";
           break;
-        case OptionalSensors.TPSDemand:
+        case OptionalSensors.ThrottlePosition:
           Text = "* Throttle Position";
           Uom = "%";
           break;
@@ -146,23 +146,23 @@ namespace MobileDiagnosticApp.ViewModels
           Text = Resx.AppResources.OilLevel;
           Uom = "%";
           break;
-        case OptionalSensors.CoolantTempPort:
+        case OptionalSensors.PortCoolantTemperature:
           Text = "Port Coolant Temp";
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.CoolantTempStbd:
+        case OptionalSensors.StbdEMCT:
           Text = "Stbd EMCT";
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.CoolantTempEMCTPort:
+        case OptionalSensors.PortEMCT:
           Text = "Port EMCT";
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.BaroPressure:
+        case OptionalSensors.BaroPress:
           Text = "Barometric Pressure";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
-        case OptionalSensors.ISeaTemp:
+        case OptionalSensors.SeaWaterTemp:
           Text = "Sea temp";
           Uom = isMetric ? "°C" : "°F";
           break;
@@ -170,7 +170,7 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Rev Limit";
           Uom = Resx.AppResources.RPM;
           break;
-        case OptionalSensors.Trim:
+        case OptionalSensors.TrimPosition:
           Text = "Trim Position";
           Uom = "%";
           break;
@@ -178,11 +178,11 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Depth";
           Uom = isMetric ? "M" : "FT";
           break;
-        case OptionalSensors.EngineHoursPerm:
+        case OptionalSensors.EngineRunTimePerm:
           Text = Resx.AppResources.EngineHours + "Perm";
           Uom = Resx.AppResources.HoursAbbreviation.ToUpper();
           break;
-        case OptionalSensors.ManifoldPressure:
+        case OptionalSensors.ManifoldVacuum:
           Text = "Manifold Vacuum";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
@@ -190,7 +190,7 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Pitot Speed";
           Uom = "%";
           break;
-        case OptionalSensors.PaddleWheelSpeed:
+        case OptionalSensors.PaddleSpeed:
           Text = "Paddle Speed";
           Uom = "hz";
           break;
@@ -198,7 +198,7 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Steering Position";
           Uom = "%";
           break;
-        case OptionalSensors.LoadPercentage:
+        case OptionalSensors.PercentLoad:
           Text = "Percent Load";
           Uom = "%";
           break;
@@ -206,7 +206,7 @@ namespace MobileDiagnosticApp.ViewModels
           Text = "Horn On";
           Uom = "On/Off";
           break;
-        case OptionalSensors.MalfunctionIndicator:
+        case OptionalSensors.MIL:
           Text = "Malfunction Indicator";
           Uom = "On/Off";
           break;
@@ -215,15 +215,15 @@ namespace MobileDiagnosticApp.ViewModels
           // An empty unit for states that have no unit of measure, rather than null.
           Uom = "";
           break;
-        case OptionalSensors.GearPressPreasure:
+        case OptionalSensors.GearPressure:
           Text = "Gear Pressure";
           Uom = isMetric ? "Kpa" : "PSI";
           break;
-        case OptionalSensors.GearPressTemp:
+        case OptionalSensors.GearTemperature:
           Text = "Gear Temp";
           Uom = isMetric ? "°C" : "°F";
           break;
-        case OptionalSensors.GearActual:
+        case OptionalSensors.ActualGear:
           Text = "Actual Gear";
           Uom = "";
           break;

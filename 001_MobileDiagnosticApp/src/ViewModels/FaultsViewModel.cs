@@ -236,7 +236,7 @@ namespace MobileDiagnosticApp.ViewModels {
     /// Invoked when refresh command is executed
     /// </summary>
     async Task OnRefreshCommandExecute() {
-      MetricsManager.TrackEvent(eEventCategory.PullRefresh, "Faults Pull Refresh");
+      MetricsManager.TrackEvent(eEventCategory.Faults, "Faults Pull Refresh");
       IsRefreshing = true;
       await RefreshFaultData();
       GetFaults();

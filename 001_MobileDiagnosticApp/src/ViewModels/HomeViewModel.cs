@@ -6,7 +6,6 @@ using GenericDataAccess.ConnectedModules;
 using GenericDataAccess.Faults;
 using GenericDataAccess.Profile;
 
-using MobileDiagnosticApp.ViewModels.Support;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 
@@ -16,7 +15,6 @@ using MobileDiagnosticApp.Models;
 using MobileDiagnosticApp.Views;
 using MobileDiagnosticApp.Globalization.Resx;
 using MobileDiagnosticApp.Controls.Popups;
-using MobileDiagnosticApp.Services;
 using MobileDiagnosticApp.Core.Models;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Services;
@@ -26,9 +24,7 @@ using MobileDiagnosticApp.Core.Contracts;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using MobileDiagnosticApp.Core.Models.Phone;
-using MobileDiagnosticApp.Core.Services.Engine;
 using MobileDiagnosticApp.Core.Models.Faults;
-using MobileDiagnosticApp.Core.Models.Segments;
 using MobileDiagnosticApp.Core.Models.Engine;
 using MobileDiagnosticApp.Views.Popups;
 using MobileDiagnosticApp.Core.AppCenter;
@@ -126,7 +122,7 @@ namespace MobileDiagnosticApp.ViewModels
         public HomeViewModel() : base()
         {
             Title = AppResources.Home.ToUpper();
-            CurrentState = ConnectionStatus.DISCONNECTED;
+            CurrentState = ConnectionStatus.Disconnected;
             _ble = DependencyService.Get<IBLEService>();
             EngineData = OnlineViewModel.Instance;
             UpdatePreviousConnection();
@@ -197,11 +193,11 @@ namespace MobileDiagnosticApp.ViewModels
             // A zero engine count means a module is connected but no engine is reporting.
             if (engines.Count == 0)
             {
-                CurrentState = ConnectionStatus.CONNECTED_NOENGINE;
+                CurrentState = ConnectionStatus.ConnectedNoEngine;
             }
             else if (engines.Count > 0)
             {
-                CurrentState = ConnectionStatus.CONNECTED_COMPLETE;
+                CurrentState = ConnectionStatus.ConnectedComplete;
             }
         }
 
@@ -263,7 +259,7 @@ namespace MobileDiagnosticApp.ViewModels
                         ScanningPage scanningPage = await Task.Run(() => { return new ScanningPage(); });
                         await Shell.Current.Navigation.PushModalAsync(scanningPage);
                         result = true;
-                        MetricsManager.TrackEvent(eEventCategory.DevicesScanned, "Scan Available Devices");
+                        MetricsManager.TrackEvent(eEventCategory.Module, "Scan Available Devices");
                     }
                     else if (arg == "NewSession")
                     {
@@ -370,7 +366,7 @@ namespace MobileDiagnosticApp.ViewModels
 
                     SystemLog.Instance.Info("MainNavigationPageViewModel.OnBleStateChanged: CONNECTING - Launching Connection Status page.");
                     CommunicationPage popupPage = new CommunicationPage();
-                    MetricsManager.TrackEvent(eEventCategory.Connection, "Scan Available Devices");
+                    MetricsManager.TrackEvent(eEventCategory.Module, "Scan Available Devices");
                     await PopupNavigation.Instance.PushAsync(popupPage, true);
                     _connectionViewIsLoading = false;
                 });
@@ -399,7 +395,7 @@ namespace MobileDiagnosticApp.ViewModels
                         return;
                     }
 
-                    MetricsManager.TrackEvent(eEventCategory.Connection, "Scan Available Devices");
+                    MetricsManager.TrackEvent(eEventCategory.Module, "Scan Available Devices");
 
                     //  Launch Connection status screen after switching engine pages or if app is in foreground
                     if ((Device.RuntimePlatform == Device.Android && !_connectionViewIsLoading) ||
@@ -417,7 +413,7 @@ namespace MobileDiagnosticApp.ViewModels
             // engine data and refreshes the last-connection names.
             if (state == "DISCONNECTED")
             {
-                CurrentState = ConnectionStatus.DISCONNECTED;
+                CurrentState = ConnectionStatus.Disconnected;
                 EngineData.Disconnect();
                 UpdatePreviousConnection();
             }
@@ -428,20 +424,18 @@ namespace MobileDiagnosticApp.ViewModels
         {
             switch (state)
             {
-                case EngineServiceStates.Complete:
-                    CurrentState = ConnectionStatus.CONNECTED_COMPLETE;
+                case EngineServiceStates.CHANNELSETUPCOMPLETE:
+                    CurrentState = ConnectionStatus.ConnectedComplete;
                     EngineData.Connect();
                     // Notifies page-setup listeners on the main thread after the state and engine
                     // data are updated.
                     Device.BeginInvokeOnMainThread(() => { MessagingCenter.Send<IPageSetupCompleteResponder>(this, PageSetupCompleteResponder.Message); });
                     break;
-                case EngineServiceStates.RequestFaultRead:
+                case EngineServiceStates.USERVARSCOMPLETE:
                     await RetrieveFaultLogs();
                     break;
-                case EngineServiceStates.Incomplete:
+                case EngineServiceStates.INITIALIZED:
                     //do nothing
-                    break;
-                case EngineServiceStates.NotConnected:
                     break;
             }
         }
@@ -450,7 +444,7 @@ namespace MobileDiagnosticApp.ViewModels
             // Attaches the chained log reader before the first download, so the completion of the
             // engine 1 fault log is not missed. The chain then goes on from OnLogCompleted.
             ModuleDataHelper.OnLogCompleted += OnLogCompleted;
-            await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.READ_FAULT_LOG, 1);
+            await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, 1);
             var profileService = DependencyService.Get<IProfileService>();
             // Asks for a session name only when the session has none and no other popup is on
             // screen, so the entry page never stacks on the connection page.
@@ -507,11 +501,11 @@ namespace MobileDiagnosticApp.ViewModels
                     // If no higher engine is active, no download starts, so no further completion
                     // event arrives and the segment pass never starts from this branch.
                     if (nextEngine != args.Engine)
-                        await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.READ_FAULT_LOG, nextEngine);
+                        await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, nextEngine);
                 }
                 else
                 {
-                    await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.READ_SEGMENT_LOG, 1);
+                    await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadRPMBandLog, 1);
                 }
             }
             else
@@ -521,7 +515,7 @@ namespace MobileDiagnosticApp.ViewModels
                 {
                     var nextEngine = GetNextActiveEngine(args.Engine);
                     if (nextEngine != args.Engine)
-                        await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.READ_SEGMENT_LOG, nextEngine);
+                        await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadRPMBandLog, nextEngine);
                 }
                 else
                 {
@@ -608,7 +602,7 @@ namespace MobileDiagnosticApp.ViewModels
                         SystemLog.Instance.Info("AutoConnect to module address: " + dinfo.Address);
 
                         _ble.ConnectToDevice(dinfo.Address);
-                        MetricsManager.TrackEvent(eEventCategory.Connection, "Auto Connection Complete");
+                        MetricsManager.TrackEvent(eEventCategory.Module, "Auto Connection Complete");
                         success = true;
                     }
                 });
@@ -655,21 +649,21 @@ namespace MobileDiagnosticApp.ViewModels
         {
             switch (newValue)
             {
-                case ConnectionStatus.DISCONNECTED:
+                case ConnectionStatus.Disconnected:
                     {
                         IsDisconnected = true;
                         IsConnectedNoEngine = false;
                         IsConnectedComplete = false;
                         break;
                     }
-                case ConnectionStatus.CONNECTED_NOENGINE:
+                case ConnectionStatus.ConnectedNoEngine:
                     {
                         IsDisconnected = false;
                         IsConnectedNoEngine = true;
                         IsConnectedComplete = false;
                         break;
                     }
-                case ConnectionStatus.CONNECTED_COMPLETE:
+                case ConnectionStatus.ConnectedComplete:
                     {
                         IsDisconnected = false;
                         IsConnectedNoEngine = false;

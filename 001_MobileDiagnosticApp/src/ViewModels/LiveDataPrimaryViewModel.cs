@@ -425,9 +425,9 @@ namespace MobileDiagnosticApp.ViewModels
 
             MessagingCenter.Unsubscribe<IBLEService, string>(this, BLEConstants.MODULE_DISCONNECTED);
             MessagingCenter.Unsubscribe<IEngineService, EngineDataEventArgs>(this, BLEConstants.ENGINE_DATA_CHANGED);
-            // Only the sender type is given here, which matches the UserSettings/bool subscription
-            // above by sender and message name.
-            MessagingCenter.Unsubscribe<UserSettings>(this, "UnitsOfMeasureUpdated");
+            // The sender and argument types must be those of the UserSettings/bool subscription
+            // above, or nothing is removed.
+            MessagingCenter.Unsubscribe<UserSettings, bool>(this, "UnitsOfMeasureUpdated");
 
         }
 
@@ -476,7 +476,7 @@ namespace MobileDiagnosticApp.ViewModels
                 case SpeedUnits.Knots:
                     SpeedUnitsText = AppResources.KnotsAbbreviation;
                     break;
-                case SpeedUnits.KPH:
+                case SpeedUnits.Kph:
                     SpeedUnitsText = "KPH";
                     break;
                 // Any speed unit other than Knots or KPH is shown as MPH.

@@ -3,7 +3,6 @@ using MobileDiagnosticApp.Controls;
 using MobileDiagnosticApp.Controls.Popups;
 using MobileDiagnosticApp.Core;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Helpers;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Globalization.Resx;
@@ -12,6 +11,7 @@ using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -22,7 +22,7 @@ namespace MobileDiagnosticApp.ViewModels
 {
     public class LiveDataSelectionViewModel : BasePageViewModel
     {
-		ObservableCollectionEx<EngineSensorItem> _options;
+		ObservableCollection<EngineSensorItem> _options;
 		string _title;
 		string _done;
 		int _pageId;
@@ -76,7 +76,7 @@ namespace MobileDiagnosticApp.ViewModels
             set { _remainingSelectionsColor = value; OnPropertyChanged(nameof(RemainingSelectionsColor)); }
         }
 
-		public ObservableCollectionEx<EngineSensorItem> Options
+		public ObservableCollection<EngineSensorItem> Options
 		{
 			get { return _options; }
 			set
@@ -121,7 +121,7 @@ namespace MobileDiagnosticApp.ViewModels
                                                                                   MessagingCenter.Send(this, "ENGINE_SENSOR_PAGE_REMOVED", _pageId);
 
                                                                                   await Shell.Current.Navigation.PopModalAsync();
-                                                                                  MobileDiagnosticApp.Core.AppCenter.MetricsManager.TrackEvent(MobileDiagnosticApp.Core.AppCenter.eEventCategory.BUTTON_INTERACTION, "Engine Sensor Page Deleted");
+                                                                                  MobileDiagnosticApp.Core.AppCenter.MetricsManager.TrackEvent(MobileDiagnosticApp.Core.AppCenter.eEventCategory.Engine, "Engine Sensor Page Deleted");
                                                                             },
 																			AppResources.No));
 
@@ -138,7 +138,7 @@ namespace MobileDiagnosticApp.ViewModels
 
 		void LoadOptionalSensors()
 		{
-            Options = new ObservableCollectionEx<EngineSensorItem>();
+            Options = new ObservableCollection<EngineSensorItem>();
 
             _sensorPages = new List<SensorPage>();
 			_initialSensors = new List<OptionalSensors>();
@@ -208,58 +208,59 @@ namespace MobileDiagnosticApp.ViewModels
 
             #region Default Active OptionalSensors & Base Options
             activeSensorList.Add(OptionalSensors.RPM);
-            activeSensorList.Add(OptionalSensors.Speed);
+            activeSensorList.Add(OptionalSensors.PitotSpeed);
             activeSensorList.Add(OptionalSensors.ThrottlePosition);
 
-            activeSensorList.Add(OptionalSensors.ACCPressureSensor1);
-            activeSensorList.Add(OptionalSensors.CoolantTemp);
-            activeSensorList.Add(OptionalSensors.IntakeAirTemp);
+            activeSensorList.Add(OptionalSensors.ActualGear);
+            activeSensorList.Add(OptionalSensors.StbdCoolantTemperature);
+            activeSensorList.Add(OptionalSensors.ManifoldTemp);
 
-            activeSensorList.Add(OptionalSensors.MeasuredBoostPressure);
-            activeSensorList.Add(OptionalSensors.TurboBoostPressureA);
-            activeSensorList.Add(OptionalSensors.EGTBank1Sensor1);
+            activeSensorList.Add(OptionalSensors.ManifoldPressure);
+            activeSensorList.Add(OptionalSensors.FuelFlowTotal);
+            activeSensorList.Add(OptionalSensors.ManifoldVacuum);
 
-            activeSensorList.Add(OptionalSensors.LoadPercentage);
-            activeSensorList.Add(OptionalSensors.CalculatedBoostPressure);
-            activeSensorList.Add(OptionalSensors.AFRealtimeCombinedSensor1);
+            activeSensorList.Add(OptionalSensors.PercentLoad);
+            activeSensorList.Add(OptionalSensors.TrimPosition);
+            activeSensorList.Add(OptionalSensors.SteeringPosition);
 
-            activeSensorList.Add(OptionalSensors.CommandedEquivalenceRatio);
-            activeSensorList.Add(OptionalSensors.MeasuredLambdaFromPLX);
-            activeSensorList.Add(OptionalSensors.EGOAirFuelRatioB1S1);
-            activeSensorList.Add(OptionalSensors.EGTBank1Sensor2);
+            activeSensorList.Add(OptionalSensors.Guardian);
+            activeSensorList.Add(OptionalSensors.HornOn);
+            activeSensorList.Add(OptionalSensors.EngineState);
+            activeSensorList.Add(OptionalSensors.PowerSetPoint);
 
-            activeSensorList.Add(OptionalSensors.ManifoldAbsolutePressure);
-            activeSensorList.Add(OptionalSensors.MafSensorAFlowRate);
-            activeSensorList.Add(OptionalSensors.IntakeDensity);
-            activeSensorList.Add(OptionalSensors.BoostSpecificFuelFlow);
+            activeSensorList.Add(OptionalSensors.GearPressure);
+            activeSensorList.Add(OptionalSensors.GearTemperature);
+            activeSensorList.Add(OptionalSensors.EngineRunTime);
+            activeSensorList.Add(OptionalSensors.BreakInTimeReq);
 
-            activeSensorList.Add(OptionalSensors.FineFuelNormal);
-            activeSensorList.Add(OptionalSensors.FineFuelLearned);
-            activeSensorList.Add(OptionalSensors.BarometricPressure);
-            activeSensorList.Add(OptionalSensors.CoarseFuelNormal);
-            activeSensorList.Add(OptionalSensors.CoarseFuelLearned);
+            activeSensorList.Add(OptionalSensors.AccumBreakInTime);
+            activeSensorList.Add(OptionalSensors.FuelLevel2);
+            activeSensorList.Add(OptionalSensors.BaroPress);
+            activeSensorList.Add(OptionalSensors.OilLevel);
+            activeSensorList.Add(OptionalSensors.PortCoolantTemperature);
 
-            activeSensorList.Add(OptionalSensors.MainSupplyDutyCycleA);
-            activeSensorList.Add(OptionalSensors.MainSupplyDutyCycleB);
-            activeSensorList.Add(OptionalSensors.InjectedFuelPerCylAndCycle);
+            activeSensorList.Add(OptionalSensors.BlockPressure);
+            activeSensorList.Add(OptionalSensors.StbdEMCT);
+            activeSensorList.Add(OptionalSensors.PortEMCT);
 
-            activeSensorList.Add(OptionalSensors.MilStatus);
-            activeSensorList.Add(OptionalSensors.DTCCount);
-            activeSensorList.Add(OptionalSensors.DataConfidence);
+            activeSensorList.Add(OptionalSensors.MIL);
+            activeSensorList.Add(OptionalSensors.SeaWaterTemp);
+            activeSensorList.Add(OptionalSensors.RevLimit);
 
-            activeSensorList.Add(OptionalSensors.WaterMethanolPercentage);
-            activeSensorList.Add(OptionalSensors.IgnitionTimingAdvanceGM);
+            activeSensorList.Add(OptionalSensors.Depth);
+            activeSensorList.Add(OptionalSensors.SeawaterTemperature);
 
-            activeSensorList.Add(OptionalSensors.FuelRailPressure);
-            activeSensorList.Add(OptionalSensors.FuelLevel);
-            activeSensorList.Add(OptionalSensors.VehicleSpeed);
+            activeSensorList.Add(OptionalSensors.FuelPressure);
+            activeSensorList.Add(OptionalSensors.FuelLevel1);
+            activeSensorList.Add(OptionalSensors.PaddleSpeed);
 
-            activeSensorList.Add(OptionalSensors.PedalPosition);
+            activeSensorList.Add(OptionalSensors.EngineRunTimePerm);
 
             activeSensorList.Add(OptionalSensors.OilPressure);
             activeSensorList.Add(OptionalSensors.OilTemp);
 
-            activeSensorList.Add(OptionalSensors.BatteryVoltage);
+            activeSensorList.Add(OptionalSensors.Battery);
+            activeSensorList.Add(OptionalSensors.FuelRemaining);
             #endregion
 
             if (_currentSensorPage == null)
@@ -552,8 +553,8 @@ namespace MobileDiagnosticApp.ViewModels
             return new List<OptionalSensors>()
             {
                 OptionalSensors.RPM,
-                OptionalSensors.VehicleSpeed,
-                OptionalSensors.MilStatus
+                OptionalSensors.PitotSpeed,
+                OptionalSensors.MIL
             };
         }
     }

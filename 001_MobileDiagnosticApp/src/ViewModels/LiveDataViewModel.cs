@@ -3,9 +3,6 @@ using MobileDiagnosticApp.Core.AppCenter;
 using MobileDiagnosticApp.Core.Contracts;
 using MobileDiagnosticApp.Core.Models.BLE;
 using MobileDiagnosticApp.Core.Models.Enums;
-using MobileDiagnosticApp.Core.Media;
-using MobileDiagnosticApp.Core.CloudTransfer.Singletons;
-using MobileDiagnosticApp.Core.Resources;
 using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Core.Services.Helpers;
 using MobileDiagnosticApp.Globalization.Resx;
@@ -392,7 +389,7 @@ namespace MobileDiagnosticApp.ViewModels
         private async Task AddPage(int pageId)
         {
             IsBusy = true;
-            MetricsManager.TrackEvent(eEventCategory.ENGINE_INFO, "Engine Data Page Added");
+            MetricsManager.TrackEvent(eEventCategory.Engine, "Engine Data Page Added");
             SystemLog.Instance.Info("LiveDataViewModel: User added data page.");
             // Broadcasting is turned off while page configs change and turned back on afterwards.
             // SensorsUpdated only turns it back on, leaving the off state to whatever earlier step
@@ -422,7 +419,7 @@ namespace MobileDiagnosticApp.ViewModels
         private async Task RemovePage(int pageId)
         {
             IsBusy = true;
-            MetricsManager.TrackEvent(eEventCategory.ENGINE_INFO, "Engine Data Page Deleted");
+            MetricsManager.TrackEvent(eEventCategory.Engine, "Engine Data Page Deleted");
             SystemLog.Instance.Info($"LiveDataViewModel: User removed data page: [{pageId}].");
 
             // page given to remove
@@ -589,7 +586,7 @@ namespace MobileDiagnosticApp.ViewModels
         private async Task SensorsUpdated(int pageId)
         {
             IsBusy = true;
-            MetricsManager.TrackEvent(eEventCategory.ENGINE_INFO, "Engine Data Page Edited");
+            MetricsManager.TrackEvent(eEventCategory.Engine, "Engine Data Page Edited");
             SystemLog.Instance.Info("LiveDataViewModel: User updated sensor data.");
 
             var page = Pages.FirstOrDefault(x => ((LiveDataPrimaryViewModel) x)?.PageId == pageId);

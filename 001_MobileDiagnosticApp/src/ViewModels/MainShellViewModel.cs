@@ -17,7 +17,6 @@ using Plugin.Media.Abstractions;
 using Rg.Plugins.Popup.Services;
 using MobileDiagnosticApp.Controls.Popups;
 using Device = Xamarin.Forms.Device;
-using MobileDiagnosticApp.Core.Exceptions;
 
 namespace MobileDiagnosticApp.ViewModels
 {

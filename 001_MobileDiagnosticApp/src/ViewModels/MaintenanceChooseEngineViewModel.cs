@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Services;
 using Device = Xamarin.Forms.Device;
 using Xamarin.Forms;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Exceptions;
 using Xamarin.Essentials;
 using MobileDiagnosticApp.Controls.Popups;
 using GenericDataAccess;

@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Services;
 using Device = Xamarin.Forms.Device;
 using Xamarin.Forms;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Exceptions;
 using Xamarin.Essentials;
 using MobileDiagnosticApp.Controls.Popups;
 using GenericDataAccess;
@@ -37,6 +36,21 @@ namespace MobileDiagnosticApp.ViewModels
         private string _sessionDate;
 
         public ICommand AddNewCommand { get; set; }
+
+        /// <summary>
+        /// The records are those of the engine's serial number in the session; the serial-number
+        /// row of the maintenance browser has no session source, so its list starts empty.
+        /// </summary>
+        public MaintenanceChooseRecordViewModel(DisplaySession session, int engineId)
+        {
+            Title = AppResources.Maintenance;
+            _session = session;
+            _engineId = engineId;
+            _serialNumber = session.Source?.GetEngineInfo(engineId)?.SerialNumber;
+            SessionDate = session.ConnectionDate;
+            EngineTypeName = GetEngineNameById(engineId);
+            AddNewCommand = new Command(AddNew);
+        }
 
         public string EngineTypeName
         {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using MobileDiagnosticApp.Controls.Popups;
 using MobileDiagnosticApp.Core;
 using MobileDiagnosticApp.Core.Contracts;
-using MobileDiagnosticApp.Core.Enums;
 using MobileDiagnosticApp.Core.Models;
 using MobileDiagnosticApp.Core.Services.Sync;
 using MobileDiagnosticApp.Globalization.Resx;

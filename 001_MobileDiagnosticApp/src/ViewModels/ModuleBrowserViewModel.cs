@@ -68,10 +68,10 @@ namespace MobileDiagnosticApp.ViewModels
                     // a link is up; otherwise the live connection is left alone.
                     if (ps.CurrentProfile?.ModuleName == module.ModuleName && bles.IsModuleConnected)
                     {
-                        await bles.Disconnect(showDialog:false);
+                        await bles.Disconnect(showAlert:false);
                         // Switches to the offline profile after disconnecting so the current
                         // profile no longer names the removed module.
-                        ps.SetOfflineProfile();
+                        ps.SetOfflineProfile(null);
                     }
 
                     // Subscribers hear about the forget before the profile is removed from the

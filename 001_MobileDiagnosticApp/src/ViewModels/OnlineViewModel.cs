@@ -9,7 +9,6 @@ using MobileDiagnosticApp.Globalization;
 using MobileDiagnosticApp.Models;
 using MobileDiagnosticApp.Core.Models.BLE;
 using MobileDiagnosticApp.Core.Models.Faults;
-using MobileDiagnosticApp.Core.Models.Shared;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using MD = MobileDiagnosticApp.Core;

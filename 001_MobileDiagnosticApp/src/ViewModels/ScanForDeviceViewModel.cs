@@ -193,7 +193,7 @@ namespace MobileDiagnosticApp.ViewModels
                 {
                     var factory = DependencyService.Get<IDataObjectFactory>();
                     // The profile time is stored as UTC ticks, counted in 100-nanosecond units.
-                    IBoatProfile profile = factory.CreateBoatProfile(mac, s, deviceTime:DateTime.Now.ToUniversalTime().Ticks);
+                    IBoatProfile profile = factory.CreateBoatProfile(mac, s, DependencyService.Get<ICloudService>().UserId, lastModifiedDate:DateTime.Now.ToUniversalTime().Ticks);
                     profileService.AddNewProfile(profile);
                     MessagingCenter.Send(profileService, "PROFILE_UPDATED", profile);
                     _BLE.ConnectToDevice(mac);

@@ -81,7 +81,7 @@ namespace MobileDiagnosticApp.Views
                     // items.
                     var DetailPage = new FaultDetailPage((DisplayFault)e.SelectedItem);
                     await Shell.Current.Navigation.PushAsync(DetailPage);
-                    MetricsManager.TrackEvent(eEventCategory.Miscellenaous, "Fault Detail Page Requested");
+                    MetricsManager.TrackEvent(eEventCategory.Other, "Fault Detail Page Requested");
                 }
             }
             // Manually deselect item.

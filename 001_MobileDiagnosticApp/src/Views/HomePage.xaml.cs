@@ -5,7 +5,7 @@ using MobileDiagnosticApp.ViewModels;
 
 namespace MobileDiagnosticApp.Views
 {
-    [DesignTimeVisible(false)]
+    [XamlCompilation(XamlCompilationOptions.Compile), DesignTimeVisible(false)]
     public partial class HomePage : BasePage
     {
         private HomeViewModel viewModel;

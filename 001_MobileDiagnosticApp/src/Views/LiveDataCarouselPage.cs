@@ -195,7 +195,7 @@ namespace MobileDiagnosticApp.Views
         {
             base.OnAppearing();
             // Recorded each time the page appears, not only on first creation.
-            MetricsManager.TrackEvent(eEventCategory.LiveData, "Live Data Page Loaded");
+            MetricsManager.TrackEvent(eEventCategory.Engine, "Live Data Page Loaded");
         }
     }
 }
