@@ -41,6 +41,13 @@ namespace Mercury.Licensing.Infrastructure.Models
     /// </summary>
     public class LicenseRequest
     {
+        public string ProductCode { get; set; }
+
+        public string DealerNumber { get; set; }
+
+        public string LicenseKey { get; set; }
+
+        public string HardwareId { get; set; }
     }
 
     /// <summary>
@@ -48,5 +55,8 @@ namespace Mercury.Licensing.Infrastructure.Models
     /// </summary>
     public class LicenseResponse
     {
+        public LicenseStatus Status { get; set; }
+
+        public string ActivationKey { get; set; }
     }
 }

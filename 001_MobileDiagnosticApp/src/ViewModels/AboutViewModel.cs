@@ -42,8 +42,8 @@ namespace MobileDiagnosticApp.ViewModels
             _cloudService = DependencyService.Get<ICloudService>();
             ILocalStorageService<Mercury.Licensing.Infrastructure.Models.DealerInfoResponse> localStorageService = DependencyService.Get<ILocalStorageService<Mercury.Licensing.Infrastructure.Models.DealerInfoResponse>>();
             // Loaded once here. DealerName, Address, City, State and PostalCode all read this
-            // object, so if Load returns null, each of those getters throws.
-            _dealerInfo = localStorageService.Load();
+            // object; with nothing stored (null) they show empty.
+            _dealerInfo = localStorageService.Load() ?? new Mercury.Licensing.Infrastructure.Models.DealerInfoResponse();
             // This holds the license object the service has now. Only ValidateLicense replaces it,
             // so a change made elsewhere does not show here until then.
             _license = _licenseClientService.License;

@@ -54,14 +54,8 @@ namespace MobileDiagnosticApp.ViewModels
 
         private async Task Register()
         {
+            // Every entry, empty fields included, goes to the licensing service; the status it gives is shown.
             var licenseClientService = DependencyService.Get<ILicenseClientService>();
-            // A key that fails the offline check is not sent to the licensing service.
-            if (!licenseClientService.IsValidLicenseKey(LicenseKey))
-            {
-                ErrorMessage = LicenseStatus.InvalidLicenseKey.ToString();
-                return;
-            }
-
             await PopupNavigation.Instance.PushAsync(new ModalActivityIndicator(), true);
             var license = await licenseClientService.RegisterLicense(DealerNumber, LicenseKey);
             await PopupNavigation.Instance.PopAsync(true);

@@ -135,9 +135,9 @@ namespace MobileDiagnosticApp.Droid.BLE
 
                     // Depends on the enum order: only states ranked before Connecting become
                     // TimedOut, so an attempt already under way is not overwritten.
-                    if (_state < BLEStates.Connecting)
+                    if (_state < BLEStates.CONNECTING)
                     {
-                        UpdateBLEState(BLEStates.TimedOut);
+                        UpdateBLEState(BLEStates.TIMEOUT);
                     }
                 }
             });
@@ -247,18 +247,18 @@ namespace MobileDiagnosticApp.Droid.BLE
                 case ProfileState.Disconnected:
                     // A remote drop and a local disconnect both arrive here as ConnectionLost
                     // first.
-                    UpdateBLEState(BLEStates.ConnectionLost);
+                    UpdateBLEState(BLEStates.CONNECTION_LOST);
                     break;
 
                 case ProfileState.Connecting:
-                    UpdateBLEState(BLEStates.Connecting);
+                    UpdateBLEState(BLEStates.CONNECTING);
                     break;
 
                 case ProfileState.Connected:
                     // Must run before Connected is sent, so that listeners see the target device
                     // already set.
                     SetConnectedDevice(gatt);
-                    UpdateBLEState(BLEStates.Connected);
+                    UpdateBLEState(BLEStates.CONNECTED);
 
                     if(_longReconnect)
                     {
@@ -268,7 +268,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                     break;
 
                 case ProfileState.Disconnecting:
-                    UpdateBLEState(BLEStates.Disconnecting);
+                    UpdateBLEState(BLEStates.DISCONNECTING);
                     break;
             }
         }
@@ -294,7 +294,7 @@ namespace MobileDiagnosticApp.Droid.BLE
             }
            
             // send message that the services were discovered for any other callers
-            UpdateBLEState(BLEStates.ServicesDiscovered);
+            UpdateBLEState(BLEStates.SERVICES_DISCOVERED);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace MobileDiagnosticApp.Droid.BLE
             _deviceNames = new List<string>();
 
             _isScanning = true;
-            UpdateBLEState(BLEStates.Scanning);
+            UpdateBLEState(BLEStates.SCANNING);
 
             _adapter.StartLeScan(this);
             ResetScanTimer();
@@ -449,7 +449,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                     MessagingCenter.Send(this as IBLEDeviceService, BLEDeviceConstants.BLE_USER_INITIATED_CONNECTION_EVENT, true);
                 }
 
-                UpdateBLEState(BLEStates.Disconnecting);
+                UpdateBLEState(BLEStates.DISCONNECTING);
 
                 _targetGatt.Disconnect();
 
@@ -471,7 +471,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                 }
                 else
                 {
-                    UpdateBLEState(BLEStates.Disconnected);
+                    UpdateBLEState(BLEStates.DISCONNECTED);
                 }
             }
             _showDisconnectAlert = true;
@@ -534,9 +534,9 @@ namespace MobileDiagnosticApp.Droid.BLE
             // When the device is bonded, Bonded is sent just before Connecting.
             if(device.BondState == Bond.Bonded)
             {
-                UpdateBLEState(BLEStates.Bonded);
+                UpdateBLEState(BLEStates.BONDED);
             }
-            UpdateBLEState(BLEStates.Connecting);
+            UpdateBLEState(BLEStates.CONNECTING);
         }
 
         /// <summary>
@@ -681,7 +681,7 @@ namespace MobileDiagnosticApp.Droid.BLE
             // This needs to be optional for the backup state - since that's a quick scan
             // we don't want to send that message as we don't want to change state
             if(sendmessage)
-            UpdateBLEState(BLEStates.StoppedScanning);
+            UpdateBLEState(BLEStates.STOPPED_SCANNING);
         }
 
         public void WriteCharacteristic(string serviceuuid, string charuuid, byte[] data)

@@ -4,6 +4,7 @@ using Java.IO;
 using Java.Lang;
 using Process = Java.Lang.Runtime;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Droid.Device.CrashHelper_Android))]
 namespace MobileDiagnosticApp.Droid.Device
 {
     public class CrashHelper_Android : ICrashHelper

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Android.Telephony;
 using Android.Media;
 using Android.Views;
 using Android.Graphics;
@@ -29,6 +28,7 @@ using MobileDiagnosticApp.Core.Services;
 [assembly: UsesPermission(Android.Manifest.Permission.Vibrate)]
 [assembly: UsesPermission(Android.Manifest.Permission.Bluetooth)]
 [assembly: UsesPermission(Android.Manifest.Permission.BluetoothAdmin)]
+[assembly: Dependency(typeof(MobileDiagnosticApp.Droid.Device.Device_Android))]
 
 
 namespace MobileDiagnosticApp.Droid.Device

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Telephony;
 using System.Net.NetworkInformation;
 using MobileDiagnosticApp.Core.Contracts;
 using IOPath = System.IO.Path;
@@ -16,6 +15,7 @@ using File = System.IO.File;
 using Java.IO;
 using AndroidX.Core.Content;
 
+[assembly: Dependency(typeof(MobileDiagnosticApp.Droid.Device.Methods_Android))]
 namespace MobileDiagnosticApp.Droid.Device
 {
     [Android.Runtime.Preserve(AllMembers = true)]

@@ -9,6 +9,7 @@ using System;
 using Xamarin.Forms.Internals;
 using MobileDiagnosticApp.Globalization.Resx;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Droid.Device.NotificationFunctions_Android))]
 namespace MobileDiagnosticApp.Droid.Device
 {
     [PreserveAttribute(AllMembers = true)]

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using Android.Content;
-using Android.Database;
 using Android.Graphics;
 using Android.Net;
 using Android.Provider;
-using Android.Webkit;
 using Android.Widget;
 using AndroidX.Core.Content;
 using MobileDiagnosticApp.Core;
@@ -22,6 +20,7 @@ using Java.IO;
 using System.Threading.Tasks;
 using Plugin.Media;
 
+[assembly: Dependency(typeof(MobileDiagnosticApp.Droid.Device.Share_Android))]
 namespace MobileDiagnosticApp.Droid.Device
 {
     public class Share_Android : IShareable

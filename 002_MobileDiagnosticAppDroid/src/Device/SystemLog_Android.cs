@@ -5,7 +5,9 @@ using MobileDiagnosticApp.Droid.Device;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Log = Android.Util.Log;
 
+[assembly: Dependency(typeof(SystemLog_Android))]
 namespace MobileDiagnosticApp.Droid.Device
 {
     /// <summary>

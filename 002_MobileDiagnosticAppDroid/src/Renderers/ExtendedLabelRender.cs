@@ -15,6 +15,7 @@ using Xamarin.Forms.Platform.Android;
 using Console = System.Console;
 using Exception = System.Exception;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedLabel), typeof(MobileDiagnosticApp.Droid.Renderers.ExtendedLabelRender))]
 namespace MobileDiagnosticApp.Droid.Renderers
 {
     public class ExtendedLabelRender : LabelRenderer

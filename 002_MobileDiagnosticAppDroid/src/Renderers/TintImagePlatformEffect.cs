@@ -5,6 +5,8 @@ using System;
 using System.Linq;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("MobileDiagnosticApp")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(MobileDiagnosticApp.Droid.Renderers.TintImagePlatformEffect), "TintImagePlatformEffect")]
 namespace MobileDiagnosticApp.Droid.Renderers
 {
 	public class TintImagePlatformEffect : PlatformEffect

@@ -910,8 +910,9 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // The page id is cast to a byte, so values above 255 wrap, for example 256 becomes 0.
             // A failed delete is retried once after 200 ms. If the delete still fails, the page is
-            // left unchanged.
-            var success = DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.EraseConfigPage, (byte)pageId, null); // Clear page channel configs
+            // left unchanged. The first wait runs off the caller's thread, as the module service
+            // calls this from its BLE reply handler, whose thread must deliver the replies.
+            var success = await Task.Run(() => DependencyService.Get<IModuleService>().ExecuteUserCommand(ModuleCommands.EraseConfigPage, (byte)pageId, null)); // Clear page channel configs
             if (!success)
             {
                 await Task.Delay(200);

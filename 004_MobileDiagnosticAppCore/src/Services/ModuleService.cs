@@ -329,6 +329,7 @@ namespace MobileDiagnosticApp.Core.Services
                 case ModuleCommands.DownloadTripLogB:
                 case ModuleCommands.GetWirelessModuleSerialNumber:
                 case ModuleCommands.DownloadRPMBandLog:
+                case ModuleCommands.ReadPageChannelIDs:
                     _commandMultiple = true;
                     break;
                 default:
@@ -1387,9 +1388,12 @@ namespace MobileDiagnosticApp.Core.Services
 
             // A maxPageId of 0 asks for one page. The range form adds 0x01 as a third byte and
             // allows a longer response time. Each form is retried once.
-            if (maxPageId == 0 && !ExecuteUserCommand(command, (byte)minPageId, (byte)1, null, null, responseTime: 2500))
+            if (maxPageId == 0)
             {
-                ExecuteUserCommand(command, (byte)minPageId, 0x01, null, null, responseTime: 2500);
+                if (!ExecuteUserCommand(command, (byte)minPageId, (byte)1, null, null, responseTime: 2500))
+                {
+                    ExecuteUserCommand(command, (byte)minPageId, 0x01, null, null, responseTime: 2500);
+                }
             }
             else
             {
@@ -1503,8 +1507,11 @@ namespace MobileDiagnosticApp.Core.Services
 
             // The result is true when a response released the wait in time. Despite its name,
             // false means the 8-second wait expired, and completion is then sent with the constant
-            // itself as the payload.
-            var timeoutOccurred = ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000);
+            // itself as the payload. The wait runs off the caller's thread: callers on the BLE
+            // callback thread would otherwise hold back the very replies it waits for. A download
+            // chained from the end of the previous one (OnLogCompleted) waits for that one to let
+            // go of the command lock instead of being turned away.
+            var timeoutOccurred = await Task.Run(() => { lock (_commandLock) { return ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000); } });
 
             if (!timeoutOccurred)
             {

@@ -33,6 +33,9 @@ namespace MobileDiagnosticApp.Core.Services
     public class ReportService : IReportService
     {
         public const int MAX_RPM_HISTOIGRAM = 8500;
+
+        // PdfSharpCore takes its font resolver once, before any text is measured.
+        static ReportService() => PdfSharpCore.Fonts.GlobalFontSettings.FontResolver = new ReportFontResolver();
       
         public async Task<string> GenerateReport(IProfileSession session, List<MediaFile> optionalPhotos)
         {

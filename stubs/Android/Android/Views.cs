@@ -22,6 +22,8 @@ namespace Android.Views
     {
         public const int NoId = -1;
 
+        static int s_nextGeneratedId;
+
         public View(Context context)
         {
             Context = context;
@@ -42,6 +44,9 @@ namespace Android.Views
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
         public void SetBackgroundResource(int resid) => BackgroundResource = resid;
+
+        /// <summary>A view id not used before in this process (from 1 on, as on Android).</summary>
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref s_nextGeneratedId);
 
         /// <summary>Places the view in its parent; a change of bounds raises LayoutChange.</summary>
         public void Layout(int l, int t, int r, int b)

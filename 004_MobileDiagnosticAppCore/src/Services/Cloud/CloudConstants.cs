@@ -8,7 +8,7 @@ namespace MobileDiagnosticApp.Core.Services.Cloud
         #region Cloud URLs
 
         // Prod Cloud 
-        public static string MercuryCloudUrl = "https://api.diagnostics.example/api/v1/";
+        public static string MercuryCloudUrl = System.Environment.GetEnvironmentVariable("MDA_CLOUD_URL") ?? "https://api.diagnostics.example/api/v1/";
 
         // MDA API Key
         public static string MercuryMdaApiKey = "YOUR_API_KEY";

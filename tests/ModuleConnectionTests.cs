@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.StandIn;
+using GenericDataAccess;
+using GenericDataAccess.ConnectedModules;
+using GenericDataAccess.Profile;
+using MobileDiagnosticApp;
+using MobileDiagnosticApp.Controls.Popups;
+using MobileDiagnosticApp.Core.Contracts;
+using MobileDiagnosticApp.Core.Models.BLE;
+using MobileDiagnosticApp.Core.Models.Engine;
+using MobileDiagnosticApp.Core.Models.Enums;
+using MobileDiagnosticApp.Core.Services.Helpers;
+using MobileDiagnosticApp.Globalization.Resx;
+using MobileDiagnosticApp.Models;
+using MobileDiagnosticApp.ViewModels;
+using MobileDiagnosticApp.Views;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+// The app's Bluetooth service (over the Android head's BLEService_Android) on the simulated module
+// of stubs/Android, from the scan to live data, then the same through the home page of the app
+// behind its licence check. The Realm files (under HOME) go to a temp folder, and MessagingCenter
+// and the services are shared: run alone.
+[CollectionDefinition("Module", DisableParallelization = true)]
+public class ModuleCollection
+{
+}
+
+[Collection("Module")]
+public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
+{
+    const string Module = @"{ ""name"": ""VVM_TEST01"", ""address"": ""5A:00:00:00:00:07"", ""replyDelayMs"": 5, ""streamPeriodMs"": 200,
+      ""module"": { ""serialNumber"": ""SIM0000042"", ""softwareId"": ""VVM-APP-0001"", ""calibrationId"": ""VVM-CAL-0001"", ""radioModel"": ""SIM-RADIO-01"",
+                  ""mainAppVersion"": ""1.4.0-12"", ""bootloaderVersion"": ""1.0.0-3"", ""radioVersion"": ""2.1.0-0"", ""hardwareVersion"": ""3.0.0-1"", ""pages"": [[1, 232]] },
+      ""general"": { ""Fuel Onboard"": 150 },
+      ""engines"": [ { ""position"": 1, ""serialNumber"": ""2B123456"", ""softwareId"": ""SW0123456"", ""calibrationId"": ""CAL12345"", ""hours"": 125.5,
+                       ""values"": { ""RPM"": 2400, ""Voltage"": 13.8 } } ] }";
+
+    readonly string _oldHome = Environment.GetEnvironmentVariable("HOME");
+    readonly string _oldRoot = Phone.Root;
+    readonly TextWriter _oldOut = Console.Out;
+    // The app sets its culture (ILocalize.SetLocale) for the whole process.
+    readonly (CultureInfo, CultureInfo, CultureInfo) _oldCultures =
+        (AppResources.Culture, CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture);
+    readonly string _home = Path.Combine(Path.GetTempPath(), "module-" + Guid.NewGuid().ToString("N"));
+    readonly string _file;
+    readonly SimulatedModule _module;
+    readonly IBLEService _ble;
+    // MessagingCenter holds its subscribers weakly.
+    readonly List<object> _held = new List<object>();
+    HomeViewModel _homePage;
+
+    public ModuleConnectionTests()
+    {
+        Directory.CreateDirectory(_home);
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Phone.Root = _home;
+        Console.SetOut(TextWriter.Null);
+        Forms.Init(new Android.App.Activity(), null);
+        // One app at a time, as on a phone: the view models of an earlier app stop listening.
+        Application.Current = null;
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        _file = Path.Combine(_home, "module.json");
+        File.WriteAllText(_file, Module);
+        _module = SimulatedModule.Load(_file);
+        _ble = DependencyService.Get<IBLEService>();
+
+        // As the home page does once the channels are set.
+        Action<IEngineService, EngineServiceStates> respond = (sender, state) =>
+        {
+            if (state == EngineServiceStates.CHANNELSETUPCOMPLETE)
+                MessagingCenter.Send<IPageSetupCompleteResponder>(this, PageSetupCompleteResponder.Message);
+        };
+        _held.Add(respond);
+        MessagingCenter.Subscribe(respond, EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE, respond);
+    }
+
+    public void Dispose()
+    {
+        if (_ble.IsModuleConnected)
+        {
+            if (_homePage != null)
+                Settle().Wait();
+            _ble.Disconnect(false, false).Wait();
+        }
+        SimulatedModule.Unload();
+        _homePage?.UnsubscribeFromMessages();
+        _held.Clear();
+        Console.SetOut(_oldOut);
+        (AppResources.Culture, CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture) = _oldCultures;
+        Environment.SetEnvironmentVariable("HOME", _oldHome);
+        Phone.Root = _oldRoot;
+        Directory.Delete(_home, true);
+    }
+
+    /// <summary>The next message of the kind that matches, within 40 s.</summary>
+    Task<T> Next<TSender, T>(string message, Func<T, bool> match = null) where TSender : class
+    {
+        var next = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Action<TSender, T> callback = (sender, arg) =>
+        {
+            if (match == null || match(arg))
+                next.TrySetResult(arg);
+        };
+        _held.Add(callback);
+        MessagingCenter.Subscribe(callback, message, callback);
+        return next.Task.WaitAsync(TimeSpan.FromSeconds(40));
+    }
+
+    Task<EngineServiceStates> SetUp() =>
+        Next<IModuleService, EngineServiceStates>(EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE, s => s == EngineServiceStates.USERVARSCOMPLETE);
+
+    /// <summary>
+    /// The home page reads the engines' logs once the module is set up; a link that drops in the
+    /// middle holds the module's command lock until the read times out (8 s).
+    /// </summary>
+    static async Task Settle()
+    {
+        var modules = DependencyService.Get<IModuleService>();
+        for (var i = 0; i < 20 && !modules.ConnectionDataReadComplete; i++)
+            await Task.Delay(100);
+    }
+
+    async Task<IDeviceInfo> Scan()
+    {
+        var found = Next<IBLEService, IDeviceInfo>(BLEConstants.BLE_DEVICE_DISCOVERED_RSSI);
+        await _ble.StartScanning();
+        var device = await found;
+        _ble.StopScanning();
+        return device;
+    }
+
+    /// <summary>As the scan page connects a module it has no profile for: a new boat profile, then the link.</summary>
+    async Task<IProfileService> Connect()
+    {
+        var device = await Scan();
+        var profiles = DependencyService.Get<IProfileService>();
+        profiles.SetOfflineProfile("");
+        profiles.AddNewProfile(DependencyService.Get<IDataObjectFactory>().CreateBoatProfile(device.Address, "Test boat", null, DateTime.UtcNow.Ticks));
+        _ble.ConnectToDevice(device.Address);
+        return profiles;
+    }
+
+    [Fact]
+    public async Task TheScanListsTheModule()
+    {
+        var scanning = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "SCANNING");
+        var stopped = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "INACTIVE");
+        var device = await Scan();
+        Assert.Equal(("VVM_TEST01", "5A:00:00:00:00:07"), (device.Name, device.Address));
+        await scanning;
+        await stopped;
+    }
+
+    [Fact]
+    public async Task ConnectingReadsTheModuleIdentityIntoTheProfile()
+    {
+        var verified = Next<IModuleService, string>(ModuleConstants.MODULE_VERIFY_ID_COMPLETE);
+        var setUp = SetUp();
+        var profiles = await Connect();
+        Assert.Equal("True", await verified);
+        await setUp;
+
+        var module = profiles.CurrentProfile.ModuleData;
+        Assert.Equal(("SIM0000042", "3.0.0-1", "1.4.0-12", "1.0.0-3"),
+            (module.WirelessModuleSerialNumber, module.WirelessModuleHardwareVersion, module.MainAppVersion, module.BootloaderVersion));
+        Assert.Equal(("VVM-APP-0001", "VVM-CAL-0001", "SIM-RADIO-01", "2.1.0-0"),
+            (module.WirelessModuleSoftwareID, module.WirelessModuleCalibrationID, module.RadioModel, module.RadioVersion));
+        Assert.Equal("5A:00:00:00:00:07", _ble.GetConnectedDeviceInfo().Address);
+    }
+
+    [Fact]
+    public async Task TheEngineInfoIsReadIntoTheSession()
+    {
+        var setUp = SetUp();
+        var hours = Next<IEngineService, EngineDataEventArgs>(BLEConstants.ENGINE_DATA_CHANGED, e => e.Channel == EngineChannelType.EngineRunTime);
+        var profiles = await Connect();
+        await setUp;
+        await hours;
+
+        var engine = profiles.CurrentSession.GetEngineInfo(1);
+        Assert.Equal(("2B123456", "SW0123456", "CAL12345", 125.5), (engine.SerialNumber, engine.SoftwareId, engine.CalibrationId, engine.Runtime));
+        // Engine 2 is not on the module: no serial number.
+        Assert.Null(profiles.CurrentSession.GetEngineInfo(2).SerialNumber);
+    }
+
+    [Fact]
+    public async Task LiveDataArrivesAsTheModuleFileGivesIt()
+    {
+        var setUp = SetUp();
+        var active = Next<IEngineService, ActiveEngines>(BLEConstants.ENGINE_DATA_ACTIVE_ENGINES_CHANGED);
+        var rpm = Next<IEngineService, EngineDataEventArgs>(BLEConstants.ENGINE_DATA_CHANGED, e => e.Channel == EngineChannelType.RPM);
+        var voltage = Next<IEngineService, EngineDataEventArgs>(BLEConstants.ENGINE_DATA_CHANGED, e => e.Channel == EngineChannelType.Voltage);
+        await Connect();
+        await setUp;
+
+        Assert.Equal((true, false, 1), ((await active).Engine1, (await active).Engine2, (await active).Count));
+        Assert.Equal(2400, (await rpm).Data[0].RPM);
+        Assert.Equal(13.8, (await voltage).Data[0].Voltage, 3);
+
+        // The file changes while connected: the new value streams in.
+        var changed = Next<IEngineService, EngineDataEventArgs>(BLEConstants.ENGINE_DATA_CHANGED, e => e.Channel == EngineChannelType.Voltage && Math.Abs(e.Data[0].Voltage - 12.6) < 0.001);
+        File.WriteAllText(_file, Module.Replace("13.8", "12.6"));
+        Assert.Equal(0, (await changed).Data[1].Voltage);
+    }
+
+    [Fact]
+    public async Task AModuleThatGoesAwayAndADisconnectAreReported()
+    {
+        var setUp = SetUp();
+        await Connect();
+        await setUp;
+
+        // Out of range: the link is lost; the module comes back and the link with it.
+        var lost = Next<IBLEService, string>(BLEConstants.MODULE_DISCONNECTED);
+        var back = SetUp();
+        _module.GoAway();
+        Assert.Equal("DISCONNECTED", await lost);
+        _module.ComeBack();
+        await back;
+        Assert.True(_ble.IsModuleConnected);
+
+        var disconnected = Next<IBLEService, string>(BLEConstants.MODULE_DISCONNECTED);
+        var state = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "DISCONNECTED");
+        await _ble.Disconnect(false, true);
+        Assert.Equal("DISCONNECTED", await disconnected);
+        await state;
+        Assert.False(_ble.IsModuleConnected);
+        Assert.Null(_ble.GetConnectedDeviceInfo());
+    }
+
+    static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 400 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    static IEnumerable<Element> Tree(Element element) =>
+        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+    static async Task<T> Popup<T>() where T : PopupPage
+    {
+        await Until(() => PopupNavigation.Instance.PopupStack.OfType<T>().Any());
+        return PopupNavigation.Instance.PopupStack.OfType<T>().Last();
+    }
+
+    static void Press(Page popup, string text) => Tree(popup).OfType<Button>().First(b => b.Text == text).SendClicked();
+
+    /// <summary>The app once its licence check lets it through: the shell, on its home page.</summary>
+    async Task<(AppShell, HomeViewModel)> Home()
+    {
+        var app = new App();
+        Application.Current = app;
+        app.SendStart();
+        await Until(() => app.MainPage is RegistrationPage);
+        await PopupNavigation.Instance.PopAllAsync();
+        var shell = new AppShell();
+        app.MainPage = shell;
+        var home = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+        _homePage = (HomeViewModel)home.BindingContext;
+        return (shell, _homePage);
+    }
+
+    [Fact]
+    public async Task HomeConnectsANewModuleAfterItsNameAndShowsItsEngines()
+    {
+        var (shell, home) = await Home();
+        var setUp = SetUp();
+        home.ConnectCommand.Execute("NewProfile");
+        await Until(() => shell.Navigation.ModalStack.LastOrDefault() is ScanningPage);
+        var scan = (ScanForDeviceViewModel)shell.Navigation.ModalStack.Last().BindingContext;
+        await scan.StartScan(); // as the page does when it appears
+        await Until(() => scan.Devices.Any());
+        Assert.Equal("VVM_TEST01", scan.Devices[0].ProfileBoatName);
+
+        scan.SelectedItem = scan.Devices[0];
+        var naming = await Popup<ModalEntryPage>();
+        Tree(naming).OfType<Entry>().Single().Text = "Sea Star";
+        Press(naming, AppResources.OK);
+        await setUp;
+        var profiles = DependencyService.Get<IProfileService>();
+        Assert.Equal(("Sea Star", "5A:00:00:00:00:07"), (profiles.CurrentProfile.ModuleName, profiles.CurrentProfile.ModuleId));
+        Assert.Equal(profiles.CurrentProfile.Id, profiles.CurrentSession.ProfileId);
+
+        // The module data tiles: engine 1 with its values, engine 2 hidden.
+        var engines = OnlineViewModel.Instance;
+        await Until(() => engines.Engine1.RPM == "2400" && home.IsConnectedComplete);
+        Assert.Equal((true, false), (engines.Engine1.IsActive, engines.Engine2.IsActive));
+
+        // The CAN icon disconnects once the user confirms.
+        await Settle();
+        home.CanIconTapCommand.Execute(null);
+        Press(await Popup<ModalAlertPage>(), AppResources.OK);
+        await Until(() => home.IsDisconnected && profiles.CurrentSession == null);
+    }
+
+    [Fact]
+    public async Task HomeStartsANewSessionAndContinuesTheLastOne()
+    {
+        var profiles = DependencyService.Get<IProfileService>();
+        var profile = DependencyService.Get<IDataObjectFactory>().CreateBoatProfile("5A:00:00:00:00:07", "Sea Star", null, DateTime.UtcNow.Ticks);
+        profiles.AddNewProfile(profile);
+        var first = profiles.CurrentSession;
+        var (_, home) = await Home();
+
+        var setUp = SetUp();
+        home.ConnectCommand.Execute("NewSession");
+        await setUp;
+        await Until(() => profiles.CurrentSession.Id != first.Id);
+        Assert.Equal(profile.Id, profiles.CurrentSession.ProfileId);
+        await Settle();
+        await _ble.Disconnect(false, true);
+
+        setUp = SetUp();
+        new DisplaySession(first).ResumeSessionCommand.Execute(null);
+        await setUp;
+        Assert.Equal((first.Id, true), (profiles.CurrentSession.Id, _ble.IsModuleConnected));
+    }
+}
