@@ -35,7 +35,7 @@ namespace MobileDiagnosticApp.Core.Services.Sync
             var repository = new RealmRepository<RealmMaintenanceRecord>();
             foreach (var entry in result)
             {
-                var cloudRecord = ToRecord(entry);
+                var cloudRecord = MaintenanceRecordMapper.MapToMaintenanceRecord(entry);
                 var record = repository.FindByKey(entry.Id);
                 if (record != null)
                     record.SetDataFromCloud(cloudRecord);
@@ -62,27 +62,6 @@ namespace MobileDiagnosticApp.Core.Services.Sync
                 Replaced = record.Replaced,
                 SerialNumberVerified = record.SerialNumberVerified,
                 EngineId = record.EngineId
-            };
-        }
-
-        static RealmMaintenanceRecord ToRecord(MaintenanceEntry entry)
-        {
-            return new RealmMaintenanceRecord
-            {
-                Id = entry.Id,
-                EngineSerial = entry.EngineSerial,
-                EngineSoftwareId = entry.EngineSoftwareId,
-                EngineCalId = entry.EngineCalId,
-                MaintenanceType = entry.MaintenanceType,
-                Notes = entry.Notes,
-                CreationDate = entry.CreationDate,
-                LastModifiedDate = entry.LastModifiedDate,
-                Author = entry.Author,
-                Source = entry.Source,
-                EngineHours = entry.EngineHours,
-                Replaced = entry.Replaced,
-                SerialNumberVerified = entry.SerialNumberVerified,
-                EngineId = entry.EngineId
             };
         }
     }

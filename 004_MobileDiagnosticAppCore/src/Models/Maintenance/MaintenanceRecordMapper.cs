@@ -1,8 +1,7 @@
 using GenericDataAccess.Maintenance;
-using MobileDiagnosticApp.Core.Models.Maintenance;
 using RealmDAL.Models.Maintenance;
 
-namespace MobileDiagnosticApp.Models
+namespace MobileDiagnosticApp.Core.Models.Maintenance
 {
     /// <summary>
     /// Turns a maintenance entry from the cloud into a local record. The record keeps the entry's
