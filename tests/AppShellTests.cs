@@ -46,7 +46,10 @@ public class AppShellTests : IDisposable
 
     public void Dispose()
     {
-        // Each shell sets the app's culture (ILocalize.SetLocale) for the whole process.
+        // The chosen language is a stored setting, and each shell sets the app's culture
+        // (ILocalize.SetLocale) for the whole process: both go back for the tests that follow.
+        DependencyService.Get<IUserSettings>().LanguageSelection = Languages.English;
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
         (AppResources.Culture, CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture) = _oldCultures;
         Environment.SetEnvironmentVariable("HOME", _oldHome);
         Directory.Delete(_home, true);

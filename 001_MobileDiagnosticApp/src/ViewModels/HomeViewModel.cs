@@ -264,12 +264,14 @@ namespace MobileDiagnosticApp.ViewModels
                     else if (arg == "NewSession")
                     {
                         var profile = db.GetAllFromRepository<IBoatProfile>().OrderByDescending(b => b.LastConnection).FirstOrDefault();
+                        // Started before the link, as on the scan page, so the module's data goes into it.
                         if (profile != null)
+                        {
+                            profileService.StartNewSession(profile.ModuleId);
                             result = await TryConnectToModule(profile.ModuleId);
+                        }
                         // If no profile exists, result stays false and the "module not found"
                         // alert is shown.
-                        if (result)
-                            profileService.StartNewSession(profile.ModuleId);
                     }
                     else if (arg == "ContinueSession")
                     {
@@ -442,9 +444,9 @@ namespace MobileDiagnosticApp.ViewModels
         private async Task RetrieveFaultLogs()
         {
             // Attaches the chained log reader before the first download, so the completion of the
-            // engine 1 fault log is not missed. The chain then goes on from OnLogCompleted.
+            // first active engine's fault log is not missed. The chain then goes on from OnLogCompleted.
             ModuleDataHelper.OnLogCompleted += OnLogCompleted;
-            await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, 1);
+            await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, EngineIsActive(1) ? 1 : GetNextActiveEngine(1));
             var profileService = DependencyService.Get<IProfileService>();
             // Asks for a session name only when the session has none and no other popup is on
             // screen, so the entry page never stacks on the connection page.
@@ -489,29 +491,25 @@ namespace MobileDiagnosticApp.ViewModels
 
         private async void OnLogCompleted(object source, ModuleDataHelper.LogCompletedEventArgs args)
         {
-            var activeEngines = DependencyService.Get<IEngineService>().ActiveEngines;
             if (args.IsFaultLog)
             {
-                // Engine numbers run from 1, so an engine number below the active count means more
-                // engines may still need reading. Once the last one is reached, or position 4, the
-                // fault pass ends and the segment log pass starts at engine 1.
-                if (args.Engine < activeEngines.Count && args.Engine < 4)
+                // The fault pass goes on while a higher engine is active; after the last one the
+                // segment log pass starts at the first active engine.
+                if (GetNextActiveEngine(args.Engine) != args.Engine)
                 {
                     var nextEngine = GetNextActiveEngine(args.Engine);
-                    // If no higher engine is active, no download starts, so no further completion
-                    // event arrives and the segment pass never starts from this branch.
                     if (nextEngine != args.Engine)
                         await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, nextEngine);
                 }
                 else
                 {
-                    await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadRPMBandLog, 1);
+                    await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadRPMBandLog, EngineIsActive(1) ? 1 : GetNextActiveEngine(1));
                 }
             }
             else
             {
                 //Segment Log read
-                if (args.Engine < activeEngines.Count && args.Engine < 4)
+                if (GetNextActiveEngine(args.Engine) != args.Engine)
                 {
                     var nextEngine = GetNextActiveEngine(args.Engine);
                     if (nextEngine != args.Engine)
@@ -633,7 +631,7 @@ namespace MobileDiagnosticApp.ViewModels
             {
                 string tempKey = faultService.GetFaultKey(fault);
                 if (!faultService.CheckFaultIgnored(tempKey, engine)
-                    && DependencyService.Get<IUserSettings>().FaultNotificationSelection == OnOffToggle.Off)
+                    && DependencyService.Get<IUserSettings>().FaultNotificationSelection == OnOffToggle.On)
                 {
                     notifyService.BuzzPhone();
                     string title = AppResources.NewFault;

@@ -385,6 +385,15 @@ namespace MobileDiagnosticApp.Core.Services
                 var info = "Engine parameters have changed! Read all engine data.";
                 SystemLog.Instance.Info(info);
 
+                // Only send this if the engines have really changed.
+                //  NOTE: this can no longer be in ReadUserVarsComplete, as that gets called when we only read general user vars
+                // Sent before the read: ReadAllUserVars returns once the first setting's 3 s wait
+                // is over, by when the whole set-up and the log reads may be done.
+                if ((ChangedEngines?.Changed ?? true))
+                {
+                    MessagingCenter.Send(this as IEngineService, ENGINES_CHANGED);
+                }
+
                 try
                 {
                     // Channel setup follows from FinishedReadingUserVars, not from here.
@@ -394,13 +403,6 @@ namespace MobileDiagnosticApp.Core.Services
                 {
                     SystemLog.Instance.Error($"EngineService.CANHelper_ChangedEnginesCheck 1 msg: {ex.Message}");
                     throw;
-                }
-
-                // Only send this if the engines have really changed.
-                //  NOTE: this can no longer be in ReadUserVarsComplete, as that gets called when we only read general user vars
-                if ((ChangedEngines?.Changed ?? true))
-                {
-                    MessagingCenter.Send(this as IEngineService, ENGINES_CHANGED);
                 }
             }
             else
