@@ -71,6 +71,7 @@ namespace MobileDiagnosticApp.Core.Services
             // profile and session stay current.
             _currentProfileId = profile.Id;
             _currentSessionId = session.Id;
+            SetLastConnection();
         }
 
         /// <summary>
@@ -92,6 +93,7 @@ namespace MobileDiagnosticApp.Core.Services
             _dataObjectFactory.CreateEngineInfo(session.Id, 3, _cloudService.UserId, dtTicks).Save();
             _dataObjectFactory.CreateEngineInfo(session.Id, 4, _cloudService.UserId, dtTicks).Save();
             _currentSessionId = session.Id;
+            SetLastConnection();
         }
 
         /// <summary>
@@ -103,6 +105,14 @@ namespace MobileDiagnosticApp.Core.Services
             var profile = _helper.GetByKey<IProfileSession>(sessionId);
             _currentProfileId = profile.ProfileId;
             _currentSessionId = sessionId;
+            SetLastConnection();
+        }
+
+        // The current profile and session are the most recent ones (Home and the browsers sort by it).
+        void SetLastConnection()
+        {
+            CurrentProfile?.SetLastConnection(DateTimeOffset.Now);
+            CurrentSession?.SetLastConnection(DateTimeOffset.Now);
         }
 
         /// <summary>

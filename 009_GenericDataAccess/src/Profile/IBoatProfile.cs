@@ -14,5 +14,6 @@ namespace GenericDataAccess.Profile
         IModuleData ModuleData { get; }
 
         void SetModuleName(string name);
+        void SetLastConnection(DateTimeOffset timestamp);
     }
 }

@@ -26,5 +26,6 @@ namespace GenericDataAccess.Profile
         void SetActiveSensors(string activeSensors);
         void SetEnginesSeen(bool e1, bool e2, bool e3, bool e4);
         void SetSessionName(string name);
+        void SetLastConnection(DateTimeOffset timestamp);
     }
 }
