@@ -33,11 +33,7 @@ public class AppShellTests : IDisposable
 
     public AppShellTests()
     {
-        Forms.Init(new Android.App.Activity(), null);
-        if (DependencyService.Get<ILocalize>() == null)
-            DependencyService.Register<ILocalize, EnglishLocalize>();
-        if (DependencyService.Get<IBLEDeviceService>() == null)
-            DependencyService.RegisterSingleton(DispatchProxy.Create<IBLEDeviceService, NoModule>());
+        NoModule.InitPhone();
         Environment.SetEnvironmentVariable("HOME", _home);
         _factory = DependencyService.Get<IDataObjectFactory>();
         _profiles = DependencyService.Get<IProfileService>();

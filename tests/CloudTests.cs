@@ -93,6 +93,16 @@ public class EnglishLocalize : ILocalize
 // A phone with no module connected (the analytics read it on every cloud event).
 public class NoModule : DispatchProxy
 {
+    // The headless phone, with the language and the Bluetooth service where no head gives them.
+    public static void InitPhone()
+    {
+        Forms.Init(new Android.App.Activity(), null);
+        if (DependencyService.Get<ILocalize>() == null)
+            DependencyService.Register<ILocalize, EnglishLocalize>();
+        if (DependencyService.Get<IBLEDeviceService>() == null)
+            DependencyService.RegisterSingleton(DispatchProxy.Create<IBLEDeviceService, NoModule>());
+    }
+
     protected override object Invoke(MethodInfo method, object[] args) =>
         method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
 }
@@ -129,11 +139,7 @@ public class CloudTests : IDisposable
 
     public CloudTests()
     {
-        Forms.Init(new Android.App.Activity(), null);
-        if (DependencyService.Get<ILocalize>() == null)
-            DependencyService.Register<ILocalize, EnglishLocalize>();
-        if (DependencyService.Get<IBLEDeviceService>() == null)
-            DependencyService.RegisterSingleton(DispatchProxy.Create<IBLEDeviceService, NoModule>());
+        NoModule.InitPhone();
         Environment.SetEnvironmentVariable("HOME", _home);
         Environment.SetEnvironmentVariable("MDA_ACCOUNT", Technician);
         CloudServer.Start();

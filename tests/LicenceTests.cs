@@ -29,11 +29,7 @@ public class LicenceTests : IDisposable
 
     public LicenceTests()
     {
-        Forms.Init(new Android.App.Activity(), null);
-        if (DependencyService.Get<ILocalize>() == null)
-            DependencyService.Register<ILocalize, EnglishLocalize>();
-        if (DependencyService.Get<IBLEDeviceService>() == null)
-            DependencyService.RegisterSingleton(DispatchProxy.Create<IBLEDeviceService, NoModule>());
+        NoModule.InitPhone();
         Environment.SetEnvironmentVariable("HOME", _home);
         Environment.SetEnvironmentVariable("MDA_ACCOUNT", "technician@example.com");
         CloudServer.Start();
