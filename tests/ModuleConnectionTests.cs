@@ -19,6 +19,7 @@ using MobileDiagnosticApp.Globalization.Resx;
 using MobileDiagnosticApp.Models;
 using MobileDiagnosticApp.ViewModels;
 using MobileDiagnosticApp.Views;
+using MobileDiagnosticApp.Views.Popups;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -290,6 +291,17 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         var profiles = DependencyService.Get<IProfileService>();
         Assert.Equal(("Sea Star", "5A:00:00:00:00:07"), (profiles.CurrentProfile.ModuleName, profiles.CurrentProfile.ModuleId));
         Assert.Equal(profiles.CurrentProfile.Id, profiles.CurrentSession.ProfileId);
+
+        // The session is named when Home asks (once the connection popup is gone); the scan page went
+        // when the module was named, and popups never stand in the app's navigation.
+        await Until(() => DependencyService.Get<IModuleService>().ConnectionDataReadComplete && !PopupNavigation.Instance.PopupStack.OfType<CommunicationPage>().Any());
+        var session = PopupNavigation.Instance.PopupStack.OfType<ModalEntryPage>().SingleOrDefault();
+        if (session != null)
+        {
+            Tree(session).OfType<Entry>().Single().Text = "Sea trial";
+            Press(session, AppResources.OK);
+        }
+        Assert.Empty(shell.Navigation.ModalStack);
 
         // The module data tiles: engine 1 with its values, engine 2 hidden.
         var engines = OnlineViewModel.Instance;

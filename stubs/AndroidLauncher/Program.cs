@@ -1,7 +1,7 @@
 // The stand-in phone's screen and touch (no Android counterpart): starts the app installed next to
 // it (MobileDiagnosticApp.Droid) as a tap on its icon does, prints the page the app shows (type,
-// title, the texts of its labels, buttons and entries) and again whenever that changes, and takes
-// a person's taps from stdin. Headless, nothing renders a Shell, so this builds the page of the
+// title, the texts of its labels, buttons and entries), then the popup over it, and again whenever
+// that changes, and takes a person's taps from stdin. Headless, nothing renders a Shell, so this builds the page of the
 // Shell's current content as the Shell renderer would.
 //
 //   dotnet run --project stubs/AndroidLauncher [-- --seconds N]
@@ -72,6 +72,7 @@ namespace Android.StandIn
     {
         string _shown;
         Page _page;
+        Rg.Plugins.Popup.Pages.PopupPage _popup;
         readonly Dictionary<ShellContent, Exception> _failed = new Dictionary<ShellContent, Exception>();
 
         /// <summary>Prints the page on top if it or its texts changed since the last call; true if so.</summary>
@@ -88,7 +89,9 @@ namespace Android.StandIn
                     _page = page;
                     _page?.SendAppearing();
                 }
-                text = Describe(page);
+                // A popup sits in its own layer over the page, which is not told that it comes or goes.
+                _popup = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault();
+                text = Describe(page) + (_popup == null ? "" : Describe(_popup));
             }
             catch (Exception ex) when (ex is InvalidOperationException || ex is NullReferenceException)
             {
@@ -122,7 +125,7 @@ namespace Android.StandIn
                         return true;
                     case "type":
                         var parts = arg.Split('=', 2);
-                        var entry = Views(_page).OfType<Entry>().FirstOrDefault(e => Same(e.Placeholder, parts[0].Trim()));
+                        var entry = Views(Touched).OfType<Entry>().FirstOrDefault(e => Same(e.Placeholder, parts[0].Trim()));
                         if (entry == null || parts.Length < 2)
                             Console.WriteLine("[screen] no entry \"" + parts[0] + "\"");
                         else
@@ -148,7 +151,10 @@ namespace Android.StandIn
             }
         }
 
-        /// <summary>The page on top: the last modal (popups are modals too), else the main page, down to the page it shows.</summary>
+        /// <summary>What a touch reaches: the popup on top, else the page.</summary>
+        Page Touched => (Page)_popup ?? _page;
+
+        /// <summary>The page on top, under any popup: the last modal, else the main page, down to the page it shows.</summary>
         Page Top()
         {
             var main = Application.Current?.MainPage;
@@ -237,6 +243,11 @@ namespace Android.StandIn
                 foreach (var inner in Views(child))
                     yield return inner;
             }
+            // A list's rows, as its renderer makes them for the items.
+            if (element is ListView list)
+                foreach (var cell in list.TemplatedItems)
+                    foreach (var inner in Views(cell))
+                        yield return inner;
         }
 
         /// <summary>A navigation that fails later says so.</summary>
@@ -248,24 +259,31 @@ namespace Android.StandIn
         /// <summary>A tap on the button, toolbar item or tappable view that shows the text.</summary>
         bool Tap(string text)
         {
-            var item = _page?.ToolbarItems.FirstOrDefault(t => Same(t.Text, text));
+            var page = Touched;
+            var item = page?.ToolbarItems.FirstOrDefault(t => Same(t.Text, text));
             if (item != null)
             {
                 ((IMenuItemController)item).Activate();
                 return true;
             }
-            var views = Views(_page).ToList();
+            var views = Views(page).ToList();
             var button = views.OfType<Button>().FirstOrDefault(b => b.IsEnabled && Same(b.Text, text));
             if (button != null)
             {
                 ((IButtonController)button).SendClicked();
                 return true;
             }
-            // A label (or an image's neighbour) inside a view with a tap gesture: the nearest such view.
+            // A label (or an image's neighbour) inside a view with a tap gesture, or inside a list's
+            // row: the nearest such view or row.
             foreach (var label in views.OfType<Label>().Where(l => Same(l.Text ?? l.FormattedText?.ToString(), text)))
             {
-                for (Element e = label; e != null && e != _page; e = e.Parent)
+                for (Element e = label; e != null && e != page; e = e.Parent)
                 {
+                    if (e is Cell cell && cell.Parent is ListView list)
+                    {
+                        list.NotifyRowTapped(list.TemplatedItems.IndexOf(cell), cell);
+                        return true;
+                    }
                     var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                     if (tap != null)
                     {
@@ -277,12 +295,12 @@ namespace Android.StandIn
             return false;
         }
 
-        /// <summary>The back key: closes the popup or modal on top, else goes back a page.</summary>
+        /// <summary>The back key: closes the popup on top, else the modal on top, else goes back a page.</summary>
         void Back()
         {
             var main = Application.Current.MainPage;
             var modal = main.Navigation.ModalStack.LastOrDefault();
-            if (modal is Rg.Plugins.Popup.Pages.PopupPage)
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
                 Report(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync());
             else if (modal != null)
                 Report(main.Navigation.PopModalAsync());

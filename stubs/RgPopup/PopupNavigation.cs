@@ -1,8 +1,7 @@
-// Stand-in for Rg.Plugins.Popup's PopupNavigation (package not served): popups are pushed as modal
-// pages on the app's navigation (Application.Current.MainPage), and kept in their own stack.
+// Stand-in for Rg.Plugins.Popup's PopupNavigation (package not served): popups are kept in their own
+// stack, a layer above the app's pages and never in the app's navigation.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Pages;
@@ -23,15 +22,17 @@ namespace Rg.Plugins.Popup.Services
 
         public IReadOnlyList<PopupPage> PopupStack => _popupStack;
 
-        static INavigation Navigation => Application.Current?.MainPage?.Navigation
-            ?? throw new InvalidOperationException("PopupNavigation needs Application.Current.MainPage");
-
-        public async Task PushAsync(PopupPage page, bool animate = true)
+        public Task PushAsync(PopupPage page, bool animate = true)
         {
             if (_popupStack.Contains(page))
                 throw new InvalidOperationException("The popup page is already on the popup stack");
+            // The app's main page is the popup's parent, for its resources and bindings; the page
+            // beneath is not told that the popup covers it.
+            page.Parent = Application.Current?.MainPage
+                ?? throw new InvalidOperationException("PopupNavigation needs Application.Current.MainPage");
             _popupStack.Add(page);
-            await Navigation.PushModalAsync(page, animate);
+            page.SendAppearing();
+            return Task.CompletedTask;
         }
 
         public Task PopAsync(bool animate = true)
@@ -47,22 +48,13 @@ namespace Rg.Plugins.Popup.Services
                 await PopAsync(animate);
         }
 
-        public async Task RemovePageAsync(PopupPage page, bool animate = true)
+        public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             if (!_popupStack.Remove(page))
                 throw new InvalidOperationException("The popup page is not on the popup stack");
-            // A modal page can only leave from the top of the modal stack; one that a later modal
-            // covers is taken out together with the pages above it, which are then put back.
-            var modals = Navigation.ModalStack;
-            var index = modals.ToList().IndexOf(page);
-            if (index < 0)
-                return;
-            var above = modals.Skip(index + 1).ToList();
-            for (var i = 0; i < above.Count; i++)
-                await Navigation.PopModalAsync(false);
-            await Navigation.PopModalAsync(animate && above.Count == 0);
-            foreach (var p in above)
-                await Navigation.PushModalAsync(p, false);
+            page.SendDisappearing();
+            page.Parent = null;
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup's PopupPage (package not served): a page shown above the app's
-// navigation by PopupNavigation.
+// pages by PopupNavigation.
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
