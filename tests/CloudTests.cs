@@ -46,7 +46,7 @@ static class CloudServer
         _ = typeof(Auth.AuthenticationService).Assembly;
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

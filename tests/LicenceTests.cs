@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Mercury.Licensing.Infrastructure.Models;
 using MobileDiagnosticApp;
@@ -151,6 +154,63 @@ public class LicenceTests : IDisposable
         Assert.Equal((Dealer, LicenseStatus.InvalidLicenseKey), (_client.License.DealerNumber, _client.License.Status));
         Assert.False(_client.IsRegistered);
         Assert.Equal("Harbour Marine Service", DependencyService.Get<ILocalStorageService<DealerInfoResponse>>().Load().DealerName);
+        Assert.Equal(default, _client.License.LastValidationDate);
+
+        // A server that answers "unlocked" (a listener of the test's own, set as the cloud address of
+        // the app started as the README starts it): Next still shows the licensing check's refusal.
+        using (var listener = new HttpListener())
+        {
+            var url = $"http://127.0.0.1:{CloudServer.FreePort()}/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var registrations = 0;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    if (context.Request.Url.AbsolutePath.EndsWith("/License/Register"))
+                    {
+                        registrations++;
+                        context.Response.ContentType = "application/json";
+                        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes($"{{\"Status\":{(int)LicenseStatus.DealerRegistrationSuccess_Unlocked},\"ActivationKey\":\"UNLOCKED\"}}"));
+                    }
+                    else
+                        context.Response.StatusCode = 404;
+                    context.Response.Close();
+                }
+            });
+            var launcher = typeof(LicenceTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(m => m.Key == "LauncherDll").Value;
+            var phone = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                ArgumentList = { launcher, "--seconds", "60" },
+                Environment = { ["HOME"] = Directory.CreateDirectory(Path.Combine(_home, "phone")).FullName, ["MDA_CLOUD_URL"] = url + "api/v1/", ["MDA_ACCOUNT"] = "technician@example.com" },
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            var screen = new StringBuilder();
+            phone.OutputDataReceived += (sender, line) => { lock (screen) screen.AppendLine(line.Data); };
+            phone.BeginOutputReadLine();
+            phone.BeginErrorReadLine();
+            string Screen() { lock (screen) return screen.ToString(); }
+            try
+            {
+                await Until(() => Screen().Contains("RegistrationPage"));
+                phone.StandardInput.WriteLine("type Enter dealer number=" + Dealer);
+                phone.StandardInput.WriteLine("type Enter license key=" + Key);
+                phone.StandardInput.WriteLine("tap Next");
+                await Until(() => Screen().Contains("label   InvalidLicenseKey"));
+                Assert.Equal(1, registrations);
+                Assert.DoesNotContain("HomePage", Screen());
+            }
+            finally
+            {
+                phone.StandardInput.WriteLine("quit");
+                if (!phone.WaitForExit(10000))
+                    phone.Kill();
+            }
+        }
 
         // The server refuses the release too: the licence stays as it was.
         Assert.False(await _client.ReleaseLicense());

@@ -73,7 +73,9 @@ namespace MobileDiagnosticApp.Core.Services.License
 
         /// <summary>
         /// The stored licence is sent with the dealer number and key given; the server's answer,
-        /// refused or not, becomes the stored licence. With no answer (offline, not signed in) the
+        /// refused or not, becomes the stored licence, and what is returned is that licence read
+        /// back through the licensing check, never the answer alone. One the check refuses keeps
+        /// the last validation date stored before. With no answer (offline, not signed in) the
         /// stored licence is left as it was and returned.
         /// </summary>
         public async Task<Models.License.License> RegisterLicense(string dealerNumber, string licenseKey)
@@ -85,6 +87,7 @@ namespace MobileDiagnosticApp.Core.Services.License
                 return License;
             }
 
+            var lastValidationDate = _licenseStorage.Load().LastValidationDate;
             var license = new Models.License.License
             {
                 DealerNumber = dealerNumber,
@@ -96,7 +99,12 @@ namespace MobileDiagnosticApp.Core.Services.License
             };
             _licenseStorage.Save(license);
             _dealerInfoStorage.Save(await _cloudService.GetDealerInfo(dealerNumber, response.ActivationKey));
-            return license;
+            if (!IsRegistered)
+            {
+                license.LastValidationDate = lastValidationDate;
+                _licenseStorage.Save(license);
+            }
+            return License;
         }
 
         public (bool, LicenseStatus) VerifyLicenseKey(string licenseKey)
