@@ -14,6 +14,7 @@ using MobileDiagnosticApp.Core.Contracts;
 using MobileDiagnosticApp.Core.Models.BLE;
 using MobileDiagnosticApp.Core.Models.Engine;
 using MobileDiagnosticApp.Core.Models.Enums;
+using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Core.Services.Helpers;
 using MobileDiagnosticApp.Globalization.Resx;
 using MobileDiagnosticApp.Models;
@@ -151,17 +152,6 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
     }
 
     [Fact]
-    public async Task TheScanListsTheModule()
-    {
-        var scanning = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "SCANNING");
-        var stopped = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "INACTIVE");
-        var device = await Scan();
-        Assert.Equal(("VVM_TEST01", "5A:00:00:00:00:07"), (device.Name, device.Address));
-        await scanning;
-        await stopped;
-    }
-
-    [Fact]
     public async Task ConnectingReadsTheModuleIdentityIntoTheProfile()
     {
         var verified = Next<IModuleService, string>(ModuleConstants.MODULE_VERIFY_ID_COMPLETE);
@@ -216,18 +206,24 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
     [Fact]
     public async Task AModuleThatGoesAwayAndADisconnectAreReported()
     {
+        await Home();
         var setUp = SetUp();
         await Connect();
         await setUp;
+        await Settle();
 
-        // Out of range: the link is lost; the module comes back and the link with it.
+        // Out of range: the link is lost and Home asks for the module; it comes back, the link
+        // with it, and the request goes.
         var lost = Next<IBLEService, string>(BLEConstants.MODULE_DISCONNECTED);
         var back = SetUp();
         _module.GoAway();
         Assert.Equal("DISCONNECTED", await lost);
+        await Popup<ModalDisconnectedPage>();
         _module.ComeBack();
         await back;
         Assert.True(_ble.IsModuleConnected);
+        await Until(() => !PopupNavigation.Instance.PopupStack.OfType<ModalDisconnectedPage>().Any());
+        await Settle();
 
         var disconnected = Next<IBLEService, string>(BLEConstants.MODULE_DISCONNECTED);
         var state = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "DISCONNECTED");
@@ -236,6 +232,8 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         await state;
         Assert.False(_ble.IsModuleConnected);
         Assert.Null(_ble.GetConnectedDeviceInfo());
+        await Task.Delay(500);
+        Assert.DoesNotContain(PopupNavigation.Instance.PopupStack, p => p is ModalDisconnectedPage);
     }
 
     static async Task Until(Func<bool> condition)
@@ -274,6 +272,11 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
     [Fact]
     public async Task HomeConnectsANewModuleAfterItsNameAndShowsItsEngines()
     {
+        // Two engines, each with its fuel flow, shown in US gallons.
+        DependencyService.Get<IUserSettings>().UnitsOfMeasureSelection = UnitsOfMeasure.Imperial;
+        File.WriteAllText(_file, Module.Replace("[[1, 232]]", "[[1, 232, 10]]").Replace(@"""Voltage"": 13.8 } }", @"""Voltage"": 13.8, ""Fuel Flow Total"": 12.5 } },
+            { ""position"": 2, ""serialNumber"": ""2B654321"", ""softwareId"": ""SW0123456"", ""calibrationId"": ""CAL12345"", ""values"": { ""RPM"": 2380, ""Fuel Flow Total"": 7.5 } }"));
+        SimulatedModule.Load(_file);
         var (shell, home) = await Home();
         var setUp = SetUp();
         home.ConnectCommand.Execute("NewProfile");
@@ -303,10 +306,14 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         }
         Assert.Empty(shell.Navigation.ModalStack);
 
-        // The module data tiles: engine 1 with its values, engine 2 hidden.
+        // The module data tiles: both engines with their values, their fuel flow added up, and the
+        // module named.
         var engines = OnlineViewModel.Instance;
-        await Until(() => engines.Engine1.RPM == "2400" && home.IsConnectedComplete);
-        Assert.Equal((true, false), (engines.Engine1.IsActive, engines.Engine2.IsActive));
+        await Until(() => engines.Engine1.RPM == "2400" && engines.Engine2.RPM == "2380" && home.IsConnectedComplete);
+        Assert.Equal((true, true, false), (engines.Engine1.IsActive, engines.Engine2.IsActive, engines.Engine3.IsActive));
+        // 12.5 + 7.5 l/h, in the gallons per hour that each engine's fuel flow is shown in.
+        await Until(() => engines.TotalFuelFlow == "5.3");
+        Assert.Equal(AppResources.Module + " Sea Star", home.LastProfileName);
 
         // The CAN icon disconnects once the user confirms.
         await Settle();

@@ -418,6 +418,16 @@ namespace MobileDiagnosticApp.ViewModels
                 CurrentState = ConnectionStatus.Disconnected;
                 EngineData.Disconnect();
                 UpdatePreviousConnection();
+                // A link lost without the user asking: the reconnect popup, which the CONNECTED
+                // branch closes when the module is back.
+                if (DependencyService.Get<IBLEDeviceService>().ShowDisconnectAlert)
+                {
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        if (!PopupNavigation.Instance.PopupStack.Any(x => x is ModalDisconnectedPage))
+                            await PopupNavigation.Instance.PushAsync(new ModalDisconnectedPage());
+                    });
+                }
             }
         }
 
@@ -428,6 +438,7 @@ namespace MobileDiagnosticApp.ViewModels
             {
                 case EngineServiceStates.CHANNELSETUPCOMPLETE:
                     CurrentState = ConnectionStatus.ConnectedComplete;
+                    UpdatePreviousConnection();
                     EngineData.Connect();
                     // Notifies page-setup listeners on the main thread after the state and engine
                     // data are updated.

@@ -313,6 +313,13 @@ namespace MobileDiagnosticApp.ViewModels
                             SystemLog.Instance.Debug("Error in OnlineViewModel:UpdateEngineData Engine4 " + ex.Message);
                         }
                     }
+
+                    // The total is the active engines' fuel flow, shown as each engine's is.
+                    if (prop.Name == nameof(EngineDisplayData.FuelFlowTotal))
+                    {
+                        var engines = new[] { Engine1, Engine2, Engine3, Engine4 };
+                        TotalFuelFlow = e.Data.Where((data, i) => i < engines.Length && engines[i]?.IsActive == true).Sum(data => data.FuelFlowTotal).ToString("0.#");
+                    }
                 }
 
         }
@@ -361,7 +368,6 @@ namespace MobileDiagnosticApp.ViewModels
             Engine2.Disconnect();
             Engine3.Disconnect();
             Engine4.Disconnect();
-            // Fuel flow is only reset here; no other shown code sets it.
             TotalFuelFlow = @"-";
         }
 
