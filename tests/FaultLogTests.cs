@@ -115,14 +115,15 @@ public class FaultLogTests : IDisposable
         new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
     /// <summary>
-    /// The app past its licence check, signed in, on its home page, connected to the module for a
+    /// The app past its licence check, signed in (or not), on its home page, connected to the module for a
     /// new session of the boat it knows; returns once the module's logs are read.
     /// </summary>
-    async Task<AppShell> Connected(bool enginesChanged = false)
+    async Task<AppShell> Connected(bool enginesChanged = false, bool signedIn = true)
     {
         File.WriteAllText(_file, Faulting(changed: enginesChanged));
         DependencyService.Get<IUserSettings>().FaultNotificationSelection = OnOffToggle.On;
-        await DependencyService.Get<ICloudService>().LoginAsync();
+        if (signedIn)
+            await DependencyService.Get<ICloudService>().LoginAsync();
         _profiles.AddNewProfile(DependencyService.Get<IDataObjectFactory>().CreateBoatProfile("5A:00:00:00:00:09", "Sea Star", null, DateTime.UtcNow.Ticks));
         var app = new App();
         Application.Current = app;
@@ -161,11 +162,17 @@ public class FaultLogTests : IDisposable
     [Fact]
     public async Task ActiveFaultsComeAndGoWithTheModuleNotifyThePhoneAndShowTheirDetail()
     {
-        var shell = await Connected();
+        var shell = await Connected(signedIn: false);
         var engine2 = Tab(shell, 2, 2);
         File.WriteAllText(_file, Faulting("0"));
         await Until(() => Keys(engine2).SequenceEqual(new[] { "100-18" }));
         Assert.Contains($"notification #2 [{AppResources.NewFault}]: {AppResources.NewFault} - {string.Format(AppResources.NewFaultOnEngine, BaseViewModel.GetEngineNameById(2))}", _screen.ToString());
+
+        // Signed out, its row offers to sign in; once signed in, the fault shown has the server's texts.
+        Tree(engine2).OfType<ListView>().Single().SelectedItem = Faults(engine2).Faults[0];
+        await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ModalAlertPage);
+        Tree(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().First(b => b.Text == AppResources.LogInButton).SendClicked();
+        await Until(() => Faults(engine2).Faults.SingleOrDefault()?.ShortDescription == "Low oil pressure");
 
         // The fault's detail page, from its row.
         Tree(engine2).OfType<ListView>().Single().SelectedItem = Faults(engine2).Faults[0];

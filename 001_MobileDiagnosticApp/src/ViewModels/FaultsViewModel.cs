@@ -218,11 +218,13 @@ namespace MobileDiagnosticApp.ViewModels {
       MessagingCenter.Subscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT, (sender, arg) => OnFaultAlert(arg));
 
       MessagingCenter.Subscribe<IBLEService, string>(this, BLEConstants.MODULE_DISCONNECTED, (sender, arg) => UpdateBLEStatus(arg));
-      // The list refreshes only when the cloud reports a successful sign-in (true). A sign-out
-      // leaves the list as it is.
+      // The list refreshes only when the cloud reports a successful sign-in (true), the active
+      // faults' texts with it. A sign-out leaves the list as it is.
       MessagingCenter.Subscribe<ICloudService, bool>(this, "CloudAuthUpdate", async (service, value) => {
-        if(value)
+        if(value) {
+          await _faultService.RefreshFaultData();
           await OnRefreshCommandExecute();
+        }
       });
 
 
