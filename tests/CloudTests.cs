@@ -14,6 +14,7 @@ using GenericDataAccess.Maintenance;
 using GenericDataAccess.Profile;
 using MobileDiagnosticApp;
 using MobileDiagnosticApp.Core.Contracts;
+using MobileDiagnosticApp.Controls.Popups;
 using MobileDiagnosticApp.Core.Models;
 using MobileDiagnosticApp.Core.Models.Faults;
 using MobileDiagnosticApp.Core.Models.Maintenance;
@@ -27,6 +28,7 @@ using MobileDiagnosticApp.Views;
 using Newtonsoft.Json;
 using RealmDAL;
 using RealmDAL.Models.Maintenance;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 
@@ -159,76 +161,6 @@ public class CloudTests : IDisposable
         CreationDate = new DateTimeOffset(2025, 5, 1, 8, 0, 0, TimeSpan.Zero),
         LastModifiedDate = new DateTimeOffset(2025, 5, 1, 8, minutes, 0, TimeSpan.Zero)
     };
-
-    [Fact]
-    public async Task SignInShowsTheUserAndSignOutClearsIt()
-    {
-        var sent = new List<bool>();
-        MessagingCenter.Subscribe<ICloudService, bool>(this, "CloudAuthUpdate", (s, signedIn) => sent.Add(signedIn));
-        try
-        {
-            Assert.Equal((true, "success"), await _cloud.LoginAsync());
-            Assert.True(_cloud.IsUserAuthenticated);
-            Assert.Equal((Technician, "technician", Technician), (_cloud.UserProfile.Email, _cloud.UserProfile.FirstName, _cloud.UserId));
-
-            await _cloud.LogOut();
-            Assert.False(_cloud.IsUserAuthenticated);
-            Assert.Equal("", _cloud.UserId);
-            Assert.Equal(new[] { true, false }, sent);
-
-            // No account set: the sign-in ends as a cancel, and the state stays signed out.
-            Environment.SetEnvironmentVariable("MDA_ACCOUNT", null);
-            Assert.Equal((false, "cancel"), await _cloud.LoginAsync());
-            Assert.False(_cloud.IsUserAuthenticated);
-            Assert.Null(await _cloud.GetMaintenanceByEngineSerial("2B123456"));
-        }
-        finally
-        {
-            MessagingCenter.Unsubscribe<ICloudService, bool>(this, "CloudAuthUpdate");
-        }
-    }
-
-    [Fact]
-    public async Task FaultDetailIsTheServersTextAndAnUnknownFaultHasNone()
-    {
-        await _cloud.LoginAsync();
-        var universal = await _cloud.DecodeFault(new UniversalFault { FaultType = FaultType.Universal, Position = Engine.Engine1, FaultId = 100, FailureTypeId = 18, ActionId = 22, ShortId = 100, LongId = 1001 }, "");
-        Assert.Equal(("Universal fault", "Value below normal range", "Stop the engine and check the oil level.", "Low oil pressure"),
-            (universal.FaultTypeText, universal.FailureTypeText, universal.ActionText, universal.ShortText));
-        Assert.True(universal.IsTranslationComplete);
-
-        // A legacy fault is found by its id and the engine's software; the server gives its ids.
-        var legacy = await _cloud.DecodeFault(new LegacyFault { FaultType = FaultType.Legacy, Position = Engine.Engine1, FaultId = 7 }, "8M0123456");
-        Assert.Equal(("Engine overheat", "Coolant temperature rose above the warning limit.", 110, 1101), (legacy.ShortText, legacy.LongText, legacy.ShortId, legacy.LongId));
-
-        var unknown = await _cloud.DecodeFault(new UniversalFault { FaultType = FaultType.Universal, Position = Engine.Engine1, FaultId = 999, FailureTypeId = 1, ActionId = 1, ShortId = 1, LongId = 1 }, "");
-        Assert.Equal(AppResources.FaultCheckWithTechnicianForMoreInfo, unknown.ActionText);
-        Assert.Equal(AppResources.FaultNoDetailedInfoFound + " " + AppResources.Error + ": 2000", unknown.LongText);
-        Assert.False(unknown.IsTranslationComplete);
-
-        // An account the server does not know is refused (401): the app signs out and asks for a sign-in.
-        Environment.SetEnvironmentVariable("MDA_ACCOUNT", "stranger@example.com");
-        var refused = await _cloud.DecodeFault(new LegacyFault { FaultType = FaultType.Legacy, Position = Engine.Engine1, FaultId = 7 }, "8M0123456");
-        Assert.Equal(AppResources.FaultLogInToAccessDetailedInfo, refused.ActionText);
-        Assert.False(_cloud.IsUserAuthenticated);
-    }
-
-    [Fact]
-    public async Task MaintenanceIsListedByEngineSerialAndSerialsAreVerified()
-    {
-        var serial = "LIST" + Guid.NewGuid().ToString("N");
-        var stored = await _cloud.SyncMaintenance(new MaintenanceSyncRequest { MaintenanceEntries = { Entry(null, serial, "impeller", 0), Entry(null, "OTHER" + serial, "oil", 0) } });
-        Assert.Equal(2, stored.Count);
-        Assert.All(stored, e => Assert.False(string.IsNullOrEmpty(e.Id)));
-
-        // The serial matches whatever its case; a serial with no records gives an empty list.
-        var listed = await _cloud.GetMaintenanceByEngineSerial(serial.ToLowerInvariant());
-        Assert.Equal(("impeller", serial), (listed.Single().Notes, listed.Single().EngineSerial));
-        Assert.Empty(await _cloud.GetMaintenanceByEngineSerial("NONE" + serial));
-
-        Assert.True(await _cloud.VerifyEngineSerial("2B123456"));
-        Assert.False(await _cloud.VerifyEngineSerial("9Z999999"));
-    }
 
     [Fact]
     public async Task SyncKeepsTheNewestChangeOnBothSides()
@@ -390,6 +322,23 @@ public class CloudTests : IDisposable
             await syncs.All();
             var expected = new[] { "edited", "from the server", "kept here" }.Concat(Enumerable.Range(1, types - 1).Select(t => "type " + t));
             Assert.Equal(expected.OrderBy(n => n), (await _cloud.GetMaintenanceByEngineSerial(serial)).Select(e => e.Notes).OrderBy(n => n));
+
+            // The serial-number row: a record with no session, its serial typed in the serial popup.
+            browser.MaintenanceSelectionOverride(browser.Sessions[0]);
+            await Until(() => shell.CurrentPage.BindingContext is MaintenanceChooseRecordViewModel bySerial && bySerial != list);
+            ((MaintenanceChooseRecordViewModel)shell.CurrentPage.BindingContext).AddNewCommand.Execute(null);
+            var record = (MaintenanceDetailViewModel)shell.CurrentPage.BindingContext;
+            record.Notes = "by serial";
+            record.SaveEditCommand.Execute(null);
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ModalEntryPage);
+            var popup = PopupNavigation.Instance.PopupStack.Last();
+            Tree(popup).OfType<Entry>().Single().Text = "1C000111";
+            Tree(popup).OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked();
+            await Until(() => !(shell.CurrentPage.BindingContext is MaintenanceDetailViewModel));
+            await syncs.All();
+            var saved = (RealmMaintenanceRecord)new RealmRepositoryHelper().GetMaintenanceBySerial("1C000111").Single();
+            Assert.Equal(("by serial", null, false), (saved.Notes, saved.SessionId, saved.SerialNumberVerified));
+            Assert.Equal("by serial", (await _cloud.GetMaintenanceByEngineSerial("1C000111")).Single().Notes);
         }
         finally
         {

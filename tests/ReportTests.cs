@@ -93,7 +93,7 @@ public class ReportTests : IDisposable
         stbd.SetRuntime(123.4);
         port.SetCalibrationId("CAL2");
         port.SetRuntime(50);
-        foreach (var (engine, band) in new[] { (stbd, factory.CreateRuntimeBand(0, 0, 999, 90)), (stbd, factory.CreateRuntimeBand(1, 1000, 2999, 45)), (port, factory.CreateRuntimeBand(0, 0, 999, 30)) })
+        foreach (var (engine, band) in new[] { (stbd, factory.CreateRuntimeBand(0, 0, 999, 90)), (stbd, factory.CreateRuntimeBand(1, 1000, 2999, 45)) })
         {
             band.Save();
             engine.AddRuntimeBand(band);
@@ -120,7 +120,7 @@ public class ReportTests : IDisposable
         // HandsetCond is drawn in the installed condensed face, regular and bold.
         Assert.Equal(new[] { "DejaVu Sans Condensed", "DejaVu Sans Condensed,Bold" }, pdf.Pages[0].Resources.Elements.GetDictionary("/Font").Elements.Values
             .Select(r => ((PdfDictionary)((PdfReference)r).Value).Elements.GetName("/BaseFont").Split('+')[1]).OrderBy(n => n));
-        // The summary lists the seen engines only; each has its bands (the last open-ended, hours
+        // The summary lists the seen engines only; each has its bands (if any) (the last open-ended, hours
         // to a tenth), its total hours and its faults.
         Assert.StartsWith("Morning run ", text);
         Assert.Contains("STBD ENGINE CAL1 Has Faults PORT ENGINE CAL2 No Faults", text);
@@ -128,7 +128,8 @@ public class ReportTests : IDisposable
         Assert.Contains("Module STBD ENGINE", text);
         Assert.Contains("0- 999 1.5 hrs 1000+ 0.8 hrs Total Engine Hours 123.4 hrs", text);
         Assert.Contains("Logged at 33.5 engine hours Low Oil Pressure", text);
-        Assert.Contains("0+ 0.5 hrs Total Engine Hours 50.0 hrs", text);
+        // The port engine has no bands yet: its table holds only its total, and it has no chart.
+        Assert.Contains("ENGINE HOURS Total Engine Hours 50.0 hrs", text);
         Assert.Contains("FAULTS No Faults", text);
 
         // The photos, resized to a fifth by the platform (power-of-two steps: 800x600 to 200x150).

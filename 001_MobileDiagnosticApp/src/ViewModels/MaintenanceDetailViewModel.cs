@@ -319,11 +319,12 @@ namespace MobileDiagnosticApp.ViewModels
 
         /// <summary>
         /// Async void, so SaveEdit and the popup callback return before the page pops and cannot
-        /// observe its exceptions. Requires _selectedSession.Source to be non-null.
+        /// observe its exceptions. The serial-number row has no session (Source is null): its
+        /// record has no session or engine data.
         /// </summary>
         private async void CreateMaintenanceRecord(bool validated)
         {
-            IEngineInfo engine = _selectedSession.Source.GetEngineInfo(_engineId);
+            IEngineInfo engine = _selectedSession.Source?.GetEngineInfo(_engineId);
             _maintenanceRecord = new RealmMaintenanceRecord
             {
                 CreationDate = DateTimeOffset.UtcNow,
@@ -332,19 +333,19 @@ namespace MobileDiagnosticApp.ViewModels
                 MaintenanceType = SelectedMaintenanceTypeIndex,
                 Notes = Notes,
                 Author = DependencyService.Get<ILicenseClientService>().License.DealerNumber,
-                EngineCalId = engine.CalibrationId,
-                EngineHours = engine.Runtime,
-                EngineSoftwareId = engine.SoftwareId,
+                EngineCalId = engine?.CalibrationId,
+                EngineHours = engine?.Runtime ?? 0,
+                EngineSoftwareId = engine?.SoftwareId,
                 Replaced = true,
                 Source = "MDA",
-                SessionId = _selectedSession.Source.Id,
+                SessionId = _selectedSession.Source?.Id,
                 EngineId = _engineId,
                 SerialNumberVerified = validated
             };
 
             // When the serial was typed or corrected, it is written back to the session's engine
             // with the same verified flag. That happens before the record is saved.
-            if (engine.SerialNumber != EngineSerial)
+            if (engine != null && engine.SerialNumber != EngineSerial)
             {
                 engine.SetSerialNumber(EngineSerial, validated);
             }

@@ -40,7 +40,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 			// r below rows.
 			section.Add(new AlternatingRowTableWithSumRow(runtimeBands.Count + 2, 2, UsablePageWidth(section), runHistCells, new[] { 0.3, 0.7 }));
 
-			section.Add(new RunHistoryChart(runtimeBands, UsablePageWidth(section)));
+			// An engine with no bands yet has no chart: the chart renderer takes no empty series.
+			if(runtimeBands.Any())
+				section.Add(new RunHistoryChart(runtimeBands, UsablePageWidth(section)));
 
 			section.Add(new SubtitleBlock(Globalization.Resx.AppResources.Faults.ToUpper()));
 
