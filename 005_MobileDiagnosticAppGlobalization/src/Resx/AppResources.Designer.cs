@@ -78,6 +78,7 @@ namespace MobileDiagnosticApp.Globalization.Resx {
         public static string ClearAll { get { return ResourceManager.GetString("ClearAll", resourceCulture); } }
         public static string Close { get { return ResourceManager.GetString("Close", resourceCulture); } }
         public static string Code { get { return ResourceManager.GetString("Code", resourceCulture); } }
+        public static string Connecting { get { return ResourceManager.GetString("Connecting", resourceCulture); } }
         public static string ContinuePreviousSession { get { return ResourceManager.GetString("ContinuePreviousSession", resourceCulture); } }
         public static string CoolantTemperature { get { return ResourceManager.GetString("CoolantTemperature", resourceCulture); } }
         public static string CurrentFuelFlow { get { return ResourceManager.GetString("CurrentFuelFlow", resourceCulture); } }
@@ -164,6 +165,7 @@ namespace MobileDiagnosticApp.Globalization.Resx {
         public static string PermissionDenied { get { return ResourceManager.GetString("PermissionDenied", resourceCulture); } }
         public static string Photos { get { return ResourceManager.GetString("Photos", resourceCulture); } }
         public static string PleaseCheckYourInternetConnection { get { return ResourceManager.GetString("PleaseCheckYourInternetConnection", resourceCulture); } }
+        public static string PleaseReconnect { get { return ResourceManager.GetString("PleaseReconnect", resourceCulture); } }
         public static string Port { get { return ResourceManager.GetString("Port", resourceCulture); } }
         public static string PortCenter { get { return ResourceManager.GetString("PortCenter", resourceCulture); } }
         public static string PressureUnits { get { return ResourceManager.GetString("PressureUnits", resourceCulture); } }
