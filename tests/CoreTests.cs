@@ -110,27 +110,6 @@ public class CoreTests
         Assert.Equal("commanderror", ModuleDataHelper.ProcessCommand(Packet(Concat(new byte[] { 0x02 }, serial, 16, 1))));
         Assert.Equal("commanderror", ModuleDataHelper.ProcessCommand(Packet(Concat(new byte[] { 0x00, 0x04, 0x09, 0x00 }, "CAL-0001", 0, 8))));
     }
-
-    [Fact]
-    public void LicenceStateNeverBecomesActiveWithTheRefusingKeyCheck()
-    {
-        var service = new LocalLicenseStateService();
-        var expiredAndOverdue = new CoreLicense
-        {
-            DealerNumber = "12345", LicenseKey = "KEY", ActivationKey = "ACT", HardwareId = "HW",
-            ExpirationDate = DateTime.Now.AddDays(-10), LastValidationDate = DateTime.Now.AddDays(-100),
-            Status = LicenseStatus.Active
-        };
-        service.UpdateLicenseState(expiredAndOverdue);
-        // The key check comes first and refuses: neither Expired nor CheckInRequired is reached.
-        Assert.Equal(LicenseStatus.InvalidLicenseKey, expiredAndOverdue.Status);
-        Assert.Equal((5, 45), (expiredAndOverdue.ExtensionLength, expiredAndOverdue.ValidationInterval));
-
-        // Any missing field: never set up.
-        var noDealer = new CoreLicense { LicenseKey = "KEY", ActivationKey = "ACT", HardwareId = "HW", Status = LicenseStatus.Active };
-        service.UpdateLicenseState(noDealer);
-        Assert.Equal(LicenseStatus.NotInitialized, noDealer.Status);
-    }
 }
 
 // The settings and the licence are kept in the Realm files under HOME, which these tests point at

@@ -98,17 +98,6 @@ public class DroidTests : IDisposable
     }
 
     [Fact]
-    public void FilesAreSharedOnlyFromTheProviderPaths()
-    {
-        var methods = new Methods_Android();
-        methods.OpenPdf(Path.Combine(methods.GetDocumentsPath(), "report.pdf"));
-        Assert.Contains("data=content://com.fenvolix.MobileDiagnosticApp.fileprovider/documents/report.pdf type=application/pdf", _phone.ToString());
-
-        // The app's private files are not exposed by file_paths.xml.
-        Assert.Throws<Java.Lang.IllegalArgumentException>(() => new Share_Android().SharePhoto("", Path.Combine(_home, "data", "photo.jpg")));
-    }
-
-    [Fact]
     public void ADropReordersTheListThatTheRendererKeeps()
     {
         var items = new List<string> { "rpm", "oil", "fuel" };

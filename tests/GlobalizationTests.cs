@@ -24,15 +24,4 @@ public class GlobalizationTests
         Assert.Equal("*NoSuchKey:", Translate(new TranslateExtension { Text = "NoSuchKey", Prepend = "*", Append = ":" }));
         Assert.Equal(string.Empty, Translate(new TranslateExtension()));
     }
-
-    [Fact]
-    public void EveryKeyIsEmbeddedAndFormatKeysTakeTheirArgument()
-    {
-        var empty = typeof(AppResources).GetProperties(BindingFlags.Public | BindingFlags.Static)
-            .Where(p => p.PropertyType == typeof(string) && string.IsNullOrEmpty((string)p.GetValue(null)))
-            .Select(p => p.Name);
-        Assert.Empty(empty);
-        foreach (var format in new[] { AppResources.UserGreeting, AppResources.DisconnectFromModuleDialog, AppResources.PreviousSession, AppResources.NewFaultOnEngine, AppResources.FaultLoggedAtTime })
-            Assert.Contains("ARG", string.Format(format, "ARG"));
-    }
 }

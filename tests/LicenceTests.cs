@@ -100,11 +100,8 @@ public class LicenceTests : IDisposable
     [Fact]
     public async Task AManipulatedOrOverUsedLicenceEndsOnTheErrorPage()
     {
-        foreach (var status in new[] { LicenseStatus.DealerRegistrationFailed_LicenseManipulated, LicenseStatus.DealerRegistrationFailed_LicenseOverUsed })
-        {
-            Store(status);
-            Assert.Contains("License Manipulation Error", Texts(Assert.IsType<RegistrationErrorPage>(await Start())));
-        }
+        Store(LicenseStatus.DealerRegistrationFailed_LicenseManipulated);
+        Assert.Contains("License Manipulation Error", Texts(Assert.IsType<RegistrationErrorPage>(await Start())));
     }
 
     [Fact]

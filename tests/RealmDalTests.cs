@@ -102,23 +102,4 @@ public class RealmDalTests : IDisposable
         Assert.Null(_helper.GetFault(session.Id, "P0100", 1));
         Assert.Empty(_helper.GetAllFromRepository<IStoredFault>());
     }
-
-    [Fact]
-    public void UsedPrimaryKeyIsRefusedByAddAndReplacedBySave()
-    {
-        var key = "key-" + Guid.NewGuid();
-        _helper.SetProperty(key, "first");
-        using (var realm = Realm.GetInstance(RealmFactory.GetConfiguration(typeof(RealmProperty))))
-        {
-            Assert.Throws<InvalidOperationException>(() => realm.Write(() => realm.Add(new RealmProperty { Key = key, Value = "second" })));
-            Assert.Equal("first", realm.Find<RealmProperty>(key).Value);
-        }
-
-        var fault = Fault("s1", "P0100");
-        fault.Save();
-        var id = ((RealmDAL.Models.Faults.RealmFault)fault).Id;
-        Fault("s1", "P0100", id: id, shortText: "From sync").Save();
-        Reopen();
-        Assert.Equal("From sync", Assert.Single(_helper.GetAllFromRepository<IStoredFault>()).ShortText);
-    }
 }

@@ -16,7 +16,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -56,8 +55,6 @@ object Decode(FaultEntry f, int faultType, string lang, string country)
 }
 
 var app = builder.Build();
-// CloudService joins its base address (ending in '/') with "/UpdateService/...", so doubled slashes are folded before routing.
-app.Use((ctx, next) => { ctx.Request.Path = new PathString(Regex.Replace(ctx.Request.Path.Value ?? "", "/{2,}", "/")); return next(ctx); });
 app.UseRouting();
 
 var api = app.MapGroup("/api/v1");

@@ -1,10 +1,10 @@
 // Stand-in for the diagnostic module's firmware: what it answers on each characteristic of its GATT
-// profile, every reply encoded from the module file (the inverse of the app's parsers; see
-// ../shared/gaps/protocol.md). Module Service char 0: commands [cmd, args…] answered [0, cmd, …],
-// long answers paged (20-byte packets, continuations [n, …]). Engine Data Service: the last
-// characteristic reads and writes user vars; the others take 6-byte channel configs and, while
-// broadcast is on, stream the configured channels [idLo, idHi, engine 1…4 values]. Fault Service
-// char 0: live fault alerts (4-byte legacy, 9-byte universal) as faults come and go.
+// profile, every reply encoded from the module file (the inverse of the app's parsers). Module
+// Service char 0: commands [cmd, args…] answered [0, cmd, …], long answers paged (20-byte packets,
+// continuations [n, …]). Engine Data Service: the last characteristic reads and writes user vars; the
+// others take 6-byte channel configs and, while broadcast is on, stream the configured channels
+// [idLo, idHi, engine 1…4 values]. Fault Service char 0: live fault alerts (4-byte legacy, 9-byte
+// universal) as faults come and go.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -210,8 +210,6 @@ namespace Android.StandIn
                     var status = steps == null || steps.Count == 0 ? null : steps[Math.Min(step, steps.Count - 1)] as JsonArray;
                     Reply(A(1), A(3), (byte)Num(status?[0]), status == null ? (byte)0x01 : (byte)Num(status[1]));
                     break;
-                case 0x2D: // set (startup) application type
-                case 0x30: _applicationType = A(1); Reply(1); break;
                 case 0x31: // reboot: the link drops, the module is back 2 s later
                     Reply(1);
                     Task.Delay(200).ContinueWith(_ =>
@@ -219,11 +217,6 @@ namespace Android.StandIn
                         GoAway();
                         Task.Delay(2000).ContinueWith(__ => ComeBack());
                     });
-                    break;
-                case 0x12: // factory reset, save channel config on disconnect, simulator
-                case 0x18:
-                case 0xFF:
-                    Reply(1);
                     break;
                 default: Reply(0); break;
             }
