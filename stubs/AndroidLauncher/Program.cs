@@ -256,7 +256,7 @@ namespace Android.StandIn
 
         static bool Same(string a, string b) => string.Equals(a?.Trim(), b, StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>A tap on the button, toolbar item or tappable view that shows the text.</summary>
+        /// <summary>A tap on the button, toolbar item, tappable view or flyout entry that shows the text.</summary>
         bool Tap(string text)
         {
             var page = Touched;
@@ -292,7 +292,15 @@ namespace Android.StandIn
                     }
                 }
             }
-            return false;
+            // The Shell's flyout, opened for the tap: one of its entries or menu items by its title.
+            var flyout = _popup == null ? (Application.Current.MainPage as Shell)?.Items.FirstOrDefault(i => i.FlyoutItemIsVisible && Same(i.Title, text)) : null;
+            if (flyout == null)
+                return false;
+            if (flyout.GetType().GetProperty("MenuItem")?.GetValue(flyout) is MenuItem menu)
+                ((IMenuItemController)menu).Activate();
+            else
+                Shell.Current.CurrentItem = flyout;
+            return true;
         }
 
         /// <summary>The back key: closes the popup on top, else the modal on top, else goes back a page.</summary>
