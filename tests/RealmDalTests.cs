@@ -5,8 +5,6 @@ using GenericDataAccess;
 using GenericDataAccess.Faults;
 using GenericDataAccess.Profile;
 using RealmDAL;
-using RealmDAL.Models;
-using Realms;
 using Xunit;
 
 // The database files lie under HOME, which these tests point at temp folders: run them alone.
@@ -49,9 +47,9 @@ public class RealmDalTests : IDisposable
 
     void Reopen() => NewHome(Environment.GetEnvironmentVariable("HOME"));
 
-    IStoredFault Fault(string sessionId, string key, double? runtime = null, string id = "", string shortText = "Low oil") => runtime == null
-        ? _factory.CreateStoredFault("{}", sessionId, key, 7, false, "SW1", 1, 2, 3, 4, 1, "Failure", "Type", "Stop", shortText, "Long", 5, true, new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.FromHours(2)), 100, id)
-        : _factory.CreateStoredFault("{}", sessionId, key, 7, false, "SW1", 1, 2, 3, 4, 2, "Failure", "Type", "Stop", shortText, "Long", 5, true, DateTimeOffset.UtcNow, runtime.Value, 100, id);
+    IStoredFault Fault(string sessionId, string key, double? runtime = null) => runtime == null
+        ? _factory.CreateStoredFault("{}", sessionId, key, 7, false, "SW1", 1, 2, 3, 4, 1, "Failure", "Type", "Stop", "Low oil", "Long", 5, true, new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.FromHours(2)), 100, "")
+        : _factory.CreateStoredFault("{}", sessionId, key, 7, false, "SW1", 1, 2, 3, 4, 2, "Failure", "Type", "Stop", "Low oil", "Long", 5, true, DateTimeOffset.UtcNow, runtime.Value, 100, "");
 
     [Fact]
     public void ProfileWithSessionEnginesBandsAndFaultsIsStoredReadBackFromTheFileAndRemoved()
