@@ -16,6 +16,7 @@ using MobileDiagnosticApp.ViewModels;
 using MobileDiagnosticApp.Views;
 using Xamarin.Forms;
 using Xunit;
+using static Pages;
 
 // The app (001) behind its licence check: App starts and OnStart ends on the registration page (the
 // licensing stand-in refuses), then the shell is built as the app builds it once the check lets it
@@ -50,9 +51,6 @@ public class AppShellTests : IDisposable
         Directory.Delete(_home, true);
     }
 
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
     static async Task<App> StartBehindTheLicenceCheck()
     {
         var app = new App();
@@ -64,8 +62,6 @@ public class AppShellTests : IDisposable
         app.MainPage = new AppShell();
         return app;
     }
-
-    static Page Open(ShellContent content) => (Page)((IShellContentController)content).GetOrCreateContent();
 
     IProfileSession NewSession()
     {

@@ -31,6 +31,7 @@ using RealmDAL.Models.Maintenance;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using static Pages;
 
 // The cloud replacement server (stubs/CloudServer), started once for the run on a free port of
 // 127.0.0.1. The cloud address is set before any test runs, so nothing in the run reaches the
@@ -221,9 +222,6 @@ public class CloudTests : IDisposable
         return app;
     }
 
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
     static IEnumerable<string> Texts(Element page) => Tree(page).OfType<Label>().Select(l => l.Text);
 
     static async Task Until(Func<bool> done)
@@ -333,7 +331,7 @@ public class CloudTests : IDisposable
             await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ModalEntryPage);
             var popup = PopupNavigation.Instance.PopupStack.Last();
             Tree(popup).OfType<Entry>().Single().Text = "1C000111";
-            Tree(popup).OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked();
+            Press(popup, AppResources.OK);
             await Until(() => !(shell.CurrentPage.BindingContext is MaintenanceDetailViewModel));
             await syncs.All();
             var saved = (RealmMaintenanceRecord)new RealmRepositoryHelper().GetMaintenanceBySerial("1C000111").Single();

@@ -4,6 +4,7 @@ using MobileDiagnosticApp.Controls.Popups;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using static Pages;
 
 // Application.Current is process-wide: tests that set it belong to this one collection.
 [Collection("XamarinForms")]
@@ -14,9 +15,6 @@ public class ControlsTests
         Forms.Init(new Android.App.Activity(), null);
         Application.Current = new Application { MainPage = new ContentPage() };
     }
-
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
     static void Tap(Page popup, string text) =>
         ((IButtonController)Tree(popup).OfType<Button>().Single(b => b.Text == text)).SendClicked();

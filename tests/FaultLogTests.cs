@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.StandIn;
 using GenericDataAccess;
@@ -23,6 +22,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using XF_Plugins_Charting;
 using Xunit;
+using static Pages;
 
 // Faults, the fault log and the run history of a simulated module (stubs/Android), from the home
 // page of the app behind its licence check, signed in to the cloud replacement server that decodes
@@ -104,16 +104,6 @@ public class FaultLogTests : IDisposable
         Directory.Delete(_home, true);
     }
 
-    static async Task Until(Func<bool> condition, [CallerLineNumber] int line = 0)
-    {
-        for (var i = 0; i < 400 && !condition(); i++)
-            await Task.Delay(50);
-        Assert.True(condition(), "not so at line " + line);
-    }
-
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
     /// <summary>
     /// The app past its licence check, signed in (or not), on its home page, connected to the module for a
     /// new session of the boat it knows; returns once the module's logs are read.
@@ -139,7 +129,7 @@ public class FaultLogTests : IDisposable
         await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ModalEntryPage);
         var naming = PopupNavigation.Instance.PopupStack.Last();
         Tree(naming).OfType<Entry>().Single().Text = "Trial";
-        Tree(naming).OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked();
+        Press(naming, AppResources.OK);
         await Until(() => modules.ConnectionDataReadComplete);
         return shell;
     }
@@ -157,8 +147,6 @@ public class FaultLogTests : IDisposable
 
     static IEnumerable<string> Keys(Page page) => Faults(page).Faults.Select(f => f.FaultKey);
 
-    static void Press(Page popup, string text) => Tree(popup).OfType<Button>().First(b => b.Text == text).SendClicked();
-
     [Fact]
     public async Task ActiveFaultsComeAndGoWithTheModuleNotifyThePhoneAndShowTheirDetail()
     {
@@ -171,7 +159,7 @@ public class FaultLogTests : IDisposable
         // Signed out, its row offers to sign in; once signed in, the fault shown has the server's texts.
         Tree(engine2).OfType<ListView>().Single().SelectedItem = Faults(engine2).Faults[0];
         await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ModalAlertPage);
-        Tree(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().First(b => b.Text == AppResources.LogInButton).SendClicked();
+        Press(PopupNavigation.Instance.PopupStack.Last(), AppResources.LogInButton);
         await Until(() => Faults(engine2).Faults.SingleOrDefault()?.ShortDescription == "Low oil pressure");
 
         // The fault's detail page, from its row.

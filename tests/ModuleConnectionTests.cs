@@ -25,6 +25,7 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using static Pages;
 
 // The app's Bluetooth service (over the Android head's BLEService_Android) on the simulated module
 // of stubs/Android, from the scan to live data, then the same through the home page of the app
@@ -235,24 +236,6 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         await Task.Delay(500);
         Assert.DoesNotContain(PopupNavigation.Instance.PopupStack, p => p is ModalDisconnectedPage);
     }
-
-    static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 400 && !condition(); i++)
-            await Task.Delay(50);
-        Assert.True(condition());
-    }
-
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
-    static async Task<T> Popup<T>() where T : PopupPage
-    {
-        await Until(() => PopupNavigation.Instance.PopupStack.OfType<T>().Any());
-        return PopupNavigation.Instance.PopupStack.OfType<T>().Last();
-    }
-
-    static void Press(Page popup, string text) => Tree(popup).OfType<Button>().First(b => b.Text == text).SendClicked();
 
     /// <summary>The app once its licence check lets it through: the shell, on its home page.</summary>
     async Task<(AppShell, HomeViewModel)> Home()

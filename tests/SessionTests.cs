@@ -28,6 +28,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using AView = Android.Views.View;
+using static Pages;
 
 // Live-data pages, sessions and modules through the app behind its licence check, with the
 // simulated module of stubs/Android answering. Shares the module, MessagingCenter, the services and
@@ -95,13 +96,6 @@ public class SessionTests : IDisposable
         Phone.Root = home;
     }
 
-    static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 400 && !condition(); i++)
-            await Task.Delay(50);
-        Assert.True(condition());
-    }
-
     /// <summary>Once connected, the home page reads the engines' logs; a link dropped meanwhile holds the module.</summary>
     async Task Disconnect()
     {
@@ -110,19 +104,6 @@ public class SessionTests : IDisposable
         await Until(() => DependencyService.Get<IModuleService>().ConnectionDataReadComplete);
         await _ble.Disconnect(false, false);
     }
-
-    static IEnumerable<Element> Tree(Element element) =>
-        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
-    static async Task<T> Popup<T>() where T : PopupPage
-    {
-        await Until(() => PopupNavigation.Instance.PopupStack.OfType<T>().Any());
-        return PopupNavigation.Instance.PopupStack.OfType<T>().Last();
-    }
-
-    static void Press(Page popup, string text) => Tree(popup).OfType<Button>().First(b => b.Text == text).SendClicked();
-
-    static Page Open(ShellContent content) => (Page)((IShellContentController)content).GetOrCreateContent();
 
     /// <summary>The app once its licence check lets it through, on its home page.</summary>
     async Task<AppShell> Start()

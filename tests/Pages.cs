@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+// What the tests read and press on the app's pages and popups, as a person would.
+static class Pages
+{
+    public static IEnumerable<Element> Tree(Element element) =>
+        new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+    public static void Press(Page popup, string text) => Tree(popup).OfType<Button>().First(b => b.Text == text).SendClicked();
+
+    public static Page Open(ShellContent content) => (Page)((IShellContentController)content).GetOrCreateContent();
+
+    /// <summary>Waits up to 20 s for the condition.</summary>
+    public static async Task Until(Func<bool> condition, [CallerLineNumber] int line = 0)
+    {
+        for (var i = 0; i < 400 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition(), "not so at line " + line);
+    }
+
+    public static async Task<T> Popup<T>() where T : PopupPage
+    {
+        await Until(() => PopupNavigation.Instance.PopupStack.OfType<T>().Any());
+        return PopupNavigation.Instance.PopupStack.OfType<T>().Last();
+    }
+}
