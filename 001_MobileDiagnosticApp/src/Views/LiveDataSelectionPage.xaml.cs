@@ -306,26 +306,32 @@ namespace MobileDiagnosticApp.Views
 
                 rowGrid.Children.Add(checkBoxGrid);
 
-                rowGrid.Children.Add(CreateRowLabel(0, "Text", "BlackBrush", "TextFontSizeLarge"));
-                rowGrid.Children.Add(CreateRowLabel(1, "Uom", "LighterGrayBrush", "TextFontSizeSmall"));
+                var nameLabel = new ExtendedLabel();
+                Grid.SetColumn(nameLabel, 1);
+                Grid.SetRow(nameLabel, 0);
+                nameLabel.SetBinding(Label.TextProperty, new Binding("Text"));
+                nameLabel.SetDynamicResource(Label.TextColorProperty, "BlackBrush");
+                nameLabel.SetDynamicResource(Label.FontSizeProperty, "TextFontSizeLarge");
+                nameLabel.SetDynamicResource(View.MarginProperty, "TextMargin");
+                nameLabel.SetDynamicResource(VisualElement.StyleProperty, "HandsetFontStyle");
+                nameLabel.VerticalOptions = LayoutOptions.Center;
+                nameLabel.HorizontalOptions = LayoutOptions.Start;
+                rowGrid.Children.Add(nameLabel);
+
+                var unitLabel = new ExtendedLabel();
+                Grid.SetColumn(unitLabel, 1);
+                Grid.SetRow(unitLabel, 1);
+                unitLabel.SetBinding(Label.TextProperty, new Binding("Uom"));
+                unitLabel.SetDynamicResource(Label.TextColorProperty, "LighterGrayBrush");
+                unitLabel.SetDynamicResource(Label.FontSizeProperty, "TextFontSizeSmall");
+                unitLabel.SetDynamicResource(View.MarginProperty, "TextMargin");
+                unitLabel.SetDynamicResource(VisualElement.StyleProperty, "HandsetFontStyle");
+                unitLabel.VerticalOptions = LayoutOptions.Center;
+                unitLabel.HorizontalOptions = LayoutOptions.Start;
+                rowGrid.Children.Add(unitLabel);
 
                 cell.View = rowGrid;
                 return cell;
-            }
-
-            private static ExtendedLabel CreateRowLabel(int row, string textPath, string colorKey, string fontSizeKey)
-            {
-                var label = new ExtendedLabel();
-                Grid.SetColumn(label, 1);
-                Grid.SetRow(label, row);
-                label.SetBinding(Label.TextProperty, new Binding(textPath));
-                label.SetDynamicResource(Label.TextColorProperty, colorKey);
-                label.SetDynamicResource(Label.FontSizeProperty, fontSizeKey);
-                label.SetDynamicResource(View.MarginProperty, "TextMargin");
-                label.SetDynamicResource(VisualElement.StyleProperty, "HandsetFontStyle");
-                label.VerticalOptions = LayoutOptions.Center;
-                label.HorizontalOptions = LayoutOptions.Start;
-                return label;
             }
 
             private BoxView CreateCheckBoxPart(string sizeKey, bool dynamicWidth, double cornerRadius, string colorKey, string hiddenWhenPath)
