@@ -115,14 +115,7 @@ public class FaultLogTests : IDisposable
         if (signedIn)
             await DependencyService.Get<ICloudService>().LoginAsync();
         _profiles.AddNewProfile(DependencyService.Get<IDataObjectFactory>().CreateBoatProfile("5A:00:00:00:00:09", "Sea Star", null, DateTime.UtcNow.Ticks));
-        var app = new App();
-        Application.Current = app;
-        app.SendStart();
-        await Until(() => app.MainPage is RegistrationPage);
-        await PopupNavigation.Instance.PopAllAsync();
-        var shell = new AppShell();
-        app.MainPage = shell;
-        _homePage = (HomeViewModel)((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent().BindingContext;
+        (var shell, _homePage) = await PastTheLicenceCheck();
         var modules = DependencyService.Get<IModuleService>();
         _homePage.ConnectCommand.Execute("NewSession");
         // The new session is named once the first log is in.

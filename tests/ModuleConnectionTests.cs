@@ -240,15 +240,7 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
     /// <summary>The app once its licence check lets it through: the shell, on its home page.</summary>
     async Task<(AppShell, HomeViewModel)> Home()
     {
-        var app = new App();
-        Application.Current = app;
-        app.SendStart();
-        await Until(() => app.MainPage is RegistrationPage);
-        await PopupNavigation.Instance.PopAllAsync();
-        var shell = new AppShell();
-        app.MainPage = shell;
-        var home = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
-        _homePage = (HomeViewModel)home.BindingContext;
+        (var shell, _homePage) = await PastTheLicenceCheck();
         return (shell, _homePage);
     }
 

@@ -109,14 +109,7 @@ public class SessionTests : IDisposable
     async Task<AppShell> Start()
     {
         _homePage?.UnsubscribeFromMessages();
-        var app = new App();
-        Application.Current = app;
-        app.SendStart();
-        await Until(() => app.MainPage is RegistrationPage);
-        await PopupNavigation.Instance.PopAllAsync();
-        var shell = new AppShell();
-        app.MainPage = shell;
-        _homePage = (HomeViewModel)Open(shell.CurrentItem.CurrentItem.CurrentItem).BindingContext;
+        (var shell, _homePage) = await PastTheLicenceCheck();
         return shell;
     }
 
