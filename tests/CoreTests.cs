@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Mercury.Licensing.Infrastructure.Models;
 using MobileDiagnosticApp.Core.Contracts;
 using MobileDiagnosticApp.Core.Models.BLE;
@@ -56,6 +57,7 @@ public class CoreTests
         var fuel = new SmartCraftDataItem { UniversalId = 5101, Type = DataItemType.t_uint2, Gain = 0.5 };
         Assert.Equal(new byte[] { 0x2C, 0x01 }, BluetoothHelper.ParseUserVarEntry(fuel, "150", DataType.Decimal));
         Assert.Equal(new byte[] { 0x07, 0x00 }, BluetoothHelper.ParseUserVarEntry(new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 }, "7", DataType.Decimal));
+        Assert.Equal("-2", BluetoothHelper.FormatUserVar(new byte[] { 0xFE, 0xFF, 0xFF }, new SmartCraftDataItem { Type = DataItemType.t_sint3, Gain = 1 }));
 
         var active = new SmartCraftDataItem
         {
@@ -89,6 +91,22 @@ public class CoreTests
         Assert.Equal(new byte[] { 0xE8, 0x00, 0x57, 0x42, 0x02, 0x03 }, ChannelConfigBuilder.BuildConfigBytes(channel, 3));
         Assert.Equal(new byte[] { 0xE8, 0x00, 0x50, 0x42, 0x02, 0x03 }, ChannelConfigBuilder.BuildZeroConfigBytes(channel, 4));
         Assert.Equal("E8-00-5F-42-02-03", ChannelConfigBuilder.BuildConfigHexString(channel, 4));
+    }
+
+    [Fact]
+    public async Task EngineDataReachesEachChannelWithADataItemAndTheFuelEventFollowsTheThreeFuelChannels()
+    {
+        SmartCraftDataItem Item(uint id, string name) => new SmartCraftDataItem { UniversalId = id, Name = name, Type = DataItemType.t_uint2, Gain = 1, Units = "NA" };
+        var items = new List<SmartCraftDataItem> { Item(1, "RPM"), Item(20, "Fuel Burned Trip A"), Item(10, "Fuel Flow Total"), Item(21, "Fuel Remaining") };
+        // Channel 999 has no data item.
+        var helper = new EngineDataHelper(new uint[] { 999, 1, 20, 10, 21 }.Select(id => new BLECharacteristicInfo { ID = id }).ToList(), items);
+        var seen = new List<EngineChannelType>();
+        helper.NewEngineData += (sender, e) => seen.Add(e.Channel);
+        // [channel id LE, a value for each of the four engines]
+        foreach (ushort id in new ushort[] { 1, 20, 10, 21 })
+            await helper.UpdateEngineData(Packet(BitConverter.GetBytes(id).Concat(new byte[8]).ToArray()));
+        helper.UnsubscribeFromMessages();
+        Assert.Equal(new[] { EngineChannelType.RPM, EngineChannelType.FuelFlowTotal, EngineChannelType.FuelRemaining, EngineChannelType.Fuel }, seen);
     }
 
     [Fact]

@@ -233,7 +233,7 @@ public class FaultLogTests : IDisposable
     }
 
     [Fact]
-    public void LogPagesAreJoinedInOrderAndAPageOutOfOrderOrTooLongIsRefused()
+    public async Task LogPagesAreJoinedInOrderAndAPageOutOfOrderOrTooLongIsRefused()
     {
         _profiles.AddNewProfile(DependencyService.Get<IDataObjectFactory>().CreateBoatProfile("5A:00:00:00:00:09", "Sea Star", null, DateTime.UtcNow.Ticks));
         string Page(params byte[] data) => ModuleDataHelper.ProcessCommand(new BLECharacteristicData { Data = data });
@@ -250,6 +250,19 @@ public class FaultLogTests : IDisposable
         Assert.Equal(("more", "commanderror"), (Page(first), Page(1, log[15], 0)));
         // A log that fits one page must be as long as it says.
         Assert.Equal("commanderror", Page(new byte[] { 0, 0x26, 2, 9, 0 }.Concat(log.Take(8)).ToArray()));
+
+        // Without the band's RPM data items the log is still read.
+        var items = await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems();
+        var all = items.DataItems;
+        items.DataItems = all.Where(i => i.UniversalId != 311 && i.UniversalId != 312).ToList();
+        try
+        {
+            Assert.Equal(("more", "Engine 2\n"), (Page(first), Page(1, log[15])));
+        }
+        finally
+        {
+            items.DataItems = all;
+        }
     }
 
     [Fact]

@@ -182,6 +182,13 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         Assert.Equal(("2B123456", "SW0123456", "CAL12345", 125.5), (engine.SerialNumber, engine.SoftwareId, engine.CalibrationId, engine.Runtime));
         // Engine 2 is not on the module: no serial number.
         Assert.Null(profiles.CurrentSession.GetEngineInfo(2).SerialNumber);
+
+        // Read again once the engine's software changed: the new id comes in.
+        File.WriteAllText(_file, Module.Replace("SW0123456", "SW0654321"));
+        var read = Next<IEngineService, EngineServiceStates>(EngineConstants.ENGINE_SERVICE_STATE_CHANGED, s => s == EngineServiceStates.USERVARSCOMPLETE);
+        await DependencyService.Get<IEngineService>().ReadAllUserVars();
+        await read;
+        Assert.Equal("SW0654321", engine.SoftwareId);
     }
 
     [Fact]
@@ -197,6 +204,8 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         Assert.Equal((true, false, 1), ((await active).Engine1, (await active).Engine2, (await active).Count));
         Assert.Equal(2400, (await rpm).Data[0].RPM);
         Assert.Equal(13.8, (await voltage).Data[0].Voltage, 3);
+        // An event for a characteristic no service registered is dropped.
+        MessagingCenter.Send(_ble, BLEConstants.BLE_CHARACTERISTIC_CHANGED, new BLECharacteristicData { UUID = "unregistered", Data = new byte[] { 1 } });
 
         // The file changes while connected: the new value streams in.
         var changed = Next<IEngineService, EngineDataEventArgs>(BLEConstants.ENGINE_DATA_CHANGED, e => e.Channel == EngineChannelType.Voltage && Math.Abs(e.Data[0].Voltage - 12.6) < 0.001);

@@ -49,6 +49,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         void OnCharacteristicChanged(BLECharacteristicData bcd)
         {
             var recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
+            if (recipient == null)
+            {
+                return;
+            }
 
             var key = BuildMessageKey(recipient, BLEMessageTypes.CharacteristicChanged);
             // Recipients subscribe with the key from BuildMessageKey, so "Tire Sensor" and
@@ -59,6 +63,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         void OnCharacteristicWrite(BLECharacteristicData bcd)
         {
             var recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
+            if (recipient == null)
+            {
+                return;
+            }
 
             var key = BuildMessageKey(recipient, BLEMessageTypes.CharacteristicWrite);
             MessagingCenter.Send<IBLEMessageBroker, BLECharacteristicData>(this, key, bcd);
@@ -67,6 +75,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         void OnDescriptorWrite(BLECharacteristicData bcd)
         {
             var recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
+            if (recipient == null)
+            {
+                return;
+            }
 
             var key = BuildMessageKey(recipient, BLEMessageTypes.DescriptorWrite);
             MessagingCenter.Send<IBLEMessageBroker, BLECharacteristicData>(this, key, bcd);
@@ -75,9 +87,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
         string GetMessageRecipientFromCharUUID(string charuuid)
         {
-            // The indexer throws KeyNotFoundException for a characteristic that was never
-            // registered, so events for unregistered UUIDs don't reach any recipient.
-            var recipient = _CharacteristicTable[charuuid];
+            // A characteristic that was never registered has no recipient, so its events are
+            // dropped.
+            _CharacteristicTable.TryGetValue(charuuid, out var recipient);
 
             return recipient == null ? null : recipient.Name;
         }

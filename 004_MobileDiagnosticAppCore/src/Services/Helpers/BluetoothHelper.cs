@@ -403,8 +403,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     break;
                 case DataItemType.t_uint3:
                     // Three-byte values are padded with a zero high byte so they can be read as
-                    // 32-bit. For t_sint3 that padding means the sign is never extended, so
-                    // 0xFFFFFF reads as 16777215, not -1.
+                    // 32-bit. For t_sint3 the shifts then extend the sign, so 0xFFFFFF reads as -1.
                     List<byte> bytes = new List<byte>(strippedData);
                     bytes.Add((byte)0);
                     uint uint3 = BitConverter.ToUInt32(bytes.ToArray(), 0);
@@ -413,7 +412,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 case DataItemType.t_sint3:
                     bytes = new List<byte>(strippedData);
                     bytes.Add((byte)0);
-                    Int32 sint3 = BitConverter.ToInt32(bytes.ToArray(), 0);
+                    Int32 sint3 = BitConverter.ToInt32(bytes.ToArray(), 0) << 8 >> 8;
                     result = sint3;
                     break;
                 case DataItemType.t_uint4:

@@ -206,6 +206,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 else
                 {
                     SystemLog.Instance.Error($"CANDataHelper:{_userVarCharacteristicInfo?.Name} timed out");
+                    _readingActiveEngines = false;
+                    _readingEngineChanged = false;
                 }
             }
         }

@@ -127,15 +127,14 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
                         //Get the Channel matching SmartCraft dataItem
                         var scdi = GetSCDataitembyID(_channels[i].ID);
+                        // A channel with no matching data item gets no entry. A duplicate
+                        // UniversalId throws, and the catch ends the whole table build; channels
+                        // after that one get no entry.
                         if (scdi != null)
                         {
                             cpair.SCDataItem = scdi;
+                            _ChannelLookupTable.Add(cpair.SCDataItem.UniversalId, cpair);
                         }
-                        // When no data item matches the channel, cpair.SCDataItem is not set here,
-                        // so the Add throws and the catch ends the whole table build; channels
-                        // after that one get no entry. A duplicate UniversalId also throws and
-                        // stops the build the same way.
-                        _ChannelLookupTable.Add(cpair.SCDataItem.UniversalId, cpair);
                     }
                 }
             }
@@ -526,6 +525,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                         ActiveEngines = _activeEngines,
                         Channel = type
                     });
+                    if (type == EngineChannelType.FuelFlowTotal || type == EngineChannelType.FuelRemaining)
+                    {
+                        await CalculateFuelUpdate(prop);
+                    }
                     break;
             }
         }
@@ -533,9 +536,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         private async Task CalculateFuelUpdate(string prop)
         {
             // A fuel event fires only after all three fuel channels have arrived since the last
-            // one, and then the flags are cleared. FuelFlowTotal and FuelRemaining map to other
-            // channel types, so this method is only called for FuelBurnedTripA or
-            // FuelBurnedCurrent.
+            // one, and then the flags are cleared. FuelFlowTotal and FuelRemaining keep channel
+            // types of their own and come here after their own event.
             if (String.Equals(prop, "FuelBurnedTripA"))
             {
                 _receivedFuelBurnedTripA = true;

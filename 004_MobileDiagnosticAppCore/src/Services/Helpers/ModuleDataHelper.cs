@@ -602,9 +602,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         {
             // Get timer runtime Data Item
             var clDataItem = (await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems());
-            var timerRT = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 310);
-            var rpmLow = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 311);
-            var rpmHigh = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 312);
+            // A missing item is read with its fallback type and a gain of 1.
+            var timerRT = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 310) ?? new SmartCraftDataItem { Type = DataItemType.t_uint4, Gain = 1 };
+            var rpmLow = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 311) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
+            var rpmHigh = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 312) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
 
             // Calculate each band size. Depends on seconds Data Item size, 1 byte low, 1 byte high and type size (1 byte).
             int sizeOfTime = (timerRT == null) ? BluetoothHelper.GetDataItemTypeSize(DataItemType.t_uint4) : BluetoothHelper.GetDataItemTypeSize(timerRT.Type);
@@ -626,8 +627,6 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             for (int offset = 2; offset < data.Length; offset += sizeOfBand)
             {
                 byte index = data[offset];
-                // Gain is read from rpmLow and rpmHigh without a null check, although their sizes
-                // fall back to defaults when the items are missing.
                 int low = (int)((BluetoothHelper.ConvertBytesToDataItemType(data.Slice(offset + 1, offset + 1 + sizeOfRpmLow), rpmLow))*rpmLow.Gain);
                 int high = (int)((BluetoothHelper.ConvertBytesToDataItemType(data.Slice(offset + 1 + sizeOfRpmLow, offset + 1 + sizeOfRpmLow + sizeOfRpmHigh), rpmHigh))*rpmHigh.Gain);
                 int runTime = (int)BluetoothHelper.ConvertBytesToDataItemType(data.Slice(offset + 1 + sizeOfRpmLow + sizeOfRpmHigh, offset + 1 + sizeOfRpmHigh + sizeOfRpmLow + sizeOfTime), timerRT);

@@ -192,6 +192,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
             _waitCancelToken = new CancellationTokenSource();
             _readingGeneralUserVars = true;
+            _currentUserVarIndex = 0;
             _setNotificaticationIndicate = true;
 
             // With no general settings nothing is read and FinishedReadingUserVars never fires.
@@ -211,6 +212,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
             _waitCancelToken = new CancellationTokenSource();
             _readingUserVars = true;
+            _currentUserVarIndex = 0;
             // Forces the first request to go through an indication setup, so its descriptor write
             // triggers the actual request write.
             _setNotificaticationIndicate = true;
@@ -258,8 +260,6 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         {
             if (_readingUserVars || _readingGeneralUserVars)
             {
-                // _currentUserVarIndex is not reset on a normal finish, so a second read after a
-                // complete one starts past the end and finishes at once.
                 if (_currentUserVarIndex < _workingSet.Count)
                 {
                     _currentUserVar = _workingSet[_currentUserVarIndex];
