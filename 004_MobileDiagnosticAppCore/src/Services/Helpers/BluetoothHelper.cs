@@ -283,10 +283,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                         if (di.EnumDictionary != null && di.EnumDictionary.Count > 0 && enum_lookup)
                         {
                             string enumValue = ui.ToString();
-                            // If the key is missing, TryGetValue sets enumValue to null, so an
-                            // empty text is appended rather than the number.
-                            di.EnumDictionary.TryGetValue((int)ui, out enumValue);
-                            resp += enumValue + ", ";
+                            // A value missing from the table keeps its number.
+                            resp += (di.EnumDictionary.TryGetValue((int)ui, out var name) ? name : enumValue) + ", ";
                         }
                         else
                         {
@@ -301,9 +299,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 {
                     int di2 = Convert.ToInt32(d);
                     string enumValue = di2.ToString();
-                    // As above, an unmapped value appends nothing.
-                    di.EnumDictionary.TryGetValue(di2, out enumValue);
-                    resp += enumValue;
+                    // As above, an unmapped value keeps its number.
+                    resp += di.EnumDictionary.TryGetValue(di2, out var name) ? name : enumValue;
                 }
                 else if (di.Gain < 1.0 && di.Gain > 0.0)
                 {
