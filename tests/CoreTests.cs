@@ -6,8 +6,10 @@ using System.Linq;
 using System.Text;
 using Mercury.Licensing.Infrastructure.Models;
 using MobileDiagnosticApp.Core.Contracts;
+using MobileDiagnosticApp.Core.Extensions;
 using MobileDiagnosticApp.Core.Models.BLE;
 using MobileDiagnosticApp.Core.Models.Engine;
+using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Models.Faults;
 using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Core.Services.Helpers;
@@ -109,6 +111,13 @@ public class CoreTests
         ModuleDataHelper.ProcessCommand(Packet(Concat(new byte[] { 0x00, 0x16, 0x11, 0x00 }, serial, 0, 16)));
         Assert.Equal("commanderror", ModuleDataHelper.ProcessCommand(Packet(Concat(new byte[] { 0x02 }, serial, 16, 1))));
         Assert.Equal("commanderror", ModuleDataHelper.ProcessCommand(Packet(Concat(new byte[] { 0x00, 0x04, 0x09, 0x00 }, "CAL-0001", 0, 8))));
+    }
+
+    [Fact]
+    public void TheLastCharacterIsTrimmedAndEverySensorHasAName()
+    {
+        Assert.Equal(("abb", "a"), ("abbb".TrimLastCharacter(), "aa".TrimLastCharacter()));
+        Assert.All(Enum.GetValues<OptionalSensors>(), s => Assert.NotEmpty(OptionalSensor.GetOptionalSensorName(s)));
     }
 }
 

@@ -48,7 +48,7 @@ public class FaultLogTests : IDisposable
                        { ""spn"": 168, ""fmi"": 4, ""actionId"": 23, ""longId"": 1681, ""shortId"": 168, ""failureTypeId"": 4, ""fromS"": FROM3 } ],
           ""faultLog"": [ { ""faultId"": 7, ""hours"": 90 } ],
           ""runtimeBands"": [ { ""low"": 0, ""high"": 2000, ""hours"": 12 } ] },
-        { ""position"": 4, ""active"": false, ""softwareId"": ""8M0123456"", ""faults"": [ { ""faultId"": 7, ""fromS"": FROM3 } ], ""faultLog"": [ { ""faultId"": 7, ""hours"": 1 } ] } ] }";
+        { ""position"": 4, ""active"": false, ""softwareId"": ""8M0123456"", ""faults"": [ { ""faultId"": 7, ""fromS"": FROM3 }, { ""faultId"": 8, ""fromS"": FROM3 } ], ""faultLog"": [ { ""faultId"": 7, ""hours"": 1 } ] } ] }";
 
     static string Faulting(string from2 = "1e6", string from3 = "1e6", bool changed = false) =>
         Module.Replace("FROM2", from2).Replace("FROM3", from3).Replace("CHANGED", changed ? "true" : "false");
@@ -221,15 +221,29 @@ public class FaultLogTests : IDisposable
     {
         await Connected();
         var faults = DependencyService.Get<IFaultService>();
-        // Engine 3's three faults and engine 4's come together, while the first is being decoded.
+        // Engine 3's three faults and engine 4's two come together, while the first is being decoded.
         File.WriteAllText(_file, Faulting(from3: "0"));
         await Until(() => faults.GetActiveFaultsByEngineId(3).Count == 3);
         Assert.Equal(new[] { ("7-Legacy", "Engine overheat"), ("110-16", "Engine overheat"), ("168-4", "Low battery voltage") },
             faults.GetActiveFaultsByEngineId(3).Select(f => (f.FaultKey, f.ShortText)));
-        // The queue goes on past engine 4's fault, which is not listed.
+        // The queue goes on past engine 4's faults, which are not listed.
         File.WriteAllText(_file, Faulting("0", "0"));
         await Until(() => faults.GetActiveFaultsByEngineId(2).Count == 1);
         Assert.Equal((3, 0), (faults.GetActiveFaultsByEngineId(3).Count, faults.GetActiveFaultsByEngineId(4).Count));
+
+        // Engine 2's legacy fault 8, which the server does not know, is decoded again by a refresh; engine 3's
+        // fault 9, which comes meanwhile, still alerts.
+        var broker = DependencyService.Get<IBLEMessageBroker>();
+        void Notify(params byte[] data) => MessagingCenter.Send(broker, broker.BuildMessageKey("Fault Service", BLEMessageTypes.CharacteristicChanged), new BLECharacteristicData { Data = data });
+        Notify(0x22, 0x01, 0x08, 0x00);
+        await Until(() => faults.GetActiveFaultsByEngineId(2).Count == 2);
+        var shown = _screen.ToString().Length;
+        var refreshed = faults.RefreshFaultData();
+        Notify(0x42, 0x01, 0x09, 0x00);
+        await refreshed;
+        Assert.Contains("notification #3", _screen.ToString().Substring(shown));
+        // Engine 3's fault 7, refreshed from its stored row, keeps the runtime it was logged at.
+        Assert.Equal(90, faults.GetActiveFaultsByEngineId(3).Single(f => f.FaultKey == "7-Legacy").EngineRuntime);
     }
 
     [Fact]

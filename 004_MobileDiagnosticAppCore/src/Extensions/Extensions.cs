@@ -97,7 +97,7 @@ namespace MobileDiagnosticApp.Core.Extensions
                 return str;
             }
 
-            return str.TrimEnd(str[str.Length - 1]);
+            return str.Substring(0, str.Length - 1);
         }
     }
 }

@@ -132,7 +132,6 @@ namespace MobileDiagnosticApp.Core.Services
             _channels = null;
 
             _config = null;
-            _engineDataHelper = null;
         }
 
         async Task GetBLEConfigurations()
@@ -560,8 +559,6 @@ namespace MobileDiagnosticApp.Core.Services
                 return;
             }
 
-            IsSubscribed = true;
-
             // Keeps the name, so a later unsubscribe can still build the same keys if the service
             // name is blank by then.
             _previousGattName = _gattServiceInfo?.Name;
@@ -571,6 +568,7 @@ namespace MobileDiagnosticApp.Core.Services
             // Removes any earlier subscriptions first, so a repeated call does not register each
             // handler twice.
             UnsubscribeFromMessages(broker);
+            IsSubscribed = true;
 
             MessagingCenter.Subscribe<IBLEMessageBroker, BLECharacteristicData>
                 (this, broker.BuildMessageKey(_gattServiceInfo.Name, BLEMessageTypes.CharacteristicChanged),

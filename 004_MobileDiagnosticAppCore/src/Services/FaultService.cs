@@ -37,6 +37,11 @@ namespace MobileDiagnosticApp.Core.Services
         IProfileService _profileService;
         List<Fault> _activeFaults;
         List<IFault> _workingList;
+        /// <summary>
+        /// The queued faults that a refresh staged, so each fault keeps its own flag however the
+        /// queue is drained.
+        /// </summary>
+        List<IFault> _refreshingList = new List<IFault>();
         IDataObjectFactory _dataObjectFactory;
         IRepositoryHelper _helper;
 
@@ -150,7 +155,7 @@ namespace MobileDiagnosticApp.Core.Services
             }
 
             //Await other faults added while decoding
-            await ProcessWorkingFaults(true);
+            await ProcessWorkingFaults();
         }
 
         /// <summary>
@@ -256,16 +261,20 @@ namespace MobileDiagnosticApp.Core.Services
             // The fault is always queued, even while another is being decoded. The recursive drain
             // in ProcessActiveFault picks it up later.
             _workingList.Add(fault);
+            if (isRefreshing)
+            {
+                _refreshingList.Add(fault);
+            }
 
-            return ProcessWorkingFaults(isRefreshing);
+            return ProcessWorkingFaults();
         }
 
-        private async Task ProcessWorkingFaults(bool isRefresh = false)
+        private async Task ProcessWorkingFaults()
         {
             // Only the head of the queue is processed. ProcessActiveFault removes it and calls
             // back here, so the list drains in arrival order.
             if (_IsProcessingFault == false && _workingList != null && _workingList.Count > 0) {
-                await ProcessActiveFault(_workingList[0],isRefresh);
+                await ProcessActiveFault(_workingList[0], _refreshingList.Remove(_workingList[0]));
             }
         }
 
@@ -356,12 +365,13 @@ namespace MobileDiagnosticApp.Core.Services
                 }
                 // Drains the rest of the queue, including faults added while the cloud call was
                 // awaited.
-                await ProcessWorkingFaults(isRefreshing);
+                await ProcessWorkingFaults();
             }
             else
             {
                 _IsProcessingFault = false;
                 _workingList.Remove(fault);
+                await ProcessWorkingFaults();
             }
         }
 

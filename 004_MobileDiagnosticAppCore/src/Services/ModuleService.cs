@@ -272,6 +272,7 @@ namespace MobileDiagnosticApp.Core.Services
 
             _readingCommands = true;
             _currentCommandIndex = 0;
+            _tryCount = 0;
             _setNotificaticationIndicate = true;
 
             await ReadNextCommand();
@@ -293,8 +294,8 @@ namespace MobileDiagnosticApp.Core.Services
                 CheckForMultipleMessage();
 
                 // The count is never reset when the command changes, only after a successful
-                // response in UpdateCurrentCommand. It therefore counts attempts at the current
-                // command: 3 timeouts in a row end the read as failed.
+                // response in UpdateCurrentCommand and when a read starts. It therefore counts
+                // attempts at the current command: 3 timeouts in a row end the read as failed.
                 _tryCount++;
                 SetToReadCurrentCommand();
 

@@ -290,7 +290,7 @@ namespace MobileDiagnosticApp.Core.Services
             // starting with an underscore.
             string filename = Path.Combine(
                 DependencyService.Get<IMethods>().GetDocumentsPath(),
-                $"{session.SessionName}_{GetTimeString()}.pdf");
+                $"{string.Join("_", (session.SessionName ?? "").Split(Path.GetInvalidFileNameChars()))}_{GetTimeString()}.pdf");
             renderer.PdfDocument.Save(filename);
             return filename;
         }

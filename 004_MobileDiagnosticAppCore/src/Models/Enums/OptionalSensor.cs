@@ -65,6 +65,36 @@ namespace MobileDiagnosticApp.Core.Models.Enums
                     return "Engine State";
                 case OptionalSensors.GearPressure:
                     return "Gear Pressure";
+                case OptionalSensors.GearTemperature:
+                    return "Gear Temperature";
+                case OptionalSensors.BreakInTimeReq:
+                    return "Break In Time Req";
+                case OptionalSensors.AccumBreakInTime:
+                    return "Accum Break In Time";
+                case OptionalSensors.FuelLevel1:
+                    return "Fuel Level 1";
+                case OptionalSensors.FuelLevel2:
+                    return "Fuel Level 2";
+                case OptionalSensors.OilLevel:
+                    return "Oil Level";
+                case OptionalSensors.StbdCoolantTemperature:
+                    return "Stbd Coolant Temperature";
+                case OptionalSensors.PortCoolantTemperature:
+                    return "Port Coolant Temperature";
+                case OptionalSensors.StbdEMCT:
+                    return "Stbd EMCT";
+                case OptionalSensors.PortEMCT:
+                    return "Port EMCT";
+                case OptionalSensors.BaroPress:
+                    return "Baro Press";
+                case OptionalSensors.SeaWaterTemp:
+                    return "Sea Water Temp";
+                case OptionalSensors.RevLimit:
+                    return "Rev Limit";
+                case OptionalSensors.Depth:
+                    return "Depth";
+                case OptionalSensors.FuelRemaining:
+                    return "Fuel Remaining";
                 default:
                     throw new ArgumentOutOfRangeException("sensor", sensor, null);
             }

@@ -154,6 +154,7 @@ namespace MobileDiagnosticApp.Core.Models.Faults
             // instead.
             FaultId = previousFault.FaultId != 0 ? previousFault.FaultId : fault.FaultId;
             EnginePosition = previousFault.EnginePosition;
+            EngineRuntime = previousFault.EngineRuntime;
             SoftwareVersion = previousFault.SoftwareVersion;
             FaultTypeId = previousFault.FaultTypeId;
             FaultTypeText = previousFault.FaultTypeText;
