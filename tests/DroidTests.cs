@@ -126,4 +126,28 @@ public class DroidTests : IDisposable
         new DragListener(cells[0], null).OnDrag(cells[0], new DragEvent(DragAction.Drop, new DragState(rows[2], "oil"), 10));
         Assert.Equal(new[] { "fuel", "rpm", "oil" }, items);
     }
+
+    // Android detaches a view from its window, and the renderer lets its layout handler go.
+    class WindowedLabelRender : ExtendedLabelRender
+    {
+        public void Detach() => OnDetachedFromWindow();
+    }
+
+    [Fact]
+    public void AnAutoFitLabelFitsItsTextUntilDetachedAndItsRendererIsTornDown()
+    {
+        var label = new ExtendedLabel { Text = "2400", FontSize = 40, ResizeTextMaxLines = 1 };
+        var renderer = new WindowedLabelRender();
+        renderer.SetElement(label);
+        label.Text = "2450";
+        label.TextColor = Color.Red;
+        renderer.Control.Layout(0, 0, 60, 20);
+        var fitted = renderer.Control.TextSize;
+        Assert.InRange(fitted, 1, 30);
+
+        renderer.Detach();
+        renderer.Control.Layout(0, 0, 300, 100);
+        Assert.Equal(fitted, renderer.Control.TextSize);
+        renderer.SetElement(null);
+    }
 }

@@ -16,6 +16,8 @@ using MobileDiagnosticApp.Core.Models.Engine;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Core.Services.Helpers;
+using MobileDiagnosticApp.Droid.BLE;
+using MobileDiagnosticApp.Droid.Device;
 using MobileDiagnosticApp.Globalization.Resx;
 using MobileDiagnosticApp.Models;
 using MobileDiagnosticApp.ViewModels;
@@ -235,6 +237,40 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         Assert.Null(_ble.GetConnectedDeviceInfo());
         await Task.Delay(500);
         Assert.DoesNotContain(PopupNavigation.Instance.PopupStack, p => p is ModalDisconnectedPage);
+    }
+
+    [Fact]
+    public async Task TheAndroidServiceKeepsItsScanTimeoutWatchesTheDataAndLetsGoOnADisconnect()
+    {
+        // A scan set to 1 s times out after 1 s, not the 10 s it starts with.
+        var android = (BLEService_Android)DependencyService.Get<IBLEDeviceService>();
+        android.SetScanTimeout(1);
+        var timedOut = Next<IBLEService, string>(BLEConstants.BLE_STATE_CHANGED, s => s == "TIMEOUT");
+        await _ble.StartScanning();
+        await timedOut.WaitAsync(TimeSpan.FromSeconds(4));
+        android.SetScanTimeout(10);
+
+        // The watchdog's first tick (5 s) finds the data streaming: no reconnect.
+        int Ticks() => new CrashHelper_Android().GetSystemLog().Split("elapsed time").Length;
+        var setUp = SetUp();
+        await Connect();
+        await setUp;
+        var ticks = Ticks();
+        await android.StartWatchdog();
+        await Until(() => Ticks() > ticks);
+        Assert.DoesNotContain("Try Reconnect", new CrashHelper_Android().GetSystemLog());
+
+        // A disconnect stops the watchdog; a connect to the module out of range, given up, stays down
+        // when the module comes back.
+        await _ble.Disconnect(false, true);
+        ticks = Ticks();
+        var period = Task.Delay(5500);
+        _module.GoAway();
+        _ble.ConnectToDevice("5A:00:00:00:00:07");
+        await _ble.Disconnect(false, true);
+        _module.ComeBack();
+        await period;
+        Assert.Equal((ticks, false), (Ticks(), _ble.IsModuleConnected));
     }
 
     /// <summary>The app once its licence check lets it through: the shell, on its home page.</summary>

@@ -315,6 +315,8 @@ namespace MobileDiagnosticApp.Droid.BLE
 
         public void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
         {
+            _lastDataRecieved = DateTime.Now;
+
             // The value is read from the characteristic at the time of the callback.
             var characteristicData = new BLECharacteristicData
             {
@@ -463,7 +465,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                 CleanUpOnDisconnect();
 
                 // During a hard reconnect, the device is connected again instead of reporting
-                // Disconnected.
+                // Disconnected; otherwise the watchdog stops with the link.
                 if(_longReconnect)
                 {
                     await Task.Delay(500);
@@ -471,6 +473,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                 }
                 else
                 {
+                    StopWatchdog();
                     UpdateBLEState(BLEStates.DISCONNECTED);
                 }
             }
@@ -528,8 +531,10 @@ namespace MobileDiagnosticApp.Droid.BLE
 			}
 
 			// With autoConnect set to true, Android keeps trying in the background until the
-			// device comes into range.
-			device.ConnectGatt(Android.App.Application.Context, true, _gattCallback);
+			// device comes into range. The handle is kept so that a disconnect, or the next
+			// connect, closes it.
+			_targetGatt?.Close();
+			_targetGatt = device.ConnectGatt(Android.App.Application.Context, true, _gattCallback);
 
             // When the device is bonded, Bonded is sent just before Connecting.
             if(device.BondState == Bond.Bonded)
@@ -667,9 +672,9 @@ namespace MobileDiagnosticApp.Droid.BLE
 
         public void SetScanTimeout(int timeout)
         {
-            // Takes seconds. The scan timer was already built in the constructor, so a new value
-            // does not change its interval.
+            // Takes seconds; the scan timer takes the new interval too.
             _scanTimeout = timeout * 1000;
+            _scanTimer.Interval = _scanTimeout;
         }
 
         public void StopScanningForDevices(bool sendmessage)
@@ -751,9 +756,8 @@ namespace MobileDiagnosticApp.Droid.BLE
             {
                 _softReconnectCount = 0;
                 _reconnecting = false;
-                // Execution continues below after the hard reconnect, so a soft Connect is also
-                // issued and the count becomes 1.
                 await LongReconnect();
+                return;
             }
 
             if (_targetGatt != null)

@@ -78,9 +78,9 @@ namespace MobileDiagnosticApp.Droid.Device
             get
             {
                 Context context = Android.App.Application.Context;
-                // Assumes a 24 dp status bar. Density is truncated to an int before the multiply,
-                // so 2.625 becomes 2 and gives 48 px, not 63.
-                int statusBarHeight = (int)context.Resources.DisplayMetrics.Density * 24;  //Nexus 9 Tablet (4.4.4 Kitkat)
+                // Assumes a 24 dp status bar. Density is multiplied before the result is truncated
+                // to an int, so 2.625 gives 63 px.
+                int statusBarHeight = (int)(context.Resources.DisplayMetrics.Density * 24);  //Nexus 9 Tablet (4.4.4 Kitkat)
                 return context.Resources.DisplayMetrics.HeightPixels - statusBarHeight;  
             }
         }

@@ -73,8 +73,8 @@ namespace MobileDiagnosticApp.Droid.Device
             {
                 // Makes sure MDA alerts get grouped if user clicks the arrow to expand collapsed lists
                 builder.SetGroup(FAULT_GROUP);
-                // Every fault notification is marked as the group summary of the same group.
-                builder.SetGroupSummary(true);
+                // Each fault notification is a member of the group, not its summary.
+                builder.SetGroupSummary(false);
             }
 
             // Everything from this point forward Should only execute on version API 21 or higher.
@@ -107,9 +107,8 @@ namespace MobileDiagnosticApp.Droid.Device
             }
             else // Lower API versions ignore the NotificationChannel, so we set some of these properties another way.
             {
-                // Pre-26 vibration pattern with zero delay and zero length, so it does not
-                // vibrate.
-                builder.SetVibrate(new long[] { 0, 0});
+                // Pre-26 vibration pattern with zero delay and 500 ms length, as the channel's.
+                builder.SetVibrate(new long[] { 0, 500});
                 builder.SetPriority((int)NotificationPriority.High);
                 builder.SetLights(Color.Red, 1000, 2000);
             }

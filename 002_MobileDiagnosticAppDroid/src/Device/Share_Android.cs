@@ -81,8 +81,7 @@ namespace MobileDiagnosticApp.Droid.Device
             // requested size and never cropped or scaled exactly.
             options.InSampleSize = CalculateInSampleSize(options, (int)width, (int)height);
 
-            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options); //Create bitmap object from stream and data
-
+            using (Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options)) //Create bitmap object from stream and data
             using (var ms = new MemoryStream())
             {
                 //Save as JPEG

@@ -48,6 +48,9 @@ namespace MobileDiagnosticApp.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            // Teardown passes no new element: there is nothing to update.
+            if (e.NewElement == null)
+                return;
 
             ExtendedLabel extendedLabel = (ExtendedLabel) Element;
             TextView control = Control;
@@ -62,12 +65,13 @@ namespace MobileDiagnosticApp.Droid.Renderers
             ExtendedLabel extendedLabel = (ExtendedLabel) Element;
             TextView control = Control;
 
-            // -1 turns auto-fit off. The layout handler is added again on every property change,
-            // so it can run several times per layout; the size cache keeps repeat runs cheap.
+            // -1 turns auto-fit off. The layout handler is taken off before it is added, so it is
+            // attached once however many properties change.
             if (extendedLabel.ResizeTextMaxLines != -1)
             {
                 control.SetMaxLines(extendedLabel.ResizeTextMaxLines);
 
+                control.LayoutChange -= OnLayoutChanged;
                 control.LayoutChange += OnLayoutChanged;
             }
 
@@ -103,14 +107,25 @@ namespace MobileDiagnosticApp.Droid.Renderers
                 control.TextSize = (float) view.FontSize;
             }
 
+            // The text or its size may have changed, so the next layout fits it again.
+            lastWidth = lastHeight = 0;
+
             if (view.IsUnderline)
             {
                 control.PaintFlags = control.PaintFlags | PaintFlags.UnderlineText;
+            }
+            else
+            {
+                control.PaintFlags = control.PaintFlags & ~PaintFlags.UnderlineText;
             }
 
             if (view.IsStrikeThrough)
             {
                 control.PaintFlags = control.PaintFlags | PaintFlags.StrikeThruText;
+            }
+            else
+            {
+                control.PaintFlags = control.PaintFlags & ~PaintFlags.StrikeThruText;
             }
 
             // Applied every time, so a skew of zero removes a previous skew.
@@ -134,8 +149,8 @@ namespace MobileDiagnosticApp.Droid.Renderers
             // No size yet, so nothing to fit.
             if (viewWidth <= 0 || viewHeight <= 0) return;
 
-            // Refit only when the size changed; setting the text size triggers another layout
-            // pass, and without this check it would loop.
+            // Refit only when the size changed or UpdateUi cleared it; setting the text size
+            // triggers another layout pass, and without this check it would loop.
             if (lastHeight == viewHeight && lastWidth == viewWidth) return;
 
 
