@@ -56,11 +56,12 @@ namespace RealmDAL.Repository
         /// <param name="realmObject">Realm Object to Remove</param>
         public virtual void Remove(RealmObject realmObject)
         {
-            // The transaction is opened on the object's Realm, but the removal goes through this
-            // repository's Realm, so both must be the same instance.
-            using (Transaction transaction = (realmObject.Realm ?? _realm).BeginWrite())
+            // An object already managed is removed through its own Realm, the one whose write
+            // transaction is open.
+            Realm realm = realmObject.Realm ?? _realm;
+            using (Transaction transaction = realm.BeginWrite())
             {
-                _realm.Remove(realmObject);
+                realm.Remove(realmObject);
                 transaction.Commit();
             }
         }
