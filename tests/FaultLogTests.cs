@@ -21,6 +21,7 @@ using MobileDiagnosticApp.Views;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using XF_Plugins_Charting;
+using XF_Plugins_Charting.Models;
 using Xunit;
 using static Pages;
 
@@ -198,7 +199,7 @@ public class FaultLogTests : IDisposable
         Assert.Empty(Keys(Tab(shell, 2, 3)));
     }
 
-    static IEnumerable<string> Bars(Page page)
+    static IEnumerable<string> Bars(Element page)
     {
         var grids = Tree(Tree(page).OfType<BarChart>().Single()).OfType<Grid>().ToList();
         return grids[1].Children.Cast<Label>().Zip(grids[0].Children.Cast<StackLayout>(), (range, bar) => range.Text + " " + ((Label)bar.Children[0]).Text);
@@ -214,6 +215,18 @@ public class FaultLogTests : IDisposable
         new DisplaySession(_profiles.CurrentSession).ViewRunHistCommand.Execute("3");
         await Until(() => shell.CurrentPage is RunHistPage);
         Assert.Equal(new[] { "0+ 12.0" }, Bars(shell.CurrentPage));
+
+        // A chart of its own draws the points added to it, rescales when its small maximum moves,
+        // and is no longer told of a point removed.
+        var chart = new BarChart();
+        var point = new DataPoint { Range = "0+", Value = 0.1 };
+        chart.Data.Add(point);
+        Assert.Equal(new[] { "0+ 0.1" }, Bars(chart));
+        Assert.Empty(new BarChart().Data);
+        point.Value = 0.9;
+        Assert.Equal(200, Tree(chart).OfType<BoxView>().Single().HeightRequest, 3);
+        chart.Data.Remove(point);
+        point.Value = 0.5;
     }
 
     [Fact]

@@ -15,8 +15,9 @@ namespace XF_Plugins_Charting
                 nameof(Data),
                 typeof(PropertyWatchingObservableCollection<DataPoint>),
                 typeof(BarChart),
-                new PropertyWatchingObservableCollection<DataPoint>(),
-                propertyChanged: OnDataChanged
+                null,
+                propertyChanged: OnDataChanged,
+                defaultValueCreator: bindable => new PropertyWatchingObservableCollection<DataPoint>()
             );
 
         public PropertyWatchingObservableCollection<DataPoint> Data
@@ -66,13 +67,17 @@ namespace XF_Plugins_Charting
 
         internal Grid _chartGrid;
         internal double _maxValue;
+        System.Collections.Specialized.NotifyCollectionChangedEventHandler _dataChanged;
 
         /// <summary>
         /// Subscribes to the newly assigned collection, then draws it at once.
         /// </summary>
         static void OnDataChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((PropertyWatchingObservableCollection<DataPoint>)newValue).CollectionChanged += (sender, args) =>
+            if (oldValue != null)
+                ((PropertyWatchingObservableCollection<DataPoint>)oldValue).CollectionChanged -= ((BarChart)bindable)._dataChanged;
+
+            ((PropertyWatchingObservableCollection<DataPoint>)newValue).CollectionChanged += ((BarChart)bindable)._dataChanged = (sender, args) =>
             {
                 var chart = bindable as BarChart;
                 if (chart == null)
@@ -99,10 +104,9 @@ namespace XF_Plugins_Charting
                     newMaxValue = 0.01;
                 }
 
-                // Bar heights scale by the stored _maxValue, so a maximum that moves by more than
-                // 1 rebuilds every bar. Smaller moves keep the old scale: with a maximum of 10
-                // rising to 10.5, the top bar is drawn 210 tall.
-                if (Math.Abs(newMaxValue - chart._maxValue) > 1)
+                // Bar heights scale by the stored _maxValue, so a maximum that moves at all rebuilds
+                // every bar.
+                if (newMaxValue != chart._maxValue)
                 {
                     chart.Redraw();
                     return;
@@ -141,7 +145,9 @@ namespace XF_Plugins_Charting
 
         public BarChart()
         {
-            Redraw();
+            // The default collection is each chart's own and raises no property change, so it is
+            // subscribed here.
+            OnDataChanged(this, null, Data);
         }
 
         /// <summary>

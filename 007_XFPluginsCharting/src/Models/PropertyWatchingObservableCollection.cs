@@ -21,6 +21,10 @@ namespace XF_Plugins_Charting.Models
 
         void ItemOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // A removed item keeps this handler; its changes are no longer the collection's.
+            if (!Contains((T) sender))
+                return;
+
             // The changed item is passed as both the new and the old item.
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T> { (T) sender }, new List<T> { (T) sender }));
         }
