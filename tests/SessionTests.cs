@@ -214,6 +214,12 @@ public class SessionTests : IDisposable
         Press(await Popup<ModalAlertPage>(), AppResources.Yes);
         await Until(() => carousel.Pages.Count == 3 && !carousel.IsBusy);
         Assert.Equal(new[] { 0, 1 }, JArray.Parse(session.ActiveSensors).Select(p => (int)p["PageId"]));
+        // The rebuilt carousel stays beneath the busy layer; a message for a page it lacks leaves it idle.
+        Assert.IsType<ActivityIndicator>(((StackLayout)((Grid)((ContentPage)Open(shell.Items[2].Items[1].Items[0])).Content).Children.Last()).Children.Single());
+        MessagingCenter.Send(edit, "ENGINE_SENSOR_PAGE_REMOVED", 4);
+        Assert.False(carousel.IsBusy);
+        MessagingCenter.Send(edit, "ENGINE_SENSOR_PAGE_UPDATED", 4);
+        Assert.False(carousel.IsBusy);
 
         // After a restart (the same files, a new app), the session's pages as they were left.
         await Disconnect();
@@ -227,6 +233,13 @@ public class SessionTests : IDisposable
         carousel = (LiveDataViewModel)Open(shell.Items[2].Items[1].Items[0]).BindingContext;
         Assert.Equal(edited, Shown(carousel, 0));
         Assert.Equal(new[] { OptionalSensors.OilTemp, OptionalSensors.StbdCoolantTemperature }, Shown(carousel, 1));
+
+        // A new page takes an id no stored page holds.
+        _profiles.CurrentSession.SetActiveSensors("[{PageId:0},{PageId:1},{PageId:4}]");
+        (page, _) = await Edit(shell, carousel.AddPageCommand);
+        Close(page);
+        Assert.Equal(new[] { 0, 1, 4, 2 }, JArray.Parse(_profiles.CurrentSession.ActiveSensors).Select(p => (int)p["PageId"]));
+        await Until(() => carousel.Pages.Count == 4 && !carousel.IsBusy);
     }
 
     IBoatProfile NewProfile(string address, string name, string session)

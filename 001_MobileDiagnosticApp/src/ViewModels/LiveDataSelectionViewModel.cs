@@ -161,17 +161,15 @@ namespace MobileDiagnosticApp.ViewModels
 			}
 
             // A new page takes the id after the highest one; when the highest is already 4 (five
-            // pages, ids 0-4) or there are no pages, it takes 0, or 1 when 0 is in use. Example:
-            // ids {0,1,4} give 1 although 1 is taken, so ids can repeat when pages were deleted
-            // below the maximum.
+            // pages, ids 0-4) or there are no pages, it takes the lowest id no page uses. Example:
+            // ids {0,1,4} give 2.
             if (newPage)
             {
                 int max = _sensorPages.Count > 0 ? _sensorPages.Max(x => x.PageId) : -1;
                 if (max == 4 || max == -1)
                 {
                     //NOTE: At maximum number of pages (5) so just add first available page #
-                    int min = _sensorPages.Count > 0 ? _sensorPages.Min(x => x.PageId) : -1;
-                    _pageId = (min == 0) ? 1 : 0;
+                    _pageId = Enumerable.Range(0, 5).FirstOrDefault(id => _sensorPages.All(x => x.PageId != id));
                 }
                 else
                 {

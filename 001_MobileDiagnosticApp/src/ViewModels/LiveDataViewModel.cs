@@ -364,11 +364,11 @@ namespace MobileDiagnosticApp.ViewModels
 
         public void SetCurrentPageResponse(ModuleSetPageArgs args)
         {
-            // A reply with PageId -1 means the switch failed. It keeps the gate closed and leaves
-            // _currentActivePageId unchanged, so later swipes do not send new switch requests.
-            _currentPageSet = (args.PageId == -1) ? false : true;
+            // A reply with PageId -1 means the switch failed. It reopens the gate and leaves
+            // _currentActivePageId unchanged, so a later swipe sends a new switch request.
+            _currentPageSet = true;
 
-            if (_currentPageSet)
+            if (args.PageId != -1)
             {
                 _currentActivePageId = args.PageId;
                 SystemLog.Instance.Info("******LiveDataViewModel: Current page response set:SUCCESS");
@@ -423,9 +423,12 @@ namespace MobileDiagnosticApp.ViewModels
             SystemLog.Instance.Info($"LiveDataViewModel: User removed data page: [{pageId}].");
 
             // page given to remove
-            var page = Pages.FirstOrDefault(x => ((LiveDataPrimaryViewModel) x)?.PageId == pageId);
-            // This return leaves IsBusy set to true, and SensorsUpdated has the same early exit.
-            if (page == null) return;
+            var page = Pages.FirstOrDefault(x => (x as LiveDataPrimaryViewModel)?.PageId == pageId);
+            if (page == null)
+            {
+                IsBusy = false;
+                return;
+            }
 
             await ToggleBroadcast(false);
             var engineService = DependencyService.Get<IEngineService>();
@@ -589,8 +592,12 @@ namespace MobileDiagnosticApp.ViewModels
             MetricsManager.TrackEvent(eEventCategory.Engine, "Engine Data Page Edited");
             SystemLog.Instance.Info("LiveDataViewModel: User updated sensor data.");
 
-            var page = Pages.FirstOrDefault(x => ((LiveDataPrimaryViewModel) x)?.PageId == pageId);
-            if (page == null) return;
+            var page = Pages.FirstOrDefault(x => (x as LiveDataPrimaryViewModel)?.PageId == pageId);
+            if (page == null)
+            {
+                IsBusy = false;
+                return;
+            }
 
             // remove page
             var currentIndex = Pages.IndexOf(page);

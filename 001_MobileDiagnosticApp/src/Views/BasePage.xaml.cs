@@ -1,3 +1,4 @@
+using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.ViewModels;
 using System;
 using Xamarin.Forms;
@@ -43,7 +44,7 @@ namespace MobileDiagnosticApp.Views
 			base.OnAppearing();
 			try
 			{
-				// Only BasePageViewModel contexts are told; the catch swallows any exception from
+				// Only BasePageViewModel contexts are told; the catch logs any exception from
 				// ViewIsAppearing.
 				if (BindingContext != null && BindingContext is ContentPageWithContext)
 				{
@@ -51,8 +52,9 @@ namespace MobileDiagnosticApp.Views
 				}
 
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				SystemLog.Instance.Error("BasePage.OnAppearing ERROR msg: " + ex.Message);
 			}
 
 		}

@@ -53,9 +53,12 @@ namespace MobileDiagnosticApp.Views
             BuildIndicatorDots();
 
             // Same cells as BuildUi: carousel in row 0, dots in row 1. The loading overlay already
-            // sits in rows 0 to 2, so re-added children go into the same grid cells.
+            // sits in rows 0 to 2, so re-added children go into the same grid cells, lowered
+            // beneath it.
             _baseGrid.AddChild(_carousel, 0, 0);
             _baseGrid.AddChild(_dots, 1, 0);
+            _baseGrid.LowerChild(_dots);
+            _baseGrid.LowerChild(_carousel);
         }
 
         private void BuildUi()

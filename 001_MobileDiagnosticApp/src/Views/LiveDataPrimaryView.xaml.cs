@@ -952,7 +952,7 @@ namespace MobileDiagnosticApp.Views
             // Add Children
             grid.Children.Add(nameBoxEng1, 4, 0);
 
-            Grid.SetColumnSpan(nameEng1, 3);
+            Grid.SetColumnSpan(nameBoxEng1, 3);
 
             grid.Children.Add(divider1, 1, 2, 1, 3);
             grid.Children.Add(divider2, 3, 4, 1, 3);
@@ -1249,8 +1249,8 @@ namespace MobileDiagnosticApp.Views
         /// </summary>
         private void OnOrientationChanged(string state)
         {
-            VisualStateManager.GoToState(_contentGrid, state);
-            VisualStateManager.GoToState(_landscapeContentGrid, state);
+            VisualStateManager.GoToState((ScrollView)_contentGrid.Parent, state);
+            VisualStateManager.GoToState((ScrollView)_landscapeContentGrid.Parent, state);
         }
     }
 }

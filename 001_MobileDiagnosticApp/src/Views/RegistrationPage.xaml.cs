@@ -41,7 +41,7 @@ namespace MobileDiagnosticApp.Views
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            if (width != -1 && width != _width && height != _height)
+            if (width != -1 && (width != _width || height != _height))
             {
                 _width = width;
                 _height = height;
