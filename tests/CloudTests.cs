@@ -284,6 +284,12 @@ public class CloudTests : IDisposable
             ((MaintenanceViewModel)shell.CurrentPage.BindingContext).ViewHistoryCommand.Execute(null);
             var list = (MaintenanceChooseRecordViewModel)shell.CurrentPage.BindingContext;
             await Until(() => list.MaintenanceRecords?.Count == 2);
+            // Offline (no one to sign in), a return lists this device's records all the same.
+            Environment.SetEnvironmentVariable("MDA_ACCOUNT", null);
+            var online = list.MaintenanceRecords;
+            list.ViewIsAppearing();
+            await Until(() => list.MaintenanceRecords != online && list.MaintenanceRecords.Count == 2 && !list.IsBusy);
+            Environment.SetEnvironmentVariable("MDA_ACCOUNT", Technician);
             // Each return to the list loads it again.
             async Task BackToTheList(ICommand command)
             {

@@ -12,6 +12,8 @@ using MobileDiagnosticApp.Controls.Popups;
 using MobileDiagnosticApp.Core.Contracts;
 using MobileDiagnosticApp.Core.Models.BLE;
 using MobileDiagnosticApp.Core.Models;
+using MobileDiagnosticApp.Core.Models.Engine;
+using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Services;
 using MobileDiagnosticApp.Core.Services.Helpers;
 using MobileDiagnosticApp.Globalization.Resx;
@@ -189,6 +191,11 @@ public class FaultLogTests : IDisposable
         var log = Faults(shell.CurrentPage);
         Assert.Equal(new[] { (2, "7-Legacy"), (2, "100-18"), (3, "7-Legacy") }, log.Faults.Select(f => (f.EngineId, f.FaultKey)));
 
+        // A refresh of a session no longer stored (its module forgotten) still ends.
+        var forgotten = new FaultsViewModel("forgotten");
+        forgotten.RefreshCommand.Execute(null);
+        await Until(() => !forgotten.IsRefreshing);
+
         log.ClearFaultLogCommand.Execute(null);
         await Until(() => !(shell.CurrentPage is FaultsPage));
         Assert.Empty(DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IStoredFault>().Where(f => f.SessionId == session.Id && f.RetrievedFromLog));
@@ -214,6 +221,17 @@ public class FaultLogTests : IDisposable
         new DisplaySession(_profiles.CurrentSession).ViewRunHistCommand.Execute("3");
         await Until(() => shell.CurrentPage is RunHistPage);
         Assert.Equal(new[] { "0+ 12.0" }, Bars(shell.CurrentPage));
+
+        // The logs asked for twice, the second time before the first pass ends: each request reads
+        // the fault and band logs of engines 2 and 3 once, 8 downloads in all.
+        var downloads = 0;
+        MessagingCenter.Subscribe<IModuleService>(this, ModuleConstants.MODULE_DOWNLOAD_IN_PROGRESS, _ => System.Threading.Interlocked.Increment(ref downloads));
+        for (var i = 0; i < 2; i++)
+            MessagingCenter.Send(DependencyService.Get<IModuleService>(), EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE, EngineServiceStates.USERVARSCOMPLETE);
+        await Until(() => downloads >= 8);
+        await Task.Delay(1000);
+        MessagingCenter.Unsubscribe<IModuleService>(this, ModuleConstants.MODULE_DOWNLOAD_IN_PROGRESS);
+        Assert.Equal(8, downloads);
     }
 
     [Fact]

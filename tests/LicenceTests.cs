@@ -137,8 +137,12 @@ public class LicenceTests : IDisposable
         Assert.Equal(Dealer, _client.License.DealerNumber);
 
         // Validate registers again: refused, and the dealer's details are stored with the answer.
+        var told = new List<string>();
+        about.PropertyChanged += (s, e) => told.Add(e.PropertyName);
         about.ValidateCommand.Execute(null);
         await Until(() => PopupNavigation.Instance.PopupStack.Count == 0);
+        Assert.Contains(nameof(AboutViewModel.ValidationDate), told);
+        Assert.Contains(nameof(AboutViewModel.LicenseKey), told);
         Assert.Equal(LicenseStatus.InvalidLicenseKey, _client.License.Status);
         Assert.Equal("Harbour Marine Service", new AboutViewModel().DealerName);
     }

@@ -259,6 +259,11 @@ public class ModuleConnectionTests : IDisposable, IPageSetupCompleteResponder
         var scan = (ScanForDeviceViewModel)shell.Navigation.ModalStack.Last().BindingContext;
         await scan.StartScan(); // as the page does when it appears
         await Until(() => scan.Devices.Any());
+        // Hidden behind another page and shown again, the page is built again and lists the module.
+        var page = (ScanningPage)shell.Navigation.ModalStack.Last();
+        page.SendDisappearing();
+        page.SendAppearing();
+        await Until(() => page.Content != null && scan.Devices.Any());
         Assert.Equal("VVM_TEST01", scan.Devices[0].ProfileBoatName);
 
         scan.SelectedItem = scan.Devices[0];

@@ -161,9 +161,20 @@ namespace MobileDiagnosticApp.ViewModels
         {
             await PopupNavigation.Instance.PushAsync(new MobileDiagnosticApp.Controls.Popups.ModalActivityIndicator(), true);
 
-            // Re-registers with the current dealer number and key. The result replaces _license.
-            // If the call throws, the indicator pushed above is never popped.
-            _license = await _licenseClientService.RegisterLicense(_license.DealerNumber, _license.LicenseKey);
+            // Re-registers with the current dealer number and key. The result replaces _license,
+            // and the bound licence details are told. If the call throws, the error is logged,
+            // _license stays as it was and the indicator pushed above is popped all the same.
+            try
+            {
+                _license = await _licenseClientService.RegisterLicense(_license.DealerNumber, _license.LicenseKey);
+                OnPropertyChanged(nameof(DealerNumber));
+                OnPropertyChanged(nameof(ValidationDate));
+                OnPropertyChanged(nameof(LicenseKey));
+            }
+            catch (Exception ex)
+            {
+                MobileDiagnosticApp.Core.Services.SystemLog.Instance.Error("AboutViewModel.ValidateLicense msg: " + ex.Message);
+            }
 
             await PopupNavigation.Instance.PopAsync(true);
         }

@@ -309,9 +309,8 @@ namespace MobileDiagnosticApp.ViewModels {
       }
       catch(Exception ex) {
         SystemLog.Instance.Error("SavedFaultsListViewModel.RefreshFaultData() msg: " + ex.Message);
-        // The exception is rethrown after logging, so a failure here ends OnRefreshCommandExecute
-        // before IsRefreshing is set back to false.
-        throw;
+        // The exception is logged and not rethrown, so OnRefreshCommandExecute still reloads the
+        // list and sets IsRefreshing back to false.
       }
 
 

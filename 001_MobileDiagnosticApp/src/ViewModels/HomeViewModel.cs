@@ -456,6 +456,8 @@ namespace MobileDiagnosticApp.ViewModels
         {
             // Attaches the chained log reader before the first download, so the completion of the
             // first active engine's fault log is not missed. The chain then goes on from OnLogCompleted.
+            // Detached first, so a request that comes before the last chain's end attaches it once.
+            ModuleDataHelper.OnLogCompleted -= OnLogCompleted;
             ModuleDataHelper.OnLogCompleted += OnLogCompleted;
             await DependencyService.Get<IModuleService>().DownloadLog(ModuleCommands.DownloadFaultLog, EngineIsActive(1) ? 1 : GetNextActiveEngine(1));
             var profileService = DependencyService.Get<IProfileService>();

@@ -116,14 +116,29 @@ namespace MobileDiagnosticApp.ViewModels
 
         /// <summary>
         /// The activity popup is pushed before generation and popped after it; the PDF opens only
-        /// after the popup is gone. If generation throws, the popup is not popped.
+        /// after the popup is gone. If generation throws or storage permission is refused, the popup
+        /// is popped and no PDF opens; a thrown error is logged.
         /// </summary>
         private async void GenerateReportAndOpen(IProfileSession session, List<MediaFile> optionalPhotos = null)
         {
             await PopupNavigation.Instance.PushAsync(new ModalActivityIndicator());
-            var filename = await DependencyService.Get<IReportService>().GenerateReport(session, optionalPhotos);
-            await PopupNavigation.Instance.PopAsync();
-            DependencyService.Get<IMethods>().OpenPdf(filename);
+            string filename;
+            try
+            {
+                filename = await DependencyService.Get<IReportService>().GenerateReport(session, optionalPhotos);
+            }
+            catch (Exception ex)
+            {
+                SystemLog.Instance.Error("MainShellViewModel.GenerateReportAndOpen msg: " + ex.Message);
+                return;
+            }
+            finally
+            {
+                await PopupNavigation.Instance.PopAsync();
+            }
+            // An empty name means storage permission was refused and no report was written.
+            if (!string.IsNullOrEmpty(filename))
+                DependencyService.Get<IMethods>().OpenPdf(filename);
         }
 
         /// <summary>

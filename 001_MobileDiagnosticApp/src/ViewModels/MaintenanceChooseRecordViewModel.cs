@@ -81,7 +81,8 @@ namespace MobileDiagnosticApp.ViewModels
             IsBusy = true;
             var cloudService = DependencyService.Get<ICloudService>();
             var results = await cloudService.GetMaintenanceByEngineSerial(serialNumber);
-            foreach (var result in results)
+            // null (offline, not signed in or a failed request) leaves the local records alone.
+            foreach (var result in results ?? new List<MaintenanceEntry>())
             {
                 var mainRecord = MaintenanceRecordMapper.MapToMaintenanceRecord(result);
                 mainRecord.Save();

@@ -115,7 +115,7 @@ namespace MobileDiagnosticApp.ViewModels
             SubscribeToBLEMessages();
         }
 
-        private void SubscribeToBLEMessages()
+        public void SubscribeToBLEMessages()
         {
             // These callbacks run until UnsubscribeFromMessages is called, so the owner must call
             // it to stop updates reaching this view model.

@@ -1,6 +1,7 @@
 using MobileDiagnosticApp.ViewModels;
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace MobileDiagnosticApp.Views
@@ -26,6 +27,16 @@ namespace MobileDiagnosticApp.Views
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+
+            // Shown again after OnDisappearing: its Content and the view model's messages come back.
+            if (Content == null)
+            {
+                // The old name scope goes, so the rebuilt tree's names register as on the first load.
+                ClearValue(NameScope.NameScopeProperty);
+                InitializeComponent();
+                DoneButton.Command = new Command(() => { Shell.Current.Navigation.PopModalAsync(); });
+                _vm.SubscribeToBLEMessages();
+            }
 
             await _vm.StartScan();
         }
