@@ -173,7 +173,7 @@ public class FaultLogTests : IDisposable
         File.WriteAllText(_file, Faulting("0"));
         await Until(() => Keys(engine2).Any());
         await Task.Delay(500);
-        Assert.DoesNotContain("notification #", _screen.ToString().Substring(shown));
+        Assert.DoesNotMatch(@"notification #\d+ (\[|not posted)", _screen.ToString().Substring(shown));
     }
 
     [Fact]

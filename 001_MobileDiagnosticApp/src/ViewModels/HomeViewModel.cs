@@ -133,7 +133,7 @@ namespace MobileDiagnosticApp.ViewModels
         {
             IBoatProfile profile = null;
 
-            // A non-empty arg is the address of a module being forgotten. Profiles for that module
+            // A non-empty arg is the name of a module being forgotten. Profiles for that module
             // are skipped, so the most recent remaining profile is shown instead. The empty
             // default means all profiles are considered.
             if (arg != "")

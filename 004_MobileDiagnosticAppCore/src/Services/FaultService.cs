@@ -589,11 +589,12 @@ namespace MobileDiagnosticApp.Core.Services
         {
             if (_activeFaults != null && _activeFaults.Count > 0)
             {
-                return _activeFaults.Any(x => x.EnginePosition == enginePosition && x.IsActive == true);
+                if (_activeFaults.Any(x => x.EnginePosition == enginePosition && x.IsActive == true))
+                    return true;
                 
             }
-            // The notification is cancelled only when the list is empty. When other engines still
-            // have faults, this engine's notification is left as is.
+            // The notification is cancelled whenever this engine has no active fault, also when
+            // other engines still have faults.
             DependencyService.Get<INotify>().CancelNotification((NotificationId)enginePosition);
 
             return false;

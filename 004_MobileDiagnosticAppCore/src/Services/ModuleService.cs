@@ -631,8 +631,9 @@ namespace MobileDiagnosticApp.Core.Services
                             }
                         }
                     }
-                    else
+                    else if (pageItems.ContainsKey(0))
                     {
+                        // A reply that holds no page leaves the defaults as they are.
                         DefaultPageItems[_minPageId] = pageItems[0];
                     }
 
