@@ -18,7 +18,7 @@ using Xamarin.Forms;
 using Xunit;
 using static Pages;
 
-// The app (001) behind its licence check: App starts and OnStart ends on the registration page (the
+// The app (MobileDiagnosticApp) behind its licence check: App starts and OnStart ends on the registration page (the
 // licensing stand-in refuses), then the shell is built as the app builds it once the check lets it
 // through. The Realm files lie under HOME, a temp folder for each test.
 [Collection("XamarinForms")]

@@ -207,7 +207,7 @@ public class CloudTests : IDisposable
         }
     }
 
-    // The app (001) behind its licence check, signed in: the shell is built as the app builds it
+    // The app (MobileDiagnosticApp) behind its licence check, signed in: the shell is built as the app builds it
     // once the check lets it through.
     static async Task<App> ShellBehindTheLicenceCheck()
     {

@@ -70,7 +70,7 @@ public class DroidTests : IDisposable
         Assert.IsType<RegistrationPage>(Application.Current.MainPage);
         Launcher.Finish(activity);
 
-        // Each platform service is 002's own class, found through its [assembly: Dependency].
+        // Each platform service is MobileDiagnosticApp.Droid's own class, found through its [assembly: Dependency].
         Assert.IsType<Share_Android>(DependencyService.Get<IShareable>());
         Assert.IsType<NotificationFunctions_Android>(DependencyService.Get<INotify>());
         Assert.IsType<SystemLog_Android>(DependencyService.Get<ISystemLog>());

@@ -1,4 +1,4 @@
-// Replacement server for the cloud service the app calls (CloudService in 004): fault texts, maintenance records,
+// Replacement server for the cloud service the app calls (CloudService in MobileDiagnosticApp.Core): fault texts, maintenance records,
 // engine serial verification, dealer info, update check and the licence calls, all under /api/v1/.
 // Binds 127.0.0.1 only; the port is taken from --urls (default http://127.0.0.1:5080).
 // Settings (--Name=value on the command line, or environment variables):
