@@ -31,9 +31,9 @@ namespace RealmDAL.Models.Profile
             Realm.Write(() =>
             {
                 UserId = value;
-                var d1 = DateTime.Now;
-                d1 = d1.ToUniversalTime();
-                LastModifiedDate = d1.Ticks;
+                var now = DateTime.Now;
+                now = now.ToUniversalTime();
+                LastModifiedDate = now.Ticks;
             });
         }
 
@@ -42,9 +42,9 @@ namespace RealmDAL.Models.Profile
             Realm.Write(()=>
             {
                 IsDeleted = value;
-                var d1 = DateTime.Now;
-                d1 = d1.ToUniversalTime();
-                LastModifiedDate = d1.Ticks;
+                var now = DateTime.Now;
+                now = now.ToUniversalTime();
+                LastModifiedDate = now.Ticks;
             });
 
             // Only setting the flag to true cascades; setting it back to false leaves the module
@@ -72,9 +72,9 @@ namespace RealmDAL.Models.Profile
             Realm.Write(() =>
             {
                 IsSynced = value;
-                var d1 = DateTime.Now;
-                d1 = d1.ToUniversalTime();
-                LastModifiedDate = d1.Ticks;
+                var now = DateTime.Now;
+                now = now.ToUniversalTime();
+                LastModifiedDate = now.Ticks;
             });
         }
 

@@ -88,9 +88,9 @@ namespace RealmDAL.Models.Profile
                             {
                                 ModuleName = name;
 
-                                var d1 = DateTime.Now;
-                                d1 = d1.ToUniversalTime();
-                                LastModifiedDate = d1.Ticks;
+                                var now = DateTime.Now;
+                                now = now.ToUniversalTime();
+                                LastModifiedDate = now.Ticks;
                                 IsSynced = false;
                             });
         }
@@ -101,9 +101,9 @@ namespace RealmDAL.Models.Profile
             {
                 ModuleId = moduleId;
 
-                var d1 = DateTime.Now;
-                d1 = d1.ToUniversalTime();
-                LastModifiedDate = d1.Ticks;
+                var now = DateTime.Now;
+                now = now.ToUniversalTime();
+                LastModifiedDate = now.Ticks;
                 IsSynced = false;
             });
         }
