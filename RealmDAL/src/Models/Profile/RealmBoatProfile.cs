@@ -62,17 +62,17 @@ namespace RealmDAL.Models.Profile
                 _repo = new RealmRepository<RealmBoatProfile>();
 
             var sessionRepo = new RealmRepository<RealmProfileSession>();
-            var parametersRepo = new RealmRepository<RealmModuleData>();
+            var moduleDataRepo = new RealmRepository<RealmModuleData>();
 
             // Sessions are matched by ProfileId; each session removes its own engine records.
-            foreach(var e in sessionRepo.FindBy(f => f.ProfileId == Id))
+            foreach(var session in sessionRepo.FindBy(f => f.ProfileId == Id))
             {
-                e.Remove();
+                session.Remove();
             }
 
-            foreach(var d in parametersRepo.FindBy(f => f.ProfileId == Id))
+            foreach(var moduleData in moduleDataRepo.FindBy(f => f.ProfileId == Id))
             {
-                d.Remove();
+                moduleData.Remove();
             }
 
             _repo.Remove(this);
