@@ -78,8 +78,7 @@ namespace RealmDAL.Models.Profile
 		{
 			// Copies into a plain list, so callers can change the result without touching the
 			// managed collection.
-			var myList = new List<IRuntimeBand>(RuntimeBands);
-			return myList;
+			return new List<IRuntimeBand>(RuntimeBands);
 		}
 
 		private RealmRepository<RealmEngineInfo> _repo;
