@@ -15,15 +15,13 @@ namespace MobileDiagnosticApp.Cloud.Mappers
         /// </summary>
         public static BoatProfileData MapToBoatProfileData(this IBoatProfile data)
         {
-            var boatProfileData = new BoatProfileData
+            return new BoatProfileData
             {
                 BoatName = data.ModuleName,
                 ModuleData = data.ModuleData?.MapToViewModel(),
                 ModuleId = data.ModuleId,
                 RealmId = data.Id
             };
-
-            return boatProfileData;
         }
 
         /// <summary>
