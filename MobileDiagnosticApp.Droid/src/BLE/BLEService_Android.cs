@@ -71,7 +71,7 @@ namespace MobileDiagnosticApp.Droid.BLE
         /// Used both as the timer period and as the silence limit the watchdog checks against.
         /// </summary>
         protected int _watchdogTimeout = 5; //seconds
-        private DateTime _lastDataRecieved;
+        private DateTime _lastDataReceived;
         private bool _watchingData;
 
         public BLEService_Android()
@@ -108,7 +108,7 @@ namespace MobileDiagnosticApp.Droid.BLE
         /// </summary>
         private async void _watchdogTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            var elapsed_seconds = (DateTime.Now - _lastDataRecieved).TotalSeconds;
+            var elapsed_seconds = (DateTime.Now - _lastDataReceived).TotalSeconds;
 
             SystemLog.Instance.Debug("***elapsed time = ***" + elapsed_seconds.ToString());
 
@@ -315,7 +315,7 @@ namespace MobileDiagnosticApp.Droid.BLE
 
         public void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
         {
-            _lastDataRecieved = DateTime.Now;
+            _lastDataReceived = DateTime.Now;
 
             // The value is read from the characteristic at the time of the callback.
             var characteristicData = new BLECharacteristicData
@@ -563,7 +563,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                 
                 if (characteristic != null)
                 {
-                    var descriptor = GetCharcteristicDescriptor(characteristic, descriptoruuid);
+                    var descriptor = GetCharacteristicDescriptor(characteristic, descriptoruuid);
 
                     if(descriptor != null)
                     {
@@ -593,13 +593,13 @@ namespace MobileDiagnosticApp.Droid.BLE
             }
         }
 
-        private BluetoothGattDescriptor GetCharcteristicDescriptor(BluetoothGattCharacteristic c, string duuid)
+        private BluetoothGattDescriptor GetCharacteristicDescriptor(BluetoothGattCharacteristic characteristic, string descriptoruuid)
         {
-            if(c != null)
+            if(characteristic != null)
             {
-                foreach (var d in c.Descriptors)
+                foreach (var d in characteristic.Descriptors)
                 {
-                    if(d.Uuid.ToString().Equals(duuid))
+                    if(d.Uuid.ToString().Equals(descriptoruuid))
                     {
                         return d;
                     }
@@ -765,7 +765,7 @@ namespace MobileDiagnosticApp.Droid.BLE
                 _targetGatt.Connect();
 
                 // Prevent bouncing
-                _lastDataRecieved = DateTime.Now;
+                _lastDataReceived = DateTime.Now;
                 _softReconnectCount++;
             }
         }
