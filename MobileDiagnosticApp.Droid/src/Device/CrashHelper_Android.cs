@@ -2,7 +2,6 @@ using MobileDiagnosticApp.Core.Contracts;
 using System.Text;
 using Java.IO;
 using Java.Lang;
-using Process = Java.Lang.Runtime;
 
 [assembly: Xamarin.Forms.Dependency(typeof(MobileDiagnosticApp.Droid.Device.CrashHelper_Android))]
 namespace MobileDiagnosticApp.Droid.Device
@@ -16,7 +15,7 @@ namespace MobileDiagnosticApp.Droid.Device
             {
                 // Dumps the current log buffer and exits (-d); only the MDALog tag at debug level
                 // and above is kept, all other tags are silenced.
-                var proc = Process.GetRuntime().Exec("logcat -d MDALog:D *:S");
+                var proc = Runtime.GetRuntime().Exec("logcat -d MDALog:D *:S");
                 var reader = new BufferedReader(new InputStreamReader(proc.InputStream));
                 var line = "";
                 var builder = new System.Text.StringBuilder();
