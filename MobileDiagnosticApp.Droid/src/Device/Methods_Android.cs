@@ -76,8 +76,7 @@ namespace MobileDiagnosticApp.Droid.Device
             Context context = Android.App.Application.Context;
             // App-specific external Documents folder; no storage permission needed, and it is
             // removed when the app is uninstalled.
-            var documentsPath =  context.GetExternalFilesDir(Environment.DirectoryDocuments).AbsolutePath;
-            return documentsPath;            
+            return context.GetExternalFilesDir(Environment.DirectoryDocuments).AbsolutePath;
         }
         public void OpenPdf(string path)
         {
