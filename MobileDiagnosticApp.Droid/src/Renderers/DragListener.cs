@@ -254,20 +254,20 @@ namespace MobileDiagnosticApp.Droid.Renderers
             var speedFactor = 7d;
             // Autoscroll begins when the pointer is within a third of the list height from the top
             // or bottom edge.
-            var threshHold = height / 3; // px from the edge start autoscroll
-            var delta = threshHold / 10d;
+            var threshold = height / 3; // px from the edge start autoscroll
+            var delta = threshold / 10d;
             var speedPow = 2; // bigger = slower speed change
 
             var ypos = (int) y;
             _scrollBy = 0;
 
-            if (ypos < threshHold)
+            if (ypos < threshold)
             {
-                _scrollBy = -(threshHold - ypos);
+                _scrollBy = -(threshold - ypos);
             }
-            else if (ypos > (height - threshHold))
+            else if (ypos > (height - threshold))
             {
-                _scrollBy = (ypos - (height - threshHold));
+                _scrollBy = (ypos - (height - threshold));
             }
   
             // Leaving the edge zones stops scrolling; the next edge entry then waits one more
