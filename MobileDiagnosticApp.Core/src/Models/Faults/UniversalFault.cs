@@ -86,22 +86,22 @@ namespace MobileDiagnosticApp.Core.Models.Faults
             
             // Fields are packed from the low bit up in little-endian order: 3+9+11+12+7 = 42 bits,
             // then the ID from bit 42.
-            var x = BitConverter.ToUInt64(fData.ToArray(), 0);
-            UInt64 z = 0;
-            z = x & 7;//anything below 3 bits
-            FaultSeverity = (byte)z;
-            z = x & 4088;//after due to FMI(first 3 bits) + second 9 bits
-            ActionId = (System.UInt16)(z >> 3);
-            z = x & 8384512;//after due to both previous steps(3+9 = 12) + third 11 bits
-            LongId = (System.UInt16)(z >> 12);
-            z = x & 34351349760; //after all three previous steps(12+11 = 23) + fourth 12 bits
-            ShortId = (System.UInt16)(z >> 23);
-            z = x & 4363686772736; //after all four previous steps(23+12 = 35) + final 7 bits
-            FailureTypeId = (byte)(z >> 35);
+            var packed = BitConverter.ToUInt64(fData.ToArray(), 0);
+            UInt64 masked = 0;
+            masked = packed & 7;//anything below 3 bits
+            FaultSeverity = (byte)masked;
+            masked = packed & 4088;//after due to FMI(first 3 bits) + second 9 bits
+            ActionId = (System.UInt16)(masked >> 3);
+            masked = packed & 8384512;//after due to both previous steps(3+9 = 12) + third 11 bits
+            LongId = (System.UInt16)(masked >> 12);
+            masked = packed & 34351349760; //after all three previous steps(12+11 = 23) + fourth 12 bits
+            ShortId = (System.UInt16)(masked >> 23);
+            masked = packed & 4363686772736; //after all four previous steps(23+12 = 35) + final 7 bits
+            FailureTypeId = (byte)(masked >> 35);
             // Mask covers bits 42-55, but the cast to UInt16 keeps only 16 bits of the shifted
             // value.
-            z = x & 72053195991416832; //after all the previous steps(35+7 = 42) + the raw fault ID/SPN
-            FaultId = (System.UInt16)(z >> 42);
+            masked = packed & 72053195991416832; //after all the previous steps(35+7 = 42) + the raw fault ID/SPN
+            FaultId = (System.UInt16)(masked >> 42);
         }
     }
 }
