@@ -10,7 +10,7 @@ namespace MobileDiagnosticApp.Core.Models.Engine
     {
         #region Private Members
 
-        private int _RPMSampeCount;
+        private int _RPMSampleCount;
         private double _RPMTotal;
         private double _EngineRunTime;
         private double _RPM;
@@ -128,8 +128,8 @@ namespace MobileDiagnosticApp.Core.Models.Engine
             if (RPM > 0)
             {
                 _RPMTotal += RPM;
-                _RPMSampeCount++;
-                AverageRPM = (_RPMTotal / _RPMSampeCount);
+                _RPMSampleCount++;
+                AverageRPM = (_RPMTotal / _RPMSampleCount);
             }
         }
         /// <summary>
