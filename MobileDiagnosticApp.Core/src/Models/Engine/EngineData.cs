@@ -56,8 +56,7 @@ namespace MobileDiagnosticApp.Core.Models.Engine
             set
             {
                 _RPM = value;
-                int roundedRpm = (int)(Math.Round(_RPM / 10.0) * 10);
-                _RPM = roundedRpm;
+                _RPM = (int)(Math.Round(_RPM / 10.0) * 10);
 
                 // Average must run after rounding so it tracks the same values that are shown.
                 SetAverageRPM();
