@@ -10,7 +10,7 @@ namespace MobileDiagnosticApp.Core.Models.Engine
     {
         #region Private Members
 
-        private int _RPMSampeCount;
+        private int _RPMSampleCount;
         private double _RPMTotal;
         private double _EngineRunTime;
         private double _RPM;
@@ -56,8 +56,7 @@ namespace MobileDiagnosticApp.Core.Models.Engine
             set
             {
                 _RPM = value;
-                int roundedRpm = (int)(Math.Round(_RPM / 10.0) * 10);
-                _RPM = roundedRpm;
+                _RPM = (int)(Math.Round(_RPM / 10.0) * 10);
 
                 // Average must run after rounding so it tracks the same values that are shown.
                 SetAverageRPM();
@@ -128,8 +127,8 @@ namespace MobileDiagnosticApp.Core.Models.Engine
             if (RPM > 0)
             {
                 _RPMTotal += RPM;
-                _RPMSampeCount++;
-                AverageRPM = (_RPMTotal / _RPMSampeCount);
+                _RPMSampleCount++;
+                AverageRPM = (_RPMTotal / _RPMSampleCount);
             }
         }
         /// <summary>
