@@ -137,9 +137,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                             if ((6 + _userVarLength) > 20 && data.Length == 20) // message length
                             {
                                 _userVarIndicationData = new List<byte>();
-                                byte[] p = data.Slice(6, data.Length);
-
-                                _userVarIndicationData.AddRange(p);
+                                _userVarIndicationData.AddRange(data.Slice(6, data.Length));
 
                                 message = "more";
                             }
@@ -297,10 +295,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 }
                 else if (di.EnumDictionary != null && di.EnumDictionary.Count > 0 && enum_lookup)
                 {
-                    int di2 = Convert.ToInt32(d);
-                    string enumValue = di2.ToString();
+                    int enumKey = Convert.ToInt32(d);
+                    string enumValue = enumKey.ToString();
                     // As above, an unmapped value keeps its number.
-                    resp += di.EnumDictionary.TryGetValue(di2, out var name) ? name : enumValue;
+                    resp += di.EnumDictionary.TryGetValue(enumKey, out var name) ? name : enumValue;
                 }
                 else if (di.Gain < 1.0 && di.Gain > 0.0)
                 {
