@@ -17,7 +17,7 @@ namespace MobileDiagnosticApp.Core.Handlers
             return new HttpClientHandler()
             {
                 ClientCertificateOptions = ClientCertificateOption.Manual,
-                ServerCertificateCustomValidationCallback = (httpRequestMessage, cert, cetChain, policyErrors) =>
+                ServerCertificateCustomValidationCallback = (httpRequestMessage, cert, certChain, policyErrors) =>
                 {
                     // Any error, such as a name mismatch or an untrusted chain, fails the request.
                     if (policyErrors == System.Net.Security.SslPolicyErrors.None)
