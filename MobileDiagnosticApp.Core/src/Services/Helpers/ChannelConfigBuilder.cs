@@ -16,11 +16,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         /// <returns>Channel config hex string.</returns>
         public static string BuildConfigHexString(ChannelConfigInfo channel, int engines)
         {
-            string value = string.Empty;
-
-            value = BitConverter.ToString(BuildConfigBytes(channel, engines));
-
-            return value;
+            return BitConverter.ToString(BuildConfigBytes(channel, engines));
         }
 
         /// <summary>

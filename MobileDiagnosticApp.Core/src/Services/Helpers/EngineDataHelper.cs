@@ -836,11 +836,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 data = await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems();
             }
 
-            var item = (from di in data.DataItems
-                        where di.UniversalId == id
-                        select di).FirstOrDefault();
-
-            return item;
+            return (from di in data.DataItems
+                    where di.UniversalId == id
+                    select di).FirstOrDefault();
         }
 
         #endregion

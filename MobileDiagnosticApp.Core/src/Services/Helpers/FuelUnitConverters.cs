@@ -25,8 +25,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 value = liters;
             }
 
-            var rv = Math.Round(value, 1);
-            return rv;
+            return Math.Round(value, 1);
         }
 
         public static double ConvertDisplayDoubleToLiters(double value)
