@@ -50,9 +50,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             GenericDataAccess.Profile.IProfileSession session = DependencyService.Get<IProfileService>().CurrentSession;
             // The position is turned back into a 1-4 id to pick the matching session engine info.
             // An unknown position throws before the switch is reached.
-            var enginePosition = FaultHelper.GetFaultEngineIdByPosition(fault.Position);
+            var engineId = FaultHelper.GetFaultEngineIdByPosition(fault.Position);
 
-            switch (enginePosition)
+            switch (engineId)
             {
                 case 1:
                     // NUL padding and spaces are removed from the software id. A missing session
