@@ -552,10 +552,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 switch (data[offset])
                 {
                     case 0x01:
-                        faultSize = 12;
+                        faultSize = UNIVERSAL_FAULT_ENTRY_SIZE;
                         break;
                     case 0x02:
-                        faultSize = 7;
+                        faultSize = LEGACY_FAULT_ENTRY_SIZE;
                         break;
                     default:
                         // An unknown type consumes the rest of the log as one entry so the loop
@@ -567,11 +567,11 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 bool isUniversal = false; 
                 // Fault body excludes the type byte and the trailing runtime.
                 byte[] faultData = data.Slice(offset+1, offset + faultSize - sizeOfFaultEntry);
-                if(faultSize == 12)
+                if(faultSize == UNIVERSAL_FAULT_ENTRY_SIZE)
                 {
                     isUniversal = true;
                 }
-                else if(faultSize == 7)
+                else if(faultSize == LEGACY_FAULT_ENTRY_SIZE)
                 {
                     isUniversal = false;
                 }
