@@ -537,7 +537,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             // Get timer runtime Data Item
             var timerRT = (await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems()).DataItems.FirstOrDefault(x => x.UniversalId == 150);
             // Size of the runtime stored at the end of each fault entry.
-            int sizeOfFaultEntry = (timerRT == null) ? BluetoothHelper.GetDataItemTypeSize(DataItemType.t_uint4) : BluetoothHelper.GetDataItemTypeSize(timerRT.Type);
+            int sizeOfRunTime = (timerRT == null) ? BluetoothHelper.GetDataItemTypeSize(DataItemType.t_uint4) : BluetoothHelper.GetDataItemTypeSize(timerRT.Type);
 
             if (data.Length < LOG_HEADER_LENGTH)
             {
@@ -566,7 +566,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
                 bool isUniversal = false; 
                 // Fault body excludes the type byte and the trailing runtime.
-                byte[] faultData = data.Slice(offset+1, offset + faultSize - sizeOfFaultEntry);
+                byte[] faultData = data.Slice(offset+1, offset + faultSize - sizeOfRunTime);
                 if(faultSize == UNIVERSAL_FAULT_ENTRY_SIZE)
                 {
                     isUniversal = true;
@@ -580,7 +580,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     SystemLog.Instance.Error("ModuleDataHelper.GetFaultsFromLogData: Unknown Fault type.");
                 }
                 // Runtime is divided by 60 and rounded to one decimal; for example 125 gives 2.1.
-                double runTime = Math.Round((BluetoothHelper.ConvertBytesToDataItemType(data.Slice(offset + faultSize - sizeOfFaultEntry, offset + faultSize), timerRT) / 60d), 1, MidpointRounding.AwayFromZero);
+                double runTime = Math.Round((BluetoothHelper.ConvertBytesToDataItemType(data.Slice(offset + faultSize - sizeOfRunTime, offset + faultSize), timerRT) / 60d), 1, MidpointRounding.AwayFromZero);
 
                 Models.Faults.Fault toAdd = GetFaultFromLogData(faultyEngine, isUniversal, faultData, runTime);
                 DependencyService.Get<IProfileService>().AddLoggedFault(toAdd);
@@ -601,11 +601,11 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         private static async Task<List<IRuntimeBand>> GetRPMBandsFromLogData(byte[] data)
         {
             // Get timer runtime Data Item
-            var clDataItem = (await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems());
+            var universalDataItems = (await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems());
             // A missing item is read with its fallback type and a gain of 1.
-            var timerRT = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 310) ?? new SmartCraftDataItem { Type = DataItemType.t_uint4, Gain = 1 };
-            var rpmLow = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 311) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
-            var rpmHigh = clDataItem.DataItems.FirstOrDefault(x => x.UniversalId == 312) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
+            var timerRT = universalDataItems.DataItems.FirstOrDefault(x => x.UniversalId == 310) ?? new SmartCraftDataItem { Type = DataItemType.t_uint4, Gain = 1 };
+            var rpmLow = universalDataItems.DataItems.FirstOrDefault(x => x.UniversalId == 311) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
+            var rpmHigh = universalDataItems.DataItems.FirstOrDefault(x => x.UniversalId == 312) ?? new SmartCraftDataItem { Type = DataItemType.t_uint1, Gain = 1 };
 
             // Calculate each band size. Depends on seconds Data Item size, 1 byte low, 1 byte high and type size (1 byte).
             int sizeOfTime = (timerRT == null) ? BluetoothHelper.GetDataItemTypeSize(DataItemType.t_uint4) : BluetoothHelper.GetDataItemTypeSize(timerRT.Type);
@@ -745,9 +745,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     var bandEnginePosition = GetEnginePosition(_engine);
                     var bandFaultyEngine = DependencyService.Get<IProfileService>().CurrentSession.GetEngineInfo(bandEnginePosition);
                     List<IRuntimeBand> bandList = await GetRPMBandsFromLogData(moduleIndicationData.ToArray());
-                    foreach(var b in bandList)
+                    foreach(var band in bandList)
                     {
-                        bandFaultyEngine.AddRuntimeBand(b);
+                        bandFaultyEngine.AddRuntimeBand(band);
                     }
                     ModuleDataHelper.OnLogCompleted?.Invoke(null, new LogCompletedEventArgs(bandEnginePosition, false));
                     break;
