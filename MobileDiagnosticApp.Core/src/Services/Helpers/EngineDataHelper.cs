@@ -46,8 +46,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         private int _oldEngineCount;
         private List<double> _oldEngineRuntimeData;
         private bool _receivedFuelBurnedTripA;
-        private bool _recievedFuelFlowTotal;
-        private bool _recievedFuelRemaining;
+        private bool _receivedFuelFlowTotal;
+        private bool _receivedFuelRemaining;
         private bool _isMetric;
 
         private IUserSettings _userSettings;
@@ -191,14 +191,14 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             if (_ChannelLookupTable.ContainsKey(channelId))
             {
                 var item = _ChannelLookupTable[channelId].SCDataItem;
-                return new Tuple<ChannelData, SmartCraftDataItem>(ParseAndFormateEngineData(bcd.Data, item), item);
+                return new Tuple<ChannelData, SmartCraftDataItem>(ParseAndFormatEngineData(bcd.Data, item), item);
             }
             
             SystemLog.Instance.Wtf($"ChannelNotFound with ID: {channelId}");
             return null;
         }
 
-        private ChannelData ParseAndFormateEngineData(byte[] data, SmartCraftDataItem item)
+        private ChannelData ParseAndFormatEngineData(byte[] data, SmartCraftDataItem item)
         {
             ChannelData retChannelData = new ChannelData();
 
@@ -544,21 +544,21 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             }
             if (String.Equals(prop, "FuelFlowTotal"))
             {
-                _recievedFuelFlowTotal = true;
+                _receivedFuelFlowTotal = true;
             }
             if (String.Equals(prop, "FuelRemaining"))
             {
-                _recievedFuelRemaining = true;
+                _receivedFuelRemaining = true;
             }
 
-            if (_receivedFuelBurnedTripA && _recievedFuelFlowTotal && (_recievedFuelRemaining))
+            if (_receivedFuelBurnedTripA && _receivedFuelFlowTotal && (_receivedFuelRemaining))
             {
                 NewEngineData(this, new EngineDataEventArgs()
                 {
                     Data = _EngineData,
                     Channel = EngineChannelType.Fuel
                 });
-                _receivedFuelBurnedTripA = _recievedFuelFlowTotal =  _recievedFuelRemaining = false;
+                _receivedFuelBurnedTripA = _receivedFuelFlowTotal =  _receivedFuelRemaining = false;
             }
         }
 
