@@ -279,8 +279,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     {
                         for (var i = 0; i < orig.ConvertedData.Count; i++)
                         {
-                            double kpsi = orig.ConvertedData[i] * KPA_TO_PSI;
-                            converted.ConvertedData[i] = kpsi;
+                            double psi = orig.ConvertedData[i] * KPA_TO_PSI;
+                            converted.ConvertedData[i] = psi;
                         }
                     }
                     break;
@@ -589,8 +589,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     double newRunTime = _EngineData[i].EngineRunTime;
                     // Runtime changes smaller than 0.1 do not count; from 12.0 the profile is next
                     // saved above 12.1. The first call always saves.
-                    double ff = old + .1;
-                    if (newRunTime > ff)
+                    double threshold = old + .1;
+                    if (newRunTime > threshold)
                     {
                         dataChange = true;
                         break;
