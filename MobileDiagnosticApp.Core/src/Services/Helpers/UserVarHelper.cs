@@ -72,7 +72,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
         // Whether we need to set Indication on the User Var characteristic each time we want to write.
         // This is what lets us know that we need to follow this up with a second write to get the user vars to update.
-        private static bool _setNotificaticationIndicate = true;
+        private static bool _setNotificationIndicate = true;
 
         #endregion
 
@@ -193,7 +193,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             _waitCancelToken = new CancellationTokenSource();
             _readingGeneralUserVars = true;
             _currentUserVarIndex = 0;
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             // With no general settings nothing is read and FinishedReadingUserVars never fires.
             if (_generalUserVars.Any())
@@ -215,7 +215,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             _currentUserVarIndex = 0;
             // Forces the first request to go through an indication setup, so its descriptor write
             // triggers the actual request write.
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             BuildWorkingSet();
             await ReadNextUserVar();
@@ -317,12 +317,12 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 _currentUVchar = bci;
 
                 // If setting Indicate (changing the notification type)
-                if (_setNotificaticationIndicate)
+                if (_setNotificationIndicate)
                 {
                     // The request is written later from OnDescriptorWrite once the indication is
                     // set, not here.
                     SetUserVarIndication(bci);
-                    _setNotificaticationIndicate = false;
+                    _setNotificationIndicate = false;
                 }
                 else
                 {
@@ -365,7 +365,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
                             // A retry starts again with an indication so the descriptor write
                             // triggers the request write.
-                            _setNotificaticationIndicate = true;
+                            _setNotificationIndicate = true;
 
                             await Task.Delay(500);
                             await PurgeUserVarReadBuffer();
@@ -652,9 +652,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             _currentUserVar = item;
             _writingUserVars = true;
             // The fuel write goes straight to the characteristic, with no indication setup first.
-            _setNotificaticationIndicate = false;
+            _setNotificationIndicate = false;
 
-            SetToWritedCurrentUserVar(data.ToString(), item, DataType.Decimal);
+            SetToWriteCurrentUserVar(data.ToString(), item, DataType.Decimal);
         }
 
         private SmartCraftDataItem GetUserVar(string name)
@@ -671,7 +671,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         }
 
 
-        private void SetToWritedCurrentUserVar(string towrite, SmartCraftDataItem item, DataType type)
+        private void SetToWriteCurrentUserVar(string towrite, SmartCraftDataItem item, DataType type)
         {
             if (_currentUserVar != null)
             {
@@ -695,10 +695,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 _currentUVchar = bci;
 
                 // If setting Indicate (changing the notification type)
-                if (_setNotificaticationIndicate)
+                if (_setNotificationIndicate)
                 {
                     SetUserVarIndication(bci);
-                    _setNotificaticationIndicate = false;
+                    _setNotificationIndicate = false;
                 }
                 else
                 {
