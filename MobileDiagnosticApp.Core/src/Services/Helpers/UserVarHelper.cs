@@ -683,8 +683,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 data.Add(0x01);
 
                 // assumes the value put in is numeric
-                var d = BluetoothHelper.ParseUserVarEntry(item, towrite, type);
-                data.AddRange(d);
+                data.AddRange(BluetoothHelper.ParseUserVarEntry(item, towrite, type));
 
                 var bci = BluetoothHelper.BuildBCI(_serviceInfo);
                 bci.Data = data.ToArray();
@@ -726,10 +725,10 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             }
             // Removes NUL padding from fixed-length fields before matching. A timeout throws
             // RegexMatchTimeoutException, which is not caught here.
-            var hex = serialNumber?.Replace("\0", "")?.Trim();
+            var sanitized = serialNumber?.Replace("\0", "")?.Trim();
 
             // the timeout guards against a regex DoS attack
-            var match = System.Text.RegularExpressions.Regex.IsMatch(hex, rgx, System.Text.RegularExpressions.RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
+            var match = System.Text.RegularExpressions.Regex.IsMatch(sanitized, rgx, System.Text.RegularExpressions.RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
 
             // we don't match the regex then return null.
             if (!match)
@@ -737,7 +736,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 return null;
             }
 
-            return hex;
+            return sanitized;
         }
     }
 }
