@@ -187,13 +187,13 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
             // Each attempt waits 3 seconds, or 6 when multiple packets are expected, so three
             // attempts take about 9 or 18 seconds.
-            var del = 3000;
+            var delay = 3000;
             if (_hasMultiplePackets)
             {
-                del *= 2;
+                delay *= 2;
             }
 
-            await Task.Delay(del);
+            await Task.Delay(delay);
             if ((_readingActiveEngines || _readingEngineChanged) && !_success)
             {
                 if (_tryCount < 3)
