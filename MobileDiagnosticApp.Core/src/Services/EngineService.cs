@@ -374,7 +374,7 @@ namespace MobileDiagnosticApp.Core.Services
         async void CANHelper_ChangedEnginesCheck(object sender, ChangedEngineEventArgs e)
         {
             _checkingCAN = false;
-            ChangedEngines = e.ChangedEgEngines;
+            ChangedEngines = e.ChangedEngines;
 
             // A null ChangedEngines counts as changed. With a profile active, a full read happens
             // even when engines are unchanged.

@@ -320,7 +320,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
                 ChangedEngineEventArgs e = new ChangedEngineEventArgs
                 {
-                    ChangedEgEngines = _changedEngines
+                    ChangedEngines = _changedEngines
                 };
 
                 ChangedEnginesCheck?.Invoke(this, e);
@@ -338,6 +338,6 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
 
     public class ChangedEngineEventArgs
     {
-        public ChangedEngines ChangedEgEngines { get; set; }
+        public ChangedEngines ChangedEngines { get; set; }
     }
 }
