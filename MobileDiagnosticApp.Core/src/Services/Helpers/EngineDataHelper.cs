@@ -46,8 +46,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
         private int _oldEngineCount;
         private List<double> _oldEngineRuntimeData;
         private bool _receivedFuelBurnedTripA;
-        private bool _recievedFuelFlowTotal;
-        private bool _recievedFuelRemaining;
+        private bool _receivedFuelFlowTotal;
+        private bool _receivedFuelRemaining;
         private bool _isMetric;
 
         private IUserSettings _userSettings;
@@ -191,14 +191,14 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             if (_ChannelLookupTable.ContainsKey(channelId))
             {
                 var item = _ChannelLookupTable[channelId].SCDataItem;
-                return new Tuple<ChannelData, SmartCraftDataItem>(ParseAndFormateEngineData(bcd.Data, item), item);
+                return new Tuple<ChannelData, SmartCraftDataItem>(ParseAndFormatEngineData(bcd.Data, item), item);
             }
             
             SystemLog.Instance.Wtf($"ChannelNotFound with ID: {channelId}");
             return null;
         }
 
-        private ChannelData ParseAndFormateEngineData(byte[] data, SmartCraftDataItem item)
+        private ChannelData ParseAndFormatEngineData(byte[] data, SmartCraftDataItem item)
         {
             ChannelData retChannelData = new ChannelData();
 
@@ -213,7 +213,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             {
                     // Universal id 10000 carries the active-engine bitmap, not per-engine
                     // readings, so it updates _activeEngines and returns no converted values.
-                    if (item.UniversalId == 10000)
+                    if (item.UniversalId == (uint)EngineChannelType.ActiveEngines)
                     {
                     //Active Engines
                     	GetActiveEngines(data, item);
@@ -279,8 +279,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     {
                         for (var i = 0; i < orig.ConvertedData.Count; i++)
                         {
-                            double kpsi = orig.ConvertedData[i] * KPA_TO_PSI;
-                            converted.ConvertedData[i] = kpsi;
+                            double psi = orig.ConvertedData[i] * KPA_TO_PSI;
+                            converted.ConvertedData[i] = psi;
                         }
                     }
                     break;
@@ -544,21 +544,21 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             }
             if (String.Equals(prop, "FuelFlowTotal"))
             {
-                _recievedFuelFlowTotal = true;
+                _receivedFuelFlowTotal = true;
             }
             if (String.Equals(prop, "FuelRemaining"))
             {
-                _recievedFuelRemaining = true;
+                _receivedFuelRemaining = true;
             }
 
-            if (_receivedFuelBurnedTripA && _recievedFuelFlowTotal && (_recievedFuelRemaining))
+            if (_receivedFuelBurnedTripA && _receivedFuelFlowTotal && (_receivedFuelRemaining))
             {
                 NewEngineData(this, new EngineDataEventArgs()
                 {
                     Data = _EngineData,
                     Channel = EngineChannelType.Fuel
                 });
-                _receivedFuelBurnedTripA = _recievedFuelFlowTotal =  _recievedFuelRemaining = false;
+                _receivedFuelBurnedTripA = _receivedFuelFlowTotal =  _receivedFuelRemaining = false;
             }
         }
 
@@ -589,8 +589,8 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                     double newRunTime = _EngineData[i].EngineRunTime;
                     // Runtime changes smaller than 0.1 do not count; from 12.0 the profile is next
                     // saved above 12.1. The first call always saves.
-                    double ff = old + .1;
-                    if (newRunTime > ff)
+                    double threshold = old + .1;
+                    if (newRunTime > threshold)
                     {
                         dataChange = true;
                         break;
@@ -836,11 +836,9 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 data = await DependencyService.Get<IDeviceDataService>().GetUniversalDataItems();
             }
 
-            var item = (from di in data.DataItems
-                        where di.UniversalId == id
-                        select di).FirstOrDefault();
-
-            return item;
+            return (from di in data.DataItems
+                    where di.UniversalId == id
+                    select di).FirstOrDefault();
         }
 
         #endregion
