@@ -47,7 +47,7 @@ namespace MobileDiagnosticApp.Core.Services
         /// not write. The write happens later, in OnDescriptorWrite, once the descriptor write is
         /// confirmed.
         /// </summary>
-        bool _setNotificaticationIndicate = true;
+        bool _setNotificationIndicate = true;
         List<ModuleCommands> _commandList;
         ModuleCommands _currentCommand;
         BLECharacteristicInfo _currentCommandBCI;
@@ -117,7 +117,7 @@ namespace MobileDiagnosticApp.Core.Services
             _commandInProgressEvent.Reset();
             _gattServiceInfo = null;
             _initialized = false;
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
             _broadcastOnSuccess = false;
 
             // Must run before RegisterWithBroker, because registration and the message keys read
@@ -273,7 +273,7 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
             _currentCommandIndex = 0;
             _tryCount = 0;
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             await ReadNextCommand();
         }
@@ -1207,13 +1207,13 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
 
             // Only set the notification indication once.
-            if (_setNotificaticationIndicate)
+            if (_setNotificationIndicate)
             {
                 // The BLE service is taken here, so no write can happen before the first command
                 // enables notification.
                 _bleService = DependencyService.Get<IBLEService>();
                 _bleService.SetCharacteristicNotification(bci, true);
-                _setNotificaticationIndicate = false;
+                _setNotificationIndicate = false;
             }
             else
             {
@@ -1255,11 +1255,11 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
 
             // Only set the notification indication once
-            if (_setNotificaticationIndicate)
+            if (_setNotificationIndicate)
             {
                 _bleService = DependencyService.Get<IBLEService>();
                 _bleService.SetCharacteristicNotification(bci, true);
-                _setNotificaticationIndicate = false;
+                _setNotificationIndicate = false;
             }
             else
             {
@@ -1523,7 +1523,7 @@ namespace MobileDiagnosticApp.Core.Services
             CheckForMultipleMessage();
 
             // Forces the next command to enable notification again before it writes.
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             await Task.Delay(10);
         }
