@@ -134,13 +134,13 @@ namespace MobileDiagnosticApp.Core.Services
         }
 
         /// <summary>
-        /// Initialize the service by getting the GattServiceInfo from the IBLEHelper.
+        /// Initialize the service by getting the GattServiceInfo from the IDeviceDataService.
         /// </summary>
         private void InitializeService()
         {
-            var bleHelper = DependencyService.Get<IDeviceDataService>();
-            var profileService = bleHelper.GetGattProfile();
-            var service = profileService.Service.Where(s => s.Name == SERVICE_NAME).FirstOrDefault();
+            var deviceDataService = DependencyService.Get<IDeviceDataService>();
+            var gattProfile = deviceDataService.GetGattProfile();
+            var service = gattProfile.Service.Where(s => s.Name == SERVICE_NAME).FirstOrDefault();
             if (service != null)
             {
                 _gattServiceInfo = service;
@@ -211,11 +211,11 @@ namespace MobileDiagnosticApp.Core.Services
             foreach (PropertyInfo p in typeof(IModuleData).GetTypeInfo().DeclaredProperties)
             {
                 var propertyName = p.Name;
-                string pn = "Get" + propertyName;
+                string commandName = "Get" + propertyName;
                 foreach (ModuleCommands command in Enum.GetValues(typeof(ModuleCommands)))
                 {
-                    var val = command.ToString();
-                    if (string.Equals(pn, val))
+                    var name = command.ToString();
+                    if (string.Equals(commandName, name))
                     {
                         commands.Add(command);
                         break;
@@ -1119,9 +1119,9 @@ namespace MobileDiagnosticApp.Core.Services
 
                     // Blocks the calling thread for up to responseTime milliseconds. False means
                     // no handler called Set in that time.
-                    var timeout = _commandInProgressEvent.WaitOne(responseTime, false);
+                    var signalled = _commandInProgressEvent.WaitOne(responseTime, false);
 
-                    if (!timeout)
+                    if (!signalled)
                     {
                         SystemLog.Instance.Debug("**** Current Command failed to respond: ****" + _currentCommand.ToString());
                     }
@@ -1507,15 +1507,15 @@ namespace MobileDiagnosticApp.Core.Services
 
             _waitCancelToken = new CancellationTokenSource();
 
-            // The result is true when a response released the wait in time. Despite its name,
-            // false means the 8-second wait expired, and completion is then sent with the constant
+            // The result is true when a response released the wait in time. False means the
+            // 8-second wait expired, and completion is then sent with the constant
             // itself as the payload. The wait runs off the caller's thread: callers on the BLE
             // callback thread would otherwise hold back the very replies it waits for. A download
             // chained from the end of the previous one (OnLogCompleted) waits for that one to let
             // go of the command lock instead of being turned away.
-            var timeoutOccurred = await Task.Run(() => { lock (_commandLock) { return ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000); } });
+            var responded = await Task.Run(() => { lock (_commandLock) { return ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000); } });
 
-            if (!timeoutOccurred)
+            if (!responded)
             {
                 MessagingCenter.Send<IModuleService, string>(this, ModuleConstants.MODULE_DOWNLOAD_FAULTS_COMPLETE, ModuleConstants.MODULE_DOWNLOAD_FAULTS_COMPLETE);
             }
