@@ -210,12 +210,10 @@ namespace MobileDiagnosticApp.Core.Services
             // skipped, and the list follows the order of the property declarations.
             foreach (PropertyInfo p in typeof(IModuleData).GetTypeInfo().DeclaredProperties)
             {
-                var propertyName = p.Name;
-                string commandName = "Get" + propertyName;
+                string commandName = "Get" + p.Name;
                 foreach (ModuleCommands command in Enum.GetValues(typeof(ModuleCommands)))
                 {
-                    var name = command.ToString();
-                    if (string.Equals(commandName, name))
+                    if (string.Equals(commandName, command.ToString()))
                     {
                         commands.Add(command);
                         break;
@@ -355,17 +353,15 @@ namespace MobileDiagnosticApp.Core.Services
         /// <returns></returns>
         private async Task WaitForCommand(int currentIndex, CancellationToken token)
         {
-            var currentIdx = currentIndex;
             // Fixed 3-second window for each command attempt. The checks that follow make this
             // wait do nothing if a response has already advanced the index or set
             // _currentCommandSet.
             await Task.Delay(TimeSpan.FromSeconds(3));
-            if (_readingCommands && !_currentCommandSet && _currentCommandIndex == currentIdx)
+            if (_readingCommands && !_currentCommandSet && _currentCommandIndex == currentIndex)
             {
                 if (_tryCount < 3)
                 {
-                    string info = "***TIMEOUT*** RETRYING ++ " + $"***{_currentCommand.ToString()}***";
-                    SystemLog.Instance.Info(info);
+                    SystemLog.Instance.Info("***TIMEOUT*** RETRYING ++ " + $"***{_currentCommand.ToString()}***");
                     await ReadNextCommand();
                 }
                 else
@@ -445,7 +441,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                     // A page id of -1 tells subscribers the module rejected the page. _isInit
                     // tells an initial restore apart from a user page change.
-                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>((IModuleService)this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(bcd.Data[2] == 0x01 ? _currentPageId : -1, _isInit));
+                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>(this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(bcd.Data[2] == 0x01 ? _currentPageId : -1, _isInit));
 
                     if (UserSentCommand)
                     {
@@ -1170,9 +1166,7 @@ namespace MobileDiagnosticApp.Core.Services
 
             // The command's enum value becomes the first byte of the packet, so enum values must
             // stay within 0 to 255, or Convert.ToByte throws.
-            byte b = Convert.ToByte(command);
-
-            bytes.Add(b);
+            bytes.Add(Convert.ToByte(command));
             if (c1 != null)
             {
                 bytes.Add((byte)c1);
@@ -1235,8 +1229,7 @@ namespace MobileDiagnosticApp.Core.Services
             // Fixed six-byte layout: command, engine, request, function, then the value's low byte
             // and high byte.
             List<byte> bytes = new List<byte>();
-            byte b = Convert.ToByte(command);
-            bytes.Add(b);
+            bytes.Add(Convert.ToByte(command));
             bytes.Add(engine);
             bytes.Add(request);
             bytes.Add(function);
@@ -1273,10 +1266,9 @@ namespace MobileDiagnosticApp.Core.Services
             _broadcastOn = true;
             _broadcastOnSuccess = false;
             SystemLog.Instance.Debug("Turn On broadcasting");
-            ModuleCommands cmd = ModuleCommands.BroadcastData;
             // Byte 0x01 is sent in the c2 position, so the packet is the command byte followed by
             // 0x01. c1 is null and adds nothing.
-            var success = ExecuteUserCommand(cmd, null, 0x01);
+            var success = ExecuteUserCommand(ModuleCommands.BroadcastData, null, 0x01);
             if (!success)
             {
                 await Task.Delay(500);
@@ -1311,8 +1303,7 @@ namespace MobileDiagnosticApp.Core.Services
             _broadcastOff = true;
             _broadcastOffSuccess = false;
             SystemLog.Instance.Debug("Turn Off broadcasting");
-            ModuleCommands cmd = ModuleCommands.BroadcastData;
-            var success = ExecuteUserCommand(cmd, null, 0x00);
+            var success = ExecuteUserCommand(ModuleCommands.BroadcastData, null, 0x00);
             if (!success)
             {
                 await Task.Delay(500);
@@ -1392,17 +1383,17 @@ namespace MobileDiagnosticApp.Core.Services
             // allows a longer response time. Each form is retried once.
             if (maxPageId == 0)
             {
-                if (!ExecuteUserCommand(command, (byte)minPageId, (byte)1, null, null, responseTime: 2500))
+                if (!ExecuteUserCommand(command, (byte)minPageId, 1, null, null, responseTime: 2500))
                 {
                     ExecuteUserCommand(command, (byte)minPageId, 0x01, null, null, responseTime: 2500);
                 }
             }
             else
             {
-                var success = ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, (byte)0x01, responseTime: 2700);
+                var success = ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, 0x01, responseTime: 2700);
                 if (!success)
                 {
-                    ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, (byte)0x01, responseTime: 2700);
+                    ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, 0x01, responseTime: 2700);
                 }
             }
 
@@ -1416,7 +1407,7 @@ namespace MobileDiagnosticApp.Core.Services
         /// <returns></returns>
         public async Task RebootModule()
         {
-            ExecuteModuleCommand(ModuleCommands.RebootModule, (byte)0x01, null, null, null);
+            ExecuteModuleCommand(ModuleCommands.RebootModule, 0x01, null, null, null);
             // Does not wait for the module's answer. The result arrives later through
             // OnCharacteristicChanged.
             await Task.Delay(100);
@@ -1475,7 +1466,7 @@ namespace MobileDiagnosticApp.Core.Services
                 {
                     // If the module is already on the stored page, completion is announced here.
                     // SetCurrentPage below runs in both cases.
-                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>((IModuleService)this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(_currentPageId, true));
+                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>(this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(_currentPageId, true));
                 }
             }
             else
