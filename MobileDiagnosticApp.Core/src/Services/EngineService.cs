@@ -171,30 +171,30 @@ namespace MobileDiagnosticApp.Core.Services
                     int subscribedChIndex = 0;
                     for (int i = 0; i < _config.Channels.Count; i++)
                     {
-                        BLECharacteristicInfo bleC = new BLECharacteristicInfo();
-                        bleC.ID = _config.Channels[i].UniversalId;
-                        bleC.ServiceUUID = _gattServiceInfo.Uuid;
+                        BLECharacteristicInfo channel = new BLECharacteristicInfo();
+                        channel.ID = _config.Channels[i].UniversalId;
+                        channel.ServiceUUID = _gattServiceInfo.Uuid;
                         // Characteristics must hold at least 13 entries once there are 12 or more
                         // channels. Otherwise the indexer throws and the catch below leaves the
                         // lists partly built.
-                        bleC.CharacteristicUUID = _gattServiceInfo.Characteristics[subscribedChIndex + 1].Uuid;
-                        bleC.DescriptorUUID = _characteristicDescriptorUUID;
+                        channel.CharacteristicUUID = _gattServiceInfo.Characteristics[subscribedChIndex + 1].Uuid;
+                        channel.DescriptorUUID = _characteristicDescriptorUUID;
 
-                        bleC.Data = ChannelConfigBuilder.BuildConfigBytes(_config.Channels[i], 4);
+                        channel.Data = ChannelConfigBuilder.BuildConfigBytes(_config.Channels[i], 4);
                         ChannelConfigBuilder.BuildConfigHexString(_config.Channels[i], 4);
 
                         // A channel whose id has no universal data item is still added, but with
                         // no name and no data item. _channelDataItems can therefore be shorter
                         // than _channels.
-                        var dataItem = GetSmartCraftDataItem(bleC.ID);
+                        var dataItem = GetSmartCraftDataItem(channel.ID);
 
                         if (dataItem != null)
                         {
-                            bleC.Name = dataItem.Name;
+                            channel.Name = dataItem.Name;
                             _channelDataItems.Add(dataItem);
                         }
 
-                        _channels.Add(bleC);
+                        _channels.Add(channel);
 
                         // Reset happens after index 11 is used, giving twelve distinct
                         // characteristics per cycle.
@@ -381,8 +381,7 @@ namespace MobileDiagnosticApp.Core.Services
             if (DependencyService.Get<IProfileService>().CurrentProfile != null || (ChangedEngines?.Changed ?? true))
             {
                 // We need to reset to get all FUEL information back from the engine.
-                var info = "Engine parameters have changed! Read all engine data.";
-                SystemLog.Instance.Info(info);
+                SystemLog.Instance.Info("Engine parameters have changed! Read all engine data.");
 
                 // Only send this if the engines have really changed.
                 //  NOTE: this can no longer be in ReadUserVarsComplete, as that gets called when we only read general user vars
@@ -432,23 +431,23 @@ namespace MobileDiagnosticApp.Core.Services
 
             // The engine count from the CAN check and the set actually seen active are both
             // published. The comparison between them decides the next step.
-            var ActiveEngineData = new ActiveEngineData
+            var activeEngineData = new ActiveEngineData
             {
                 NumberOfEngines = e.NumberOfEngines,
                 ActiveEngines = e.ActiveEngines
             };
 
-            MessagingCenter.Send(this as IEngineService, ENGINE_SERVICE_ACTIVE_ENGINE_COUNT, ActiveEngineData);
+            MessagingCenter.Send(this as IEngineService, ENGINE_SERVICE_ACTIVE_ENGINE_COUNT, activeEngineData);
 
-            await ProcessCANCheckMessageAsync(ActiveEngineData);
+            await ProcessCANCheckMessageAsync(activeEngineData);
         }
 
-        async Task ProcessCANCheckMessageAsync(ActiveEngineData ActiveEngineData)
+        async Task ProcessCANCheckMessageAsync(ActiveEngineData activeEngineData)
         {
             // Fewer active engines than expected, for example 1 of 2. With a profile, BLE
             // disconnects so the user can start the rest. Without one, the change check and user
             // var read are skipped and channels are set up directly.
-            if (ActiveEngineData.ActiveEngines.Count < ActiveEngineData.NumberOfEngines)
+            if (activeEngineData.ActiveEngines.Count < activeEngineData.NumberOfEngines)
             {
                 if (DependencyService.Get<IProfileService>().CurrentProfile != null)
                 {
