@@ -30,7 +30,7 @@ namespace MobileDiagnosticApp.Core.Services
         /// of ProcessActiveFault and cleared on every exit path; if it stays true, queued faults
         /// are never processed.
         /// </summary>
-        private bool _IsProcessingFault = false;
+        private bool _isProcessingFault = false;
 
         ICloudService _cloud;
         IEngineService _engine;
@@ -147,10 +147,9 @@ namespace MobileDiagnosticApp.Core.Services
                 foreach (var f in faults)
                 {
                     RemoveActiveFault(f);
-                    var baseFault = f.Base;
                     // When another fault is already being decoded, this call returns at once and
                     // the fault just waits in the working list.
-                    await StageFault(baseFault,true);
+                    await StageFault(f.Base,true);
                 }
             }
 
@@ -273,7 +272,7 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // Only the head of the queue is processed. ProcessActiveFault removes it and calls
             // back here, so the list drains in arrival order.
-            if (_IsProcessingFault == false && _workingList != null && _workingList.Count > 0) {
+            if (_isProcessingFault == false && _workingList != null && _workingList.Count > 0) {
                 await ProcessActiveFault(_workingList[0], _refreshingList.Remove(_workingList[0]));
             }
         }
@@ -287,7 +286,7 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // Each branch below resets this flag and removes the fault from the queue; any new
             // exit path must do both.
-            _IsProcessingFault = true;
+            _isProcessingFault = true;
 
             //Remove if we are refreshing
             Fault tmpFault = new Fault(fault);
@@ -354,13 +353,13 @@ namespace MobileDiagnosticApp.Core.Services
                         }
                     }
 
-                    _IsProcessingFault = false;
+                    _isProcessingFault = false;
                     _workingList.Remove(fault);
                 }
                 catch (Exception ex)
                 {
                     SystemLog.Instance.Error($"FaultService.ProcessActiveFault msg: {ex.Message}");
-                    _IsProcessingFault = false;
+                    _isProcessingFault = false;
                     _workingList.Remove(fault);
                 }
                 // Drains the rest of the queue, including faults added while the cloud call was
@@ -369,7 +368,7 @@ namespace MobileDiagnosticApp.Core.Services
             }
             else
             {
-                _IsProcessingFault = false;
+                _isProcessingFault = false;
                 _workingList.Remove(fault);
                 await ProcessWorkingFaults();
             }
@@ -542,8 +541,8 @@ namespace MobileDiagnosticApp.Core.Services
 
                 if(refreshTime > new TimeSpan(0,1,0))
                 {
-                    var log = DependencyService.Get<IModuleService>();
-                    log.DownloadLog(ModuleCommands.DownloadFaultLog, FaultHelper.GetFaultEngineIdByPosition(fault.Position));
+                    var moduleService = DependencyService.Get<IModuleService>();
+                    moduleService.DownloadLog(ModuleCommands.DownloadFaultLog, FaultHelper.GetFaultEngineIdByPosition(fault.Position));
                 }
             }
             catch(Exception ex)
@@ -620,12 +619,12 @@ namespace MobileDiagnosticApp.Core.Services
         {
             _activeFaults.Clear();
 
-            var not = DependencyService.Get<INotify>();
+            var notify = DependencyService.Get<INotify>();
 
-            not.CancelNotification(NotificationId.Eng1Fault);
-            not.CancelNotification(NotificationId.Eng2Fault);
-            not.CancelNotification(NotificationId.Eng3Fault);
-            not.CancelNotification(NotificationId.Eng4Fault);
+            notify.CancelNotification(NotificationId.Eng1Fault);
+            notify.CancelNotification(NotificationId.Eng2Fault);
+            notify.CancelNotification(NotificationId.Eng3Fault);
+            notify.CancelNotification(NotificationId.Eng4Fault);
         }
 
         #endregion Methods
