@@ -57,16 +57,16 @@ namespace MobileDiagnosticApp.Core.Services
         public void AddNewProfile(IBoatProfile profile)
         {
             profile.Save();
-            ICloudService _cloudService = DependencyService.Get<ICloudService>();
+            ICloudService cloudService = DependencyService.Get<ICloudService>();
             // All four engine records share one UTC tick stamp so they carry the same creation
             // time.
             var dtTicks = DateTime.Now.ToUniversalTime().Ticks;
             var session = _dataObjectFactory.CreateProfileSession(profile.Id);
             session.Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 1, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 2, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 3, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 4, _cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 1, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 2, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 3, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 4, cloudService.UserId, dtTicks).Save();
             // Current ids are set only after every save has run, so if a save throws the previous
             // profile and session stay current.
             _currentProfileId = profile.Id;
@@ -86,12 +86,12 @@ namespace MobileDiagnosticApp.Core.Services
             // profile found by address.
             var session = _dataObjectFactory.CreateProfileSession(CurrentProfile.Id);
             session.Save();
-            ICloudService _cloudService = DependencyService.Get<ICloudService>();
+            ICloudService cloudService = DependencyService.Get<ICloudService>();
             var dtTicks = DateTime.Now.ToUniversalTime().Ticks;
-            _dataObjectFactory.CreateEngineInfo(session.Id, 1, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 2, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 3, _cloudService.UserId, dtTicks).Save();
-            _dataObjectFactory.CreateEngineInfo(session.Id, 4, _cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 1, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 2, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 3, cloudService.UserId, dtTicks).Save();
+            _dataObjectFactory.CreateEngineInfo(session.Id, 4, cloudService.UserId, dtTicks).Save();
             _currentSessionId = session.Id;
             SetLastConnection();
         }
@@ -102,8 +102,8 @@ namespace MobileDiagnosticApp.Core.Services
         /// </summary>
         public void ResumePreviousSession(string sessionId)
         {
-            var profile = _helper.GetByKey<IProfileSession>(sessionId);
-            _currentProfileId = profile.ProfileId;
+            var session = _helper.GetByKey<IProfileSession>(sessionId);
+            _currentProfileId = session.ProfileId;
             _currentSessionId = sessionId;
             SetLastConnection();
         }
@@ -183,9 +183,9 @@ namespace MobileDiagnosticApp.Core.Services
         /// Only a message is sent; the profile is not removed here, so deletion depends on whoever
         /// subscribes to "profile deleted".
         /// </summary>
-        public void DeleteProfile(IBoatProfile iprofile)
+        public void DeleteProfile(IBoatProfile profile)
         {
-            MessagingCenter.Send<IProfileService, string>(this, "profile deleted", iprofile.Id);
+            MessagingCenter.Send<IProfileService, string>(this, "profile deleted", profile.Id);
         }
 
         /// <summary>
@@ -316,11 +316,11 @@ namespace MobileDiagnosticApp.Core.Services
 
         public void RemoveIgnoredFault(string key, int enginePosition)
         {
-            var ef = _helper.GetFault(_currentSessionId, key, enginePosition);
+            var fault = _helper.GetFault(_currentSessionId, key, enginePosition);
 
-            if (ef != null)
+            if (fault != null)
             {
-                ef.SetIsSilenced(false);
+                fault.SetIsSilenced(false);
             }
         }
 
@@ -398,7 +398,7 @@ namespace MobileDiagnosticApp.Core.Services
                 // nothing and add two records.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var fault2 = _dataObjectFactory.CreateStoredFault(baseFaultJSON,
+                    var storedFault = _dataObjectFactory.CreateStoredFault(baseFaultJSON,
                     _currentSessionId,
                     fault.FaultKey,
                     fault.FaultId,
@@ -421,9 +421,9 @@ namespace MobileDiagnosticApp.Core.Services
 
 
                     SystemLog.Instance.Info($"AddSavedFault " +
-                    $"Engine[{fault2.EnginePosition}] key[{fault2.FaultKey}] SWVersion[{fault2.SoftwareVersion ?? String.Empty}] InputDate[{fault2.TimeStamp}]");
+                    $"Engine[{storedFault.EnginePosition}] key[{storedFault.FaultKey}] SWVersion[{storedFault.SoftwareVersion ?? String.Empty}] InputDate[{storedFault.TimeStamp}]");
 
-                    fault2.Save();
+                    storedFault.Save();
                 });
             }
         }
@@ -455,7 +455,7 @@ namespace MobileDiagnosticApp.Core.Services
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var fault2 = _dataObjectFactory.CreateStoredFault(baseFaultJSON,
+                    var storedFault = _dataObjectFactory.CreateStoredFault(baseFaultJSON,
                     _currentSessionId,
                     fault.FaultKey,
                     fault.FaultId,
@@ -478,9 +478,9 @@ namespace MobileDiagnosticApp.Core.Services
                     DateTime.Now.ToUniversalTime().Ticks);
 
 
-                    SystemLog.Instance.Info($"AddSavedFault Engine[{fault2.EnginePosition}] key[{fault2.FaultKey}] SWVersion[{fault2.SoftwareVersion ?? String.Empty}] InputDate[{fault2.TimeStamp}]");
+                    SystemLog.Instance.Info($"AddSavedFault Engine[{storedFault.EnginePosition}] key[{storedFault.FaultKey}] SWVersion[{storedFault.SoftwareVersion ?? String.Empty}] InputDate[{storedFault.TimeStamp}]");
 
-                    fault2.Save();
+                    storedFault.Save();
                 });
             }
 
