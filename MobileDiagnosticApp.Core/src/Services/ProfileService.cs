@@ -168,8 +168,7 @@ namespace MobileDiagnosticApp.Core.Services
             {
                 return null;
             }
-            var macAddress = deviceInfo.Address;
-            return GetCurrentProfile(macAddress);
+            return GetCurrentProfile(deviceInfo.Address);
         }
 
         private IBoatProfile GetCurrentProfile(string macAddress)
@@ -351,13 +350,11 @@ namespace MobileDiagnosticApp.Core.Services
 
             if (fault.IsUniversalFault)
             {
-                UniversalFault baseFault = (UniversalFault)fault.Base;
-                baseFaultJSON = JsonConvert.SerializeObject(baseFault);
+                baseFaultJSON = JsonConvert.SerializeObject((UniversalFault)fault.Base);
             }
             else
             {
-                LegacyFault baseFault = (LegacyFault)fault.Base;
-                baseFaultJSON = JsonConvert.SerializeObject(baseFault);
+                baseFaultJSON = JsonConvert.SerializeObject((LegacyFault)fault.Base);
             }
 
             var existingFault = _helper.GetFault(_currentSessionId, fault.FaultKey, fault.EnginePosition, true);
@@ -440,13 +437,11 @@ namespace MobileDiagnosticApp.Core.Services
 
             if (fault.IsUniversalFault)
             {
-                UniversalFault baseFault = (UniversalFault)fault.Base;
-                baseFaultJSON = JsonConvert.SerializeObject(baseFault);
+                baseFaultJSON = JsonConvert.SerializeObject((UniversalFault)fault.Base);
             }
             else
             {
-                LegacyFault baseFault = (LegacyFault)fault.Base;
-                baseFaultJSON = JsonConvert.SerializeObject(baseFault);
+                baseFaultJSON = JsonConvert.SerializeObject((LegacyFault)fault.Base);
             }
 
             var existingFault = _helper.GetFault(_currentSessionId, fault.FaultKey, fault.EnginePosition, fault.EngineRuntime, true);
@@ -536,7 +531,7 @@ namespace MobileDiagnosticApp.Core.Services
         public void ClearFaultLog()
         {
             // send a clear log command
-            DependencyService.Get<global::MobileDiagnosticApp.Core.Contracts.IModuleService>()
+            DependencyService.Get<IModuleService>()
                 .ExecuteModuleCommand(Core.Models.BLE.ModuleCommands.ResetFaultLog, 0x0f, 0x01);
 
             // ToList takes a snapshot so removing items does not change the collection while it is
