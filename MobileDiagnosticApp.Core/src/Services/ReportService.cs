@@ -57,26 +57,26 @@ namespace MobileDiagnosticApp.Core.Services
             SetPageFormat(firstSection);
 
             //get module info and status values
-            #region SportBridgeData
+            #region STBDEngine
             IEngineInfo STBDEngine = session.GetEngineInfo((int)EngineLocation.STBD);
             var STBDFaults = session.GetFaultsForEngineLocation((int)EngineLocation.STBD);
             var STBDStatus = STBDFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;
-            #endregion SportBridgeData
-            #region BridgePort
+            #endregion STBDEngine
+            #region PORTEngine
             IEngineInfo PORTEngine = session.GetEngineInfo((int)EngineLocation.PORT);
-            var BridgePortFaults = session.GetFaultsForEngineLocation((int)EngineLocation.PORT);
-            var BridgePortStatus = BridgePortFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
-            #endregion BridgePort
-            #region SportBow
-            IEngineInfo SportBridgeData = session.GetEngineInfo((int)EngineLocation.InnerSTBD);
-            var SportBowFaults = session.GetFaultsForEngineLocation((int)EngineLocation.InnerSTBD);
-            var SportBowStatus = SportBowFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
-            #endregion SportBow
-            #region AnotherModule
-            IEngineInfo BridgePort_1_18 = session.GetEngineInfo((int)EngineLocation.InnerPORT);
-            var AnotherModuleFaults = session.GetFaultsForEngineLocation((int)EngineLocation.InnerPORT);
-            var AnotherModuleStatus = AnotherModuleFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
-            #endregion AnotherModule
+            var PORTFaults = session.GetFaultsForEngineLocation((int)EngineLocation.PORT);
+            var PORTStatus = PORTFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
+            #endregion PORTEngine
+            #region STBDInnerEngine
+            IEngineInfo STBDInnerEngine = session.GetEngineInfo((int)EngineLocation.InnerSTBD);
+            var STBDInnerFaults = session.GetFaultsForEngineLocation((int)EngineLocation.InnerSTBD);
+            var STBDInnerStatus = STBDInnerFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
+            #endregion STBDInnerEngine
+            #region PORTInnerEngine
+            IEngineInfo PORTInnerEngine = session.GetEngineInfo((int)EngineLocation.InnerPORT);
+            var PORTInnerFaults = session.GetFaultsForEngineLocation((int)EngineLocation.InnerPORT);
+            var PORTInnerStatus = PORTInnerFaults.Any() ? AppResources.HasFaults : AppResources.NoFaults;                
+            #endregion PORTInnerEngine
 
             // Counts the engines seen so the summary table gets one row per seen engine plus the
             // title row, e.g. three engines seen gives 4 rows.
@@ -148,21 +148,21 @@ namespace MobileDiagnosticApp.Core.Services
             var moduleTableTitle = new string[] { AppResources.Module, AppResources.CalId, AppResources.Status + ": "};
             // All four rows are built even for engines not seen, so every engine's CalibrationId
             // is read whatever the Seen flags say.
-            var moduleTable1_1 = new string[] { AppResources.STBDEngine, STBDEngine.CalibrationId, STBDStatus};
-            var moduleTable1_8 = new string[] { AppResources.PORTEngine, PORTEngine.CalibrationId, BridgePortStatus};
-            var moduleTable1_17 = new string[] { AppResources.STBDInnerEngine, SportBridgeData.CalibrationId, SportBowStatus};
-            var moduleTable1_18 = new string[] { AppResources.PORTInnerEngine, BridgePort_1_18.CalibrationId, AnotherModuleStatus};
+            var moduleTableSTBD = new string[] { AppResources.STBDEngine, STBDEngine.CalibrationId, STBDStatus};
+            var moduleTablePORT = new string[] { AppResources.PORTEngine, PORTEngine.CalibrationId, PORTStatus};
+            var moduleTableSTBDInner = new string[] { AppResources.STBDInnerEngine, STBDInnerEngine.CalibrationId, STBDInnerStatus};
+            var moduleTablePORTInner = new string[] { AppResources.PORTInnerEngine, PORTInnerEngine.CalibrationId, PORTInnerStatus};
             var moduleTableData = new List<string[]> { moduleTableTitle };
             // Rows are added in the same order as num_modules counts them; the row count passed to
             // the table must match moduleTableData.
             if (session.Engine1Seen)
-                moduleTableData.Add(moduleTable1_1);
+                moduleTableData.Add(moduleTableSTBD);
             if (session.Engine2Seen)
-                moduleTableData.Add(moduleTable1_8);
+                moduleTableData.Add(moduleTablePORT);
             if (session.Engine3Seen)
-                moduleTableData.Add(moduleTable1_17);
+                moduleTableData.Add(moduleTableSTBDInner);
             if (session.Engine4Seen)
-                moduleTableData.Add(moduleTable1_18);
+                moduleTableData.Add(moduleTablePORTInner);
 
             // Column fractions add up to 1.0, so the three columns fill the usable page width.
             var colwidth = new double[] { .19, .48, .33 };                
@@ -193,31 +193,31 @@ namespace MobileDiagnosticApp.Core.Services
             {
                 //module summary
                 var allFaults = DependencyService.Get<IFaultService>().GetActiveFaultsByEngineId((int)EngineLocation.PORT);
-                var faultHistory = BridgePortFaults
+                var faultHistory = PORTFaults
                     .Where(f => f.RetrievedFromLog).OrderByDescending(f => f.EngineRuntime).ToList();
                 ReportComponents.AddModuleSummary(firstSection, AppResources.PORTEngine, PORTEngine.CalibrationId,
-                    "12(0C)", BridgePortStatus, allFaults, faultHistory,
+                    "12(0C)", PORTStatus, allFaults, faultHistory,
                     PORTEngine.GetRuntimeBands(), PORTEngine.Runtime);
             }
             if (session.Engine3Seen)
             {
                 //module summary
                 var allFaults = DependencyService.Get<IFaultService>().GetActiveFaultsByEngineId((int)EngineLocation.InnerSTBD);
-                var faultHistory = SportBowFaults
+                var faultHistory = STBDInnerFaults
                     .Where(f => f.RetrievedFromLog).OrderByDescending(f => f.EngineRuntime).ToList();
-                ReportComponents.AddModuleSummary(firstSection, AppResources.STBDInnerEngine, SportBridgeData.CalibrationId,
-                    "13(0D)", SportBowStatus, allFaults, faultHistory,
-                    SportBridgeData.GetRuntimeBands(), SportBridgeData.Runtime);
+                ReportComponents.AddModuleSummary(firstSection, AppResources.STBDInnerEngine, STBDInnerEngine.CalibrationId,
+                    "13(0D)", STBDInnerStatus, allFaults, faultHistory,
+                    STBDInnerEngine.GetRuntimeBands(), STBDInnerEngine.Runtime);
             }
             if (session.Engine4Seen)
             {
                 //module summary
                 var allFaults = DependencyService.Get<IFaultService>().GetActiveFaultsByEngineId((int)EngineLocation.InnerPORT);
-                var faultHistory = AnotherModuleFaults
+                var faultHistory = PORTInnerFaults
                     .Where(f => f.RetrievedFromLog).OrderByDescending(f => f.EngineRuntime).ToList();
-                ReportComponents.AddModuleSummary(firstSection, AppResources.PORTInnerEngine, BridgePort_1_18.CalibrationId,
-                    "14(0E)", AnotherModuleStatus, allFaults, faultHistory,
-                    BridgePort_1_18.GetRuntimeBands(), BridgePort_1_18.Runtime);
+                ReportComponents.AddModuleSummary(firstSection, AppResources.PORTInnerEngine, PORTInnerEngine.CalibrationId,
+                    "14(0E)", PORTInnerStatus, allFaults, faultHistory,
+                    PORTInnerEngine.GetRuntimeBands(), PORTInnerEngine.Runtime);
             }
 
             if(optionalPhotos != null && optionalPhotos.Any())
