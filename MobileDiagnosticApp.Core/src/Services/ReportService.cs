@@ -32,7 +32,7 @@ namespace MobileDiagnosticApp.Core.Services
     /// </summary>
     public class ReportService : IReportService
     {
-        public const int MAX_RPM_HISTOIGRAM = 8500;
+        public const int MAX_RPM_HISTOGRAM = 8500;
 
         // PdfSharpCore takes its font resolver once, before any text is measured.
         static ReportService() => PdfSharpCore.Fonts.GlobalFontSettings.FontResolver = new ReportFontResolver();
@@ -86,12 +86,12 @@ namespace MobileDiagnosticApp.Core.Services
                 + (session.Engine4Seen ? 1 : 0);
             // Normal is the base for every other style, including BoldCaption, so its font is set
             // first.
-            Style s = document.Styles["Normal"];                
-            s.Font.Name = "HandsetCond";
-            s.Font.Size = Unit.FromPoint(10);
-            s.Font.Color = Colors.Black;
-            s.Font.Bold = false;
-            s.Font.Italic = false;
+            Style normal = document.Styles["Normal"];                
+            normal.Font.Name = "HandsetCond";
+            normal.Font.Size = Unit.FromPoint(10);
+            normal.Font.Color = Colors.Black;
+            normal.Font.Bold = false;
+            normal.Font.Italic = false;
 
             document.Styles["Header"].Font.Color = Colors.Gray;
             document.Styles["Footer"].Font.Color = Colors.Gray;
@@ -124,17 +124,17 @@ namespace MobileDiagnosticApp.Core.Services
             #endregion HeaderSetup
             #region FooterSetup
             var footer = new HeaderFooter();
-            var footerFormat = footer.AddParagraph("©2019 Northwind Traders. All rights reserved.");
-            footerFormat.Format.TabStops.ClearAll();
+            var footerPara = footer.AddParagraph("©2019 Northwind Traders. All rights reserved.");
+            footerPara.Format.TabStops.ClearAll();
             var centerEdge = ReportComponents.GetCenterTabStop(firstSection);
-            footerFormat.Format.AddTabStop(centerEdge, TabAlignment.Center);
+            footerPara.Format.AddTabStop(centerEdge, TabAlignment.Center);
             // The footer reuses the header's right edge, so both lines end at the same place.
-            footerFormat.Format.AddTabStop(rightEdge, TabAlignment.Right);
-            footerFormat.AddTab();
-            footerFormat.AddText(@"(N) Northwind");
-            footerFormat.AddTab();
-            footerFormat.AddText(AppResources.Page);
-            footerFormat.AddPageField();
+            footerPara.Format.AddTabStop(rightEdge, TabAlignment.Right);
+            footerPara.AddTab();
+            footerPara.AddText(@"(N) Northwind");
+            footerPara.AddTab();
+            footerPara.AddText(AppResources.Page);
+            footerPara.AddPageField();
             firstSection.Footers.Primary = footer;
             #endregion FooterSetup
 
