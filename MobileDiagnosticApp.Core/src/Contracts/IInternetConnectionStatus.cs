@@ -4,10 +4,10 @@ using System.Threading.Tasks;
 namespace MobileDiagnosticApp.Core.Contracts
 {
     /// <summary>
-    /// When useThreashold is true, the check applies a threshold before reporting online.
+    /// When useThreshold is true, the check applies a threshold before reporting online.
     /// </summary>
     public interface IInternetConnectionStatus
     {
-        Task<InternetConnectionStatusModel> IsInternetConnected(bool useThreashold = true);
+        Task<InternetConnectionStatusModel> IsInternetConnected(bool useThreshold = true);
     }
 }

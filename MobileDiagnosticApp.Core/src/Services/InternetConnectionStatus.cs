@@ -19,7 +19,7 @@ namespace MobileDiagnosticApp.Core.Services
     {
         const int ThresholdSeconds = 5;
 
-        public async Task<InternetConnectionStatusModel> IsInternetConnected(bool useThreashold = true)
+        public async Task<InternetConnectionStatusModel> IsInternetConnected(bool useThreshold = true)
         {
             var status = new InternetConnectionStatusModel
             {
@@ -32,7 +32,7 @@ namespace MobileDiagnosticApp.Core.Services
             try
             {
                 var request = CloudConstants.MercuryCloudUrl.AllowAnyHttpStatus();
-                if (useThreashold)
+                if (useThreshold)
                     request = request.WithTimeout(ThresholdSeconds);
                 await request.GetAsync();
                 status.ConnectionStatus = InternetConnectionStatusEnum.MercuryServerOnline;
