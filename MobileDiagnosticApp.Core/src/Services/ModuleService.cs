@@ -1415,13 +1415,13 @@ namespace MobileDiagnosticApp.Core.Services
 
         private List<SensorPage> GetProfileSensorPages()
         {
-            List<SensorPage> SensorPages = new List<SensorPage>();
+            List<SensorPage> sensorPages = new List<SensorPage>();
 
             if (!string.IsNullOrEmpty(DependencyService.Get<IProfileService>()?.CurrentSession?.ActiveSensors))
             {
                 try
                 {
-                    SensorPages = (List<SensorPage>)JsonConvert.DeserializeObject(DependencyService.Get<IProfileService>().CurrentSession.ActiveSensors, typeof(List<SensorPage>));
+                    sensorPages = (List<SensorPage>)JsonConvert.DeserializeObject(DependencyService.Get<IProfileService>().CurrentSession.ActiveSensors, typeof(List<SensorPage>));
                 }
                 catch (Exception e)
                 {
@@ -1429,7 +1429,7 @@ namespace MobileDiagnosticApp.Core.Services
                 }
             }
 
-            return SensorPages;
+            return sensorPages;
         }
 
 
@@ -1447,9 +1447,9 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // Removed first, so repeated setup messages during setup do not start a second run.
             MessagingCenter.Unsubscribe<IEngineService>(this, "SetupSensorPages");
-            List<SensorPage> SensorPages = GetProfileSensorPages();
+            List<SensorPage> sensorPages = GetProfileSensorPages();
 
-            if (SensorPages.Any())
+            if (sensorPages.Any())
             {
                 // restore the current page config on connection/reconnection
                 await GetCurrentPage();
@@ -1457,7 +1457,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                 // The first stored page is used as the page to restore, and 0 is used when no page
                 // id is available.
-                var storedPageId = SensorPages?.FirstOrDefault()?.PageId ?? 0;
+                var storedPageId = sensorPages?.FirstOrDefault()?.PageId ?? 0;
                 if (_currentPageId != storedPageId)
                 {
                     _currentPageId = storedPageId;
