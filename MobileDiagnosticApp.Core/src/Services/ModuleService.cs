@@ -47,7 +47,7 @@ namespace MobileDiagnosticApp.Core.Services
         /// not write. The write happens later, in OnDescriptorWrite, once the descriptor write is
         /// confirmed.
         /// </summary>
-        bool _setNotificaticationIndicate = true;
+        bool _setNotificationIndicate = true;
         List<ModuleCommands> _commandList;
         ModuleCommands _currentCommand;
         BLECharacteristicInfo _currentCommandBCI;
@@ -117,7 +117,7 @@ namespace MobileDiagnosticApp.Core.Services
             _commandInProgressEvent.Reset();
             _gattServiceInfo = null;
             _initialized = false;
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
             _broadcastOnSuccess = false;
 
             // Must run before RegisterWithBroker, because registration and the message keys read
@@ -134,13 +134,13 @@ namespace MobileDiagnosticApp.Core.Services
         }
 
         /// <summary>
-        /// Initialize the service by getting the GattServiceInfo from the IBLEHelper.
+        /// Initialize the service by getting the GattServiceInfo from the IDeviceDataService.
         /// </summary>
         private void InitializeService()
         {
-            var bleHelper = DependencyService.Get<IDeviceDataService>();
-            var profileService = bleHelper.GetGattProfile();
-            var service = profileService.Service.Where(s => s.Name == SERVICE_NAME).FirstOrDefault();
+            var deviceDataService = DependencyService.Get<IDeviceDataService>();
+            var gattProfile = deviceDataService.GetGattProfile();
+            var service = gattProfile.Service.Where(s => s.Name == SERVICE_NAME).FirstOrDefault();
             if (service != null)
             {
                 _gattServiceInfo = service;
@@ -210,12 +210,10 @@ namespace MobileDiagnosticApp.Core.Services
             // skipped, and the list follows the order of the property declarations.
             foreach (PropertyInfo p in typeof(IModuleData).GetTypeInfo().DeclaredProperties)
             {
-                var propertyName = p.Name;
-                string pn = "Get" + propertyName;
+                string commandName = "Get" + p.Name;
                 foreach (ModuleCommands command in Enum.GetValues(typeof(ModuleCommands)))
                 {
-                    var val = command.ToString();
-                    if (string.Equals(pn, val))
+                    if (string.Equals(commandName, command.ToString()))
                     {
                         commands.Add(command);
                         break;
@@ -273,7 +271,7 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
             _currentCommandIndex = 0;
             _tryCount = 0;
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             await ReadNextCommand();
         }
@@ -355,17 +353,15 @@ namespace MobileDiagnosticApp.Core.Services
         /// <returns></returns>
         private async Task WaitForCommand(int currentIndex, CancellationToken token)
         {
-            var currentIdx = currentIndex;
             // Fixed 3-second window for each command attempt. The checks that follow make this
             // wait do nothing if a response has already advanced the index or set
             // _currentCommandSet.
             await Task.Delay(TimeSpan.FromSeconds(3));
-            if (_readingCommands && !_currentCommandSet && _currentCommandIndex == currentIdx)
+            if (_readingCommands && !_currentCommandSet && _currentCommandIndex == currentIndex)
             {
                 if (_tryCount < 3)
                 {
-                    string info = "***TIMEOUT*** RETRYING ++ " + $"***{_currentCommand.ToString()}***";
-                    SystemLog.Instance.Info(info);
+                    SystemLog.Instance.Info("***TIMEOUT*** RETRYING ++ " + $"***{_currentCommand.ToString()}***");
                     await ReadNextCommand();
                 }
                 else
@@ -445,7 +441,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                     // A page id of -1 tells subscribers the module rejected the page. _isInit
                     // tells an initial restore apart from a user page change.
-                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>((IModuleService)this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(bcd.Data[2] == 0x01 ? _currentPageId : -1, _isInit));
+                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>(this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(bcd.Data[2] == 0x01 ? _currentPageId : -1, _isInit));
 
                     if (UserSentCommand)
                     {
@@ -1119,9 +1115,9 @@ namespace MobileDiagnosticApp.Core.Services
 
                     // Blocks the calling thread for up to responseTime milliseconds. False means
                     // no handler called Set in that time.
-                    var timeout = _commandInProgressEvent.WaitOne(responseTime, false);
+                    var signalled = _commandInProgressEvent.WaitOne(responseTime, false);
 
-                    if (!timeout)
+                    if (!signalled)
                     {
                         SystemLog.Instance.Debug("**** Current Command failed to respond: ****" + _currentCommand.ToString());
                     }
@@ -1170,9 +1166,7 @@ namespace MobileDiagnosticApp.Core.Services
 
             // The command's enum value becomes the first byte of the packet, so enum values must
             // stay within 0 to 255, or Convert.ToByte throws.
-            byte b = Convert.ToByte(command);
-
-            bytes.Add(b);
+            bytes.Add(Convert.ToByte(command));
             if (c1 != null)
             {
                 bytes.Add((byte)c1);
@@ -1207,13 +1201,13 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
 
             // Only set the notification indication once.
-            if (_setNotificaticationIndicate)
+            if (_setNotificationIndicate)
             {
                 // The BLE service is taken here, so no write can happen before the first command
                 // enables notification.
                 _bleService = DependencyService.Get<IBLEService>();
                 _bleService.SetCharacteristicNotification(bci, true);
-                _setNotificaticationIndicate = false;
+                _setNotificationIndicate = false;
             }
             else
             {
@@ -1235,8 +1229,7 @@ namespace MobileDiagnosticApp.Core.Services
             // Fixed six-byte layout: command, engine, request, function, then the value's low byte
             // and high byte.
             List<byte> bytes = new List<byte>();
-            byte b = Convert.ToByte(command);
-            bytes.Add(b);
+            bytes.Add(Convert.ToByte(command));
             bytes.Add(engine);
             bytes.Add(request);
             bytes.Add(function);
@@ -1255,11 +1248,11 @@ namespace MobileDiagnosticApp.Core.Services
             _readingCommands = true;
 
             // Only set the notification indication once
-            if (_setNotificaticationIndicate)
+            if (_setNotificationIndicate)
             {
                 _bleService = DependencyService.Get<IBLEService>();
                 _bleService.SetCharacteristicNotification(bci, true);
-                _setNotificaticationIndicate = false;
+                _setNotificationIndicate = false;
             }
             else
             {
@@ -1273,10 +1266,9 @@ namespace MobileDiagnosticApp.Core.Services
             _broadcastOn = true;
             _broadcastOnSuccess = false;
             SystemLog.Instance.Debug("Turn On broadcasting");
-            ModuleCommands cmd = ModuleCommands.BroadcastData;
             // Byte 0x01 is sent in the c2 position, so the packet is the command byte followed by
             // 0x01. c1 is null and adds nothing.
-            var success = ExecuteUserCommand(cmd, null, 0x01);
+            var success = ExecuteUserCommand(ModuleCommands.BroadcastData, null, 0x01);
             if (!success)
             {
                 await Task.Delay(500);
@@ -1311,8 +1303,7 @@ namespace MobileDiagnosticApp.Core.Services
             _broadcastOff = true;
             _broadcastOffSuccess = false;
             SystemLog.Instance.Debug("Turn Off broadcasting");
-            ModuleCommands cmd = ModuleCommands.BroadcastData;
-            var success = ExecuteUserCommand(cmd, null, 0x00);
+            var success = ExecuteUserCommand(ModuleCommands.BroadcastData, null, 0x00);
             if (!success)
             {
                 await Task.Delay(500);
@@ -1392,17 +1383,17 @@ namespace MobileDiagnosticApp.Core.Services
             // allows a longer response time. Each form is retried once.
             if (maxPageId == 0)
             {
-                if (!ExecuteUserCommand(command, (byte)minPageId, (byte)1, null, null, responseTime: 2500))
+                if (!ExecuteUserCommand(command, (byte)minPageId, 1, null, null, responseTime: 2500))
                 {
                     ExecuteUserCommand(command, (byte)minPageId, 0x01, null, null, responseTime: 2500);
                 }
             }
             else
             {
-                var success = ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, (byte)0x01, responseTime: 2700);
+                var success = ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, 0x01, responseTime: 2700);
                 if (!success)
                 {
-                    ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, (byte)0x01, responseTime: 2700);
+                    ExecuteUserCommand(command, (byte)minPageId, (byte)maxPageId, 0x01, responseTime: 2700);
                 }
             }
 
@@ -1416,7 +1407,7 @@ namespace MobileDiagnosticApp.Core.Services
         /// <returns></returns>
         public async Task RebootModule()
         {
-            ExecuteModuleCommand(ModuleCommands.RebootModule, (byte)0x01, null, null, null);
+            ExecuteModuleCommand(ModuleCommands.RebootModule, 0x01, null, null, null);
             // Does not wait for the module's answer. The result arrives later through
             // OnCharacteristicChanged.
             await Task.Delay(100);
@@ -1424,13 +1415,13 @@ namespace MobileDiagnosticApp.Core.Services
 
         private List<SensorPage> GetProfileSensorPages()
         {
-            List<SensorPage> SensorPages = new List<SensorPage>();
+            List<SensorPage> sensorPages = new List<SensorPage>();
 
             if (!string.IsNullOrEmpty(DependencyService.Get<IProfileService>()?.CurrentSession?.ActiveSensors))
             {
                 try
                 {
-                    SensorPages = (List<SensorPage>)JsonConvert.DeserializeObject(DependencyService.Get<IProfileService>().CurrentSession.ActiveSensors, typeof(List<SensorPage>));
+                    sensorPages = (List<SensorPage>)JsonConvert.DeserializeObject(DependencyService.Get<IProfileService>().CurrentSession.ActiveSensors, typeof(List<SensorPage>));
                 }
                 catch (Exception e)
                 {
@@ -1438,7 +1429,7 @@ namespace MobileDiagnosticApp.Core.Services
                 }
             }
 
-            return SensorPages;
+            return sensorPages;
         }
 
 
@@ -1456,9 +1447,9 @@ namespace MobileDiagnosticApp.Core.Services
         {
             // Removed first, so repeated setup messages during setup do not start a second run.
             MessagingCenter.Unsubscribe<IEngineService>(this, "SetupSensorPages");
-            List<SensorPage> SensorPages = GetProfileSensorPages();
+            List<SensorPage> sensorPages = GetProfileSensorPages();
 
-            if (SensorPages.Any())
+            if (sensorPages.Any())
             {
                 // restore the current page config on connection/reconnection
                 await GetCurrentPage();
@@ -1466,7 +1457,7 @@ namespace MobileDiagnosticApp.Core.Services
 
                 // The first stored page is used as the page to restore, and 0 is used when no page
                 // id is available.
-                var storedPageId = SensorPages?.FirstOrDefault()?.PageId ?? 0;
+                var storedPageId = sensorPages?.FirstOrDefault()?.PageId ?? 0;
                 if (_currentPageId != storedPageId)
                 {
                     _currentPageId = storedPageId;
@@ -1475,7 +1466,7 @@ namespace MobileDiagnosticApp.Core.Services
                 {
                     // If the module is already on the stored page, completion is announced here.
                     // SetCurrentPage below runs in both cases.
-                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>((IModuleService)this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(_currentPageId, true));
+                    MessagingCenter.Send<IModuleService, ModuleSetPageArgs>(this, ModuleConstants.MODULE_SET_PAGE_COMPLETE, new ModuleSetPageArgs(_currentPageId, true));
                 }
             }
             else
@@ -1507,15 +1498,15 @@ namespace MobileDiagnosticApp.Core.Services
 
             _waitCancelToken = new CancellationTokenSource();
 
-            // The result is true when a response released the wait in time. Despite its name,
-            // false means the 8-second wait expired, and completion is then sent with the constant
+            // The result is true when a response released the wait in time. False means the
+            // 8-second wait expired, and completion is then sent with the constant
             // itself as the payload. The wait runs off the caller's thread: callers on the BLE
             // callback thread would otherwise hold back the very replies it waits for. A download
             // chained from the end of the previous one (OnLogCompleted) waits for that one to let
             // go of the command lock instead of being turned away.
-            var timeoutOccurred = await Task.Run(() => { lock (_commandLock) { return ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000); } });
+            var responded = await Task.Run(() => { lock (_commandLock) { return ExecuteUserCommand(command, (byte)FaultHelper.GetFaultEnginePosition(engine), 0x01, null, null, responseTime: 8000); } });
 
-            if (!timeoutOccurred)
+            if (!responded)
             {
                 MessagingCenter.Send<IModuleService, string>(this, ModuleConstants.MODULE_DOWNLOAD_FAULTS_COMPLETE, ModuleConstants.MODULE_DOWNLOAD_FAULTS_COMPLETE);
             }
@@ -1523,7 +1514,7 @@ namespace MobileDiagnosticApp.Core.Services
             CheckForMultipleMessage();
 
             // Forces the next command to enable notification again before it writes.
-            _setNotificaticationIndicate = true;
+            _setNotificationIndicate = true;
 
             await Task.Delay(10);
         }
