@@ -67,10 +67,10 @@ namespace MobileDiagnosticApp.ViewModels
         private List<EngineFault> GetEngineFaults(DisplaySession session, int engineId)
         {
             var engineFaults = new List<EngineFault>();
-            foreach (var pp in session.Source.GetFaultsForEngineLocation(engineId))
+            foreach (var fault in session.Source.GetFaultsForEngineLocation(engineId))
             {
                 // Init matches previously chosen faults by this Key.
-                engineFaults.Add(new EngineFault {Fault = pp, IsSelected = false, Key = pp.FaultKey});
+                engineFaults.Add(new EngineFault {Fault = fault, IsSelected = false, Key = fault.FaultKey});
             }
             return engineFaults;
         }
