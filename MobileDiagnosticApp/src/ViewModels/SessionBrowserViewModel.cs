@@ -74,16 +74,16 @@ namespace MobileDiagnosticApp.ViewModels
             }
         }
         
-        public async void MaintenanceSelectionOverride(DisplaySession obj)
+        public async void MaintenanceSelectionOverride(DisplaySession session)
         {
             // A null Source marks the inserted serial-number row rather than a real session.
-            if(obj.Source == null)   //Serial Number
+            if(session.Source == null)   //Serial Number
             {
-                await Shell.Current.Navigation.PushAsync(new MaintenanceChooseRecordPage(obj, 1));
+                await Shell.Current.Navigation.PushAsync(new MaintenanceChooseRecordPage(session, 1));
             }
             else
             {
-                await Shell.Current.Navigation.PushAsync(new MaintenancePage(obj));
+                await Shell.Current.Navigation.PushAsync(new MaintenancePage(session));
             }
         }
 
