@@ -186,15 +186,15 @@ namespace MobileDiagnosticApp.Models
 
             // The current culture from the platform service formats both the connection date and
             // the engine hours, so both follow the device language.
-            var localizationResources = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
+            var culture = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
 
             Title = session.SessionName;
             Name = session.SessionName;
             // The stored time is converted to device local time and shown with the culture's
             // general date and time pattern.
-            ConnectionDate = session.LastConnection.LocalDateTime.ToString(localizationResources);
+            ConnectionDate = session.LastConnection.LocalDateTime.ToString(culture);
 
-            var nfi = NumberFormatInfo.GetInstance(localizationResources);
+            var nfi = NumberFormatInfo.GetInstance(culture);
 
             // All four engine slots are read and formatted whether or not that engine was seen.
             // Only the Eng*Active flags mark which ones were seen.
