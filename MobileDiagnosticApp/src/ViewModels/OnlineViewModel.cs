@@ -123,10 +123,10 @@ namespace MobileDiagnosticApp.ViewModels
         private void InitializeData()
         {
             // Active Engines
-            var ae = _engineService?.GetCurrentActiveEngines();
+            var activeEngines = _engineService?.GetCurrentActiveEngines();
             // Runs before the run time and fault steps below, because they read IsActive to decide
             // what to show.
-            OnEngineActiveEngineUpdate(ae);
+            OnEngineActiveEngineUpdate(activeEngines);
 
             // Engine run time data
             var engineData = _engineService.GetCurrentEngineData();
