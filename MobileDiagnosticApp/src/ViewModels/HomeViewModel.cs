@@ -129,19 +129,19 @@ namespace MobileDiagnosticApp.ViewModels
             SubscribeToMessages();
         }
 
-        private void UpdatePreviousConnection(string arg = "")
+        private void UpdatePreviousConnection(string forgottenModuleName = "")
         {
             IBoatProfile profile = null;
 
-            // A non-empty arg is the name of a module being forgotten. Profiles for that module
+            // A non-empty forgottenModuleName is the name of a module being forgotten. Profiles for that module
             // are skipped, so the most recent remaining profile is shown instead. The empty
             // default means all profiles are considered.
-            if (arg != "")
+            if (forgottenModuleName != "")
             {
                 _modulesHaveChanged = true;
                 // This marks the bound names as stale. ViewIsAppearing raises the property changes
                 // once the page shows again.
-                profile = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IBoatProfile>().Where(b => b.ModuleName != arg).OrderByDescending(b => b.LastConnection).FirstOrDefault();
+                profile = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IBoatProfile>().Where(b => b.ModuleName != forgottenModuleName).OrderByDescending(b => b.LastConnection).FirstOrDefault();
             }
             else
             {
@@ -642,8 +642,8 @@ namespace MobileDiagnosticApp.ViewModels
             // Alerts only on active faults from engines that EngineData reports as active.
             if (fault.IsActive && EngineData.IsEngineActive(engine))
             {
-                string tempKey = faultService.GetFaultKey(fault);
-                if (!faultService.CheckFaultIgnored(tempKey, engine)
+                string faultKey = faultService.GetFaultKey(fault);
+                if (!faultService.CheckFaultIgnored(faultKey, engine)
                     && DependencyService.Get<IUserSettings>().FaultNotificationSelection == OnOffToggle.On)
                 {
                     notifyService.BuzzPhone();
