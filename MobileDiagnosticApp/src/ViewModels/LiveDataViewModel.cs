@@ -469,10 +469,10 @@ namespace MobileDiagnosticApp.ViewModels
                 // module is left without a page and has its channel config removed.
                 for(var i =0; i < Pages.Count; i++)
                 {
-                    if(Pages[i] is LiveDataPrimaryViewModel page0)
+                    if(Pages[i] is LiveDataPrimaryViewModel pageVm)
                     {
-                        if(page0.PageId > lastPageId)
-                            lastPageId = page0.PageId;
+                        if(pageVm.PageId > lastPageId)
+                            lastPageId = pageVm.PageId;
                     }
                 }
 
@@ -527,9 +527,9 @@ namespace MobileDiagnosticApp.ViewModels
                 // rewritten from the shifted dictionary entry.
                 for (var i = deletedPageId; i < Pages.Count; i++)
                 {
-                    if (Pages[i] is LiveDataPrimaryViewModel page0)
+                    if (Pages[i] is LiveDataPrimaryViewModel pageVm)
                     {
-                        page0.PageId = i;
+                        pageVm.PageId = i;
                         sensorPages[i].PageId = i;
 
                         var sensors = _sensorsDictionary[i];
