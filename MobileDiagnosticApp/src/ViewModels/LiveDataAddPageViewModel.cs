@@ -10,9 +10,9 @@ namespace MobileDiagnosticApp.ViewModels
     public class LiveDataAddPageViewModel : BasePageViewModel, ICarouselViewModel
     {
         private ICommand _addNewTapCommand;
-        private ContentView _current;
+        private ContentView _view;
         public ICommand AddNewTapCommand { get { return _addNewTapCommand; } set { _addNewTapCommand = value; OnPropertyChanged("AddNewTapCommand"); } }
-        public ContentView View { get { return _current; } set { _current = value; OnPropertyChanged("View"); } }
+        public ContentView View { get { return _view; } set { _view = value; OnPropertyChanged("View"); } }
 
         public bool IsScrollLocked { get; set; }
 

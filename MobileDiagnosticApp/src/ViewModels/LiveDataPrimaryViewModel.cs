@@ -40,7 +40,7 @@ namespace MobileDiagnosticApp.ViewModels
 
         private bool _isMetric;
         private int _engineId;
-        private ContentView _current;
+        private ContentView _view;
         private string _totalFuelFlow;
 
         private string _speed;
@@ -67,7 +67,7 @@ namespace MobileDiagnosticApp.ViewModels
 
         public bool IsScrollLocked { get; set; }
 
-        public ContentView View { get { return _current; } set { _current = value; OnPropertyChanged("View"); } }
+        public ContentView View { get { return _view; } set { _view = value; OnPropertyChanged("View"); } }
 
         public int PageId { get { return _pageId;} set { _pageId = value; } }
 
