@@ -413,7 +413,7 @@ namespace MobileDiagnosticApp.ViewModels
 
             // The bool payload is the new metric flag; the text itself is rebuilt from
             // IUserSettings, not from this value.
-            MessagingCenter.Subscribe<UserSettings, bool>(this, "UnitsOfMeasureUpdated", (sender, arg) => UnitOfMeasureSettingChanged(arg));
+            MessagingCenter.Subscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated, (sender, arg) => UnitOfMeasureSettingChanged(arg));
 
         }
         
@@ -427,7 +427,7 @@ namespace MobileDiagnosticApp.ViewModels
             MessagingCenter.Unsubscribe<IEngineService, EngineDataEventArgs>(this, BLEConstants.ENGINE_DATA_CHANGED);
             // The sender and argument types must be those of the UserSettings/bool subscription
             // above, or nothing is removed.
-            MessagingCenter.Unsubscribe<UserSettings, bool>(this, "UnitsOfMeasureUpdated");
+            MessagingCenter.Unsubscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
 
         }
 
