@@ -194,7 +194,6 @@ namespace MobileDiagnosticApp.ViewModels {
 
     public async void
       GetFaultLog() {
-      IEnumerable<DisplayFault> tempCollection = null;
       IEnumerable<IStoredFault> storedFaults;
       // An _engineId of -1 comes only from the single-session constructor. It means "all engines",
       // so the EnginePosition filter is skipped.
@@ -209,8 +208,7 @@ namespace MobileDiagnosticApp.ViewModels {
 
       // Only faults read from the module log are listed, newest first by EngineRuntime. The query
       // runs once here, when the collection is built.
-      tempCollection = storedFaults.OrderByDescending(f => f.EngineRuntime).Select(f => new DisplayFault(f));
-      Faults = new ObservableCollection<DisplayFault>(tempCollection);
+      Faults = new ObservableCollection<DisplayFault>(storedFaults.OrderByDescending(f => f.EngineRuntime).Select(f => new DisplayFault(f)));
       HasFaults = Faults.Count > 0;
     }
 
@@ -340,8 +338,7 @@ namespace MobileDiagnosticApp.ViewModels {
 
       }
       catch(Exception ex) {
-        string msg = ex.Message;
-        SystemLog.Instance.Error(msg);
+        SystemLog.Instance.Error(ex.Message);
       }
     }
     #endregion
