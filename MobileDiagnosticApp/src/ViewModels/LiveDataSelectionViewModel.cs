@@ -184,7 +184,7 @@ namespace MobileDiagnosticApp.ViewModels
 
                 // The default config is trimmed to seven entries so a new page never starts above
                 // the live data limit.
-                sensorPage.ActiveSensors.AddRange((defaultSensorsConfig.Count <= Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA) ? defaultSensorsConfig : defaultSensorsConfig.Take(7));
+                sensorPage.ActiveSensors.AddRange((defaultSensorsConfig.Count <= Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA) ? defaultSensorsConfig : defaultSensorsConfig.Take(Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA));
 				_sensorPages.Add(sensorPage);
 				_currentSensorPage = sensorPage;
 			}
@@ -536,7 +536,7 @@ namespace MobileDiagnosticApp.ViewModels
                     _sensors.Add(sensor);
 
                     //Limit for Live Data
-                    if (_sensors.Count >= 7)
+                    if (_sensors.Count >= Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA)
                         break;
                 }
             }
