@@ -501,7 +501,7 @@ namespace MobileDiagnosticApp.ViewModels
         /// that page index, and with no module list at all falls back to the basic three sensors.
         /// An index beyond the module's list gives an empty list.
         /// </summary>
-        public List<OptionalSensors> GetDefaultPageConfig(int _pageId = 0)
+        public List<OptionalSensors> GetDefaultPageConfig(int pageId = 0)
         {
 
             if (DefaultActiveSensors.Any())
@@ -509,17 +509,17 @@ namespace MobileDiagnosticApp.ViewModels
                 return DefaultActiveSensors;
             }
 
-            List<OptionalSensors> _sensors = new List<OptionalSensors>();
+            List<OptionalSensors> sensors = new List<OptionalSensors>();
 
-            IModuleService _moduleService = DependencyService.Get<IModuleService>();
-            if (_moduleService.DefaultPageItems == null || !_moduleService.DefaultPageItems.Any())
+            IModuleService moduleService = DependencyService.Get<IModuleService>();
+            if (moduleService.DefaultPageItems == null || !moduleService.DefaultPageItems.Any())
             {
                 return AddDefaultPageSensors();
             }
 
-            if (_moduleService.DefaultPageItems.Count > _pageId)
+            if (moduleService.DefaultPageItems.Count > pageId)
             {
-                List<uint> pageConfig = _moduleService.DefaultPageItems[_pageId];
+                List<uint> pageConfig = moduleService.DefaultPageItems[pageId];
                 if (!pageConfig.Any())
                 {
                     return AddDefaultPageSensors(); ;
@@ -533,15 +533,15 @@ namespace MobileDiagnosticApp.ViewModels
                 foreach (uint item in pageConfig)
                 {
                     var sensor = (OptionalSensors)item;
-                    _sensors.Add(sensor);
+                    sensors.Add(sensor);
 
                     //Limit for Live Data
-                    if (_sensors.Count >= Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA)
+                    if (sensors.Count >= Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA)
                         break;
                 }
             }
 
-            return _sensors;
+            return sensors;
         }
 
 
