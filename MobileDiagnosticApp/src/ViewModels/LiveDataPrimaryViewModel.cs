@@ -40,7 +40,7 @@ namespace MobileDiagnosticApp.ViewModels
 
         private bool _isMetric;
         private int _engineId;
-        private ContentView _current;
+        private ContentView _view;
         private string _totalFuelFlow;
 
         private string _speed;
@@ -67,7 +67,7 @@ namespace MobileDiagnosticApp.ViewModels
 
         public bool IsScrollLocked { get; set; }
 
-        public ContentView View { get { return _current; } set { _current = value; OnPropertyChanged("View"); } }
+        public ContentView View { get { return _view; } set { _view = value; OnPropertyChanged("View"); } }
 
         public int PageId { get { return _pageId;} set { _pageId = value; } }
 
@@ -413,7 +413,7 @@ namespace MobileDiagnosticApp.ViewModels
 
             // The bool payload is the new metric flag; the text itself is rebuilt from
             // IUserSettings, not from this value.
-            MessagingCenter.Subscribe<UserSettings, bool>(this, "UnitsOfMeasureUpdated", (sender, arg) => UnitOfMeasureSettingChanged(arg));
+            MessagingCenter.Subscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated, (sender, arg) => UnitOfMeasureSettingChanged(arg));
 
         }
         
@@ -427,7 +427,7 @@ namespace MobileDiagnosticApp.ViewModels
             MessagingCenter.Unsubscribe<IEngineService, EngineDataEventArgs>(this, BLEConstants.ENGINE_DATA_CHANGED);
             // The sender and argument types must be those of the UserSettings/bool subscription
             // above, or nothing is removed.
-            MessagingCenter.Unsubscribe<UserSettings, bool>(this, "UnitsOfMeasureUpdated");
+            MessagingCenter.Unsubscribe<UserSettings, bool>(this, UserSettings.Messages.UnitsOfMeasureUpdated);
 
         }
 
