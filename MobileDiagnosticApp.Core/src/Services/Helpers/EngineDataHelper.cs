@@ -213,7 +213,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
             {
                     // Universal id 10000 carries the active-engine bitmap, not per-engine
                     // readings, so it updates _activeEngines and returns no converted values.
-                    if (item.UniversalId == (uint)EngineChannelType.ActiveEngines)
+                    if (item.UniversalId == 10000)
                     {
                     //Active Engines
                     	GetActiveEngines(data, item);
