@@ -141,12 +141,12 @@ namespace MobileDiagnosticApp.Core.Models.BLE
     }
 
     /// <summary>
-    /// Service a message is aimed at. SerivceUUID keeps this spelling in its name.
+    /// Service a message is aimed at.
     /// </summary>
     public class MessageRecipient
     {
         public string Name { get; set; }
-        public string SerivceUUID { get; set; }
+        public string ServiceUUID { get; set; }
     }
 
     /// <summary>

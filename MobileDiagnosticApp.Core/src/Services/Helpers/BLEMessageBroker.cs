@@ -118,7 +118,7 @@ namespace MobileDiagnosticApp.Core.Services.Helpers
                 var rec = new MessageRecipient()
                 {
                     Name = name,
-                    SerivceUUID = serviceuuid
+                    ServiceUUID = serviceuuid
                 };
 
                 _CharacteristicTable.Add(charuuid, rec);
