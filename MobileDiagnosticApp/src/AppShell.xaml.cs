@@ -29,7 +29,7 @@ namespace MobileDiagnosticApp
         {
             InitializeComponent ();
 
-            FlyoutHeaderTemplate = new DataTemplate(() => new m { parentValues = new object[] { this } }.LoadDataTemplate());
+            FlyoutHeaderTemplate = new DataTemplate(() => new FlyoutHeaderTemplateLoader { parentValues = new object[] { this } }.LoadDataTemplate());
             ItemTemplate = CreateFlyoutItemTemplate();
             MenuItemTemplate = CreateMenuItemTemplate();
             FlyoutFooterTemplate = CreateBlankTemplate();
@@ -54,7 +54,7 @@ namespace MobileDiagnosticApp
             BindingContext = new MainShellViewModel ();
         }
 
-        private sealed partial class m
+        private sealed partial class FlyoutHeaderTemplateLoader
         {
             internal object[] parentValues;
 
