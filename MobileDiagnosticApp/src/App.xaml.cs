@@ -116,8 +116,8 @@ namespace MobileDiagnosticApp
                     foreach (var item in shell.LogicalChildren)
                     {
                         var bindable = item as BindableObject;
-                        var viewModel1 = bindable?.BindingContext as BaseViewModel;
-                        viewModel1?.UnsubscribeFromMessages();
+                        var itemViewModel = bindable?.BindingContext as BaseViewModel;
+                        itemViewModel?.UnsubscribeFromMessages();
 
                         if (bindable is ShellItem shellItem)
                         {
