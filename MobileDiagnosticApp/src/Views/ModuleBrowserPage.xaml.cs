@@ -36,9 +36,9 @@ namespace MobileDiagnosticApp.Views
                 // Empty or whitespace queries restore the full collection; otherwise the filter is
                 // case-sensitive and skips modules whose name is null.
                 if (string.IsNullOrWhiteSpace(newValue))
-                    _page.SessionList.ItemsSource = _page._vm.Modules;
+                    _page.ModuleList.ItemsSource = _page._vm.Modules;
                 else
-                    _page.SessionList.ItemsSource = _page._vm.Modules
+                    _page.ModuleList.ItemsSource = _page._vm.Modules
                         .Where(s => s.ModuleName?.Contains(newValue) ?? false);
             }
         }
@@ -52,7 +52,7 @@ namespace MobileDiagnosticApp.Views
             _selectionOverride = selectionOverride;
             // Resume buttons are shown only when no selection action was passed.
             BindingContext = _vm = new ModuleBrowserViewModel(selectionOverride == null);
-            SessionList.ItemsSource = _vm.Modules;
+            ModuleList.ItemsSource = _vm.Modules;
             Shell.SetSearchHandler(this, new ModuleSearchHandler(this));
         }
 
