@@ -4,7 +4,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
-using ContentPageWithContext = MobileDiagnosticApp.ViewModels.BasePageViewModel;
 
 namespace MobileDiagnosticApp.Views
 {
@@ -46,9 +45,9 @@ namespace MobileDiagnosticApp.Views
 			{
 				// Only BasePageViewModel contexts are told; the catch logs any exception from
 				// ViewIsAppearing.
-				if (BindingContext != null && BindingContext is ContentPageWithContext)
+				if (BindingContext != null && BindingContext is BasePageViewModel)
 				{
-					((ContentPageWithContext)BindingContext).ViewIsAppearing();
+					((BasePageViewModel)BindingContext).ViewIsAppearing();
 				}
 
 			}
