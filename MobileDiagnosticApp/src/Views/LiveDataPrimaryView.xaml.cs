@@ -59,51 +59,51 @@ namespace MobileDiagnosticApp.Views
             _landscapeContentGrid = CreateLandscapeContentGrid();
 
             // Begin scroll wrapper.
-            ScrollView pContainer = new ScrollView();
+            ScrollView portraitContainer = new ScrollView();
             // Both scroll containers go into cell (0,0) of the outer grid and overlap. Visibility
             // decides which one the user sees.
-            ScrollView lContainer = new ScrollView();
-            pContainer.Content = _contentGrid;
-            lContainer.Content = _landscapeContentGrid;
+            ScrollView landscapeContainer = new ScrollView();
+            portraitContainer.Content = _contentGrid;
+            landscapeContainer.Content = _landscapeContentGrid;
             // Hidden at first so the two copies do not draw on top of each other before any visual
             // state has been applied.
-            lContainer.IsVisible = false;
+            landscapeContainer.IsVisible = false;
 
             // Orientation changing.
-            VisualStateGroup vsg = new VisualStateGroup();
-            VisualStateGroup vsg2 = new VisualStateGroup();
+            VisualStateGroup portraitContainerGroup = new VisualStateGroup();
+            VisualStateGroup landscapeContainerGroup = new VisualStateGroup();
 
             // Each container gets its own group, so one state name can give the two containers
             // opposite visibility.
-            VisualStateManager.GetVisualStateGroups(pContainer).Add(vsg);
-            VisualStateManager.GetVisualStateGroups(lContainer).Add(vsg2);
+            VisualStateManager.GetVisualStateGroups(portraitContainer).Add(portraitContainerGroup);
+            VisualStateManager.GetVisualStateGroups(landscapeContainer).Add(landscapeContainerGroup);
 
             // Portrait.
             VisualState portrait = new VisualState() { Name = "PortraitState" };
-            vsg.States.Add(portrait);
+            portraitContainerGroup.States.Add(portrait);
 
             VisualState portrait2 = new VisualState() { Name = "PortraitState" };
-            vsg2.States.Add(portrait2);
+            landscapeContainerGroup.States.Add(portrait2);
 
             // Landscape
             VisualState landscape = new VisualState() { Name = "LandscapeState" };
-            vsg.States.Add(landscape);
+            portraitContainerGroup.States.Add(landscape);
 
             VisualState landscape2 = new VisualState() { Name = "LandscapeState" };
-            vsg2.States.Add(landscape2);
+            landscapeContainerGroup.States.Add(landscape2);
 
             // Portrait changes.
-            Setter pc = new Setter() { Property = IsVisibleProperty, Value = false };
-            Setter pc2 = new Setter() { Property = IsVisibleProperty, Value = true };
-            portrait.Setters.Add(pc2);
-            landscape.Setters.Add(pc);
-            portrait2.Setters.Add(pc);
-            landscape2.Setters.Add(pc2);
+            Setter hide = new Setter() { Property = IsVisibleProperty, Value = false };
+            Setter show = new Setter() { Property = IsVisibleProperty, Value = true };
+            portrait.Setters.Add(show);
+            landscape.Setters.Add(hide);
+            portrait2.Setters.Add(hide);
+            landscape2.Setters.Add(show);
 
             // The landscape container is added after the portrait one, so it is on top whenever
             // both are visible.
-            grid.Children.Add(pContainer, 0, 0);
-            grid.Children.Add(lContainer, 0, 0);
+            grid.Children.Add(portraitContainer, 0, 0);
+            grid.Children.Add(landscapeContainer, 0, 0);
             Content = grid;
         }
 
@@ -124,7 +124,7 @@ namespace MobileDiagnosticApp.Views
             
             if (sensors != null)
             {
-                bool bArray = true;
+                bool alternateRow = true;
                 // Capped at seven rows. For example, ten active sensors show only the first seven
                 // in collection order. This count also selects the font sizes in GetIdealFontSize.
                 _sensorRowCount = sensors.Count;
@@ -184,7 +184,7 @@ namespace MobileDiagnosticApp.Views
                     grid.Children.Add(sensorValue, 1, index);
                     grid.Children.Add(sensorUnits, 2, index);
 
-                    bArray = !bArray;
+                    alternateRow = !alternateRow;
                 }
             }
             return grid;
@@ -1017,7 +1017,7 @@ namespace MobileDiagnosticApp.Views
             };
 
             // Fuel Used Value and Unit
-            var value1 = new ExtendedLabel
+            var fuelUnits = new ExtendedLabel
             {
                 FontSize = 17,
                 Margin = new Thickness(5, 0),
@@ -1031,11 +1031,11 @@ namespace MobileDiagnosticApp.Views
 
             // Fuel uses the same volume unit property that FuelRemaining uses in
             // GetEngineDataUnitText.
-            value1.SetBinding(Label.TextProperty, "VolumeUnitText");
+            fuelUnits.SetBinding(Label.TextProperty, "VolumeUnitText");
 
 
             // Speed Value and Unit
-            var value2 = new ExtendedLabel
+            var speedUnits = new ExtendedLabel
             {
                 FontSize = 17,
                 Margin = new Thickness(5, 0),
@@ -1046,7 +1046,7 @@ namespace MobileDiagnosticApp.Views
                 HorizontalOptions = LayoutOptions.Start,
                 Style = Application.Current.Resources["HandsetBoldFontStyle"] as Style
             };
-            value2.SetBinding(Label.TextProperty, "SpeedUnitsText");
+            speedUnits.SetBinding(Label.TextProperty, "SpeedUnitsText");
             #endregion
 
             #region Engine Value Labels
@@ -1104,7 +1104,7 @@ namespace MobileDiagnosticApp.Views
                 Children =
                 {
                     unitLabelFuel,
-                    value1
+                    fuelUnits
                 }
             };
             StackLayout speedValues = new StackLayout
@@ -1115,7 +1115,7 @@ namespace MobileDiagnosticApp.Views
                 Children =
                 {
                     unitLabelSpeed,
-                    value2
+                    speedUnits
                 }
             };
 
