@@ -48,10 +48,10 @@ namespace MobileDiagnosticApp.Views
                 return;
             }
 
-            ICommand tapGestureRecognizer = ItemSelectedCommand;
-            if (tapGestureRecognizer != null && tapGestureRecognizer.CanExecute(e.SelectedItem))
+            ICommand command = ItemSelectedCommand;
+            if (command != null && command.CanExecute(e.SelectedItem))
             {
-                tapGestureRecognizer.Execute(e.SelectedItem);
+                command.Execute(e.SelectedItem);
             }
 
             // Clearing the selection lets the same engine be tapped again, and it raises

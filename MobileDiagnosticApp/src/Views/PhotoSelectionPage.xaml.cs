@@ -35,12 +35,12 @@ namespace MobileDiagnosticApp.Views
             ImagePreviewContainer.Children.Clear();
             ImagePreviewContainer.RowDefinitions.Clear();
 
-            var it = 0;
+            var index = 0;
             foreach (var img in (BindingContext as PhotoSelectionViewModel).SelectedImages.Values)
             {
                 // Two photos per row: a new Auto row is added only before each even index, e.g.
                 // five photos give rows 0, 1, 2 with the last row half filled.
-                if (it % 2 == 0)
+                if (index % 2 == 0)
                     ImagePreviewContainer.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
                 var grid = new TapGestureGrid();
@@ -49,9 +49,9 @@ namespace MobileDiagnosticApp.Views
                 // is passed back so the tapped photo is the one removed.
                 grid.SetBinding(TapGestureGrid.CommandProperty, "RemoveCommand");
                 grid.CommandParameter = img;
-                ImagePreviewContainer.AddChild(grid, it / 2, it % 2);
+                ImagePreviewContainer.AddChild(grid, index / 2, index % 2);
 
-                it++;
+                index++;
             }
         }
     }
