@@ -243,7 +243,7 @@ namespace MobileDiagnosticApp.Views
         {
             // Passes null as the service provider, so this works only while TranslateExtension
             // ignores it.
-            return (string)((IMarkupExtension)translation).ProvideValue(null);
+            return translation.ProvideValue(null);
         }
 
         private sealed partial class DataListItemTemplate

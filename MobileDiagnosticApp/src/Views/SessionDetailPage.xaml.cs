@@ -186,7 +186,7 @@ namespace MobileDiagnosticApp.Views
             }
             // Resolves the text once with no service provider; a later language change does not
             // refresh these labels.
-            return (string)((IMarkupExtension)extension).ProvideValue(null);
+            return extension.ProvideValue(null);
         }
     }
 }
