@@ -8,9 +8,8 @@ namespace MobileDiagnosticApp.Views {
         public EngineInfoPage(int engineId) : 
                 base(true) {
             this.InitializeComponent();
-            EngineInfoViewModel viewModel = new EngineInfoViewModel(engineId);
             // The XAML labels bind to EngineData on this view model for all four values.
-            this.BindingContext = viewModel;
+            this.BindingContext = new EngineInfoViewModel(engineId);
         }
         
         public EngineInfoPage() {

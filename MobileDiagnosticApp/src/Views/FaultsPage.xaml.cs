@@ -79,8 +79,7 @@ namespace MobileDiagnosticApp.Views
                 {
                     // This cast assumes the view model's Faults collection holds only DisplayFault
                     // items.
-                    var DetailPage = new FaultDetailPage((DisplayFault)e.SelectedItem);
-                    await Shell.Current.Navigation.PushAsync(DetailPage);
+                    await Shell.Current.Navigation.PushAsync(new FaultDetailPage((DisplayFault)e.SelectedItem));
                     MetricsManager.TrackEvent(eEventCategory.Other, "Fault Detail Page Requested");
                 }
             }
