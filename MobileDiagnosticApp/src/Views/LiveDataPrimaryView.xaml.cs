@@ -1,5 +1,6 @@
 using GenericDataAccess.Profile;
 using MobileDiagnosticApp.Controls;
+using MobileDiagnosticApp.Core;
 using MobileDiagnosticApp.Core.Contracts;
 using MobileDiagnosticApp.Core.Models.Enums;
 using MobileDiagnosticApp.Core.Services;
@@ -129,9 +130,9 @@ namespace MobileDiagnosticApp.Views
                 // in collection order. This count also selects the font sizes in GetIdealFontSize.
                 _sensorRowCount = sensors.Count;
 
-                if(sensors.Count > 7)
+                if(sensors.Count > Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA)
                 {
-                    _sensorRowCount = 7;
+                    _sensorRowCount = Constants.MAX_ENGINE_SENSOR_COUNT_FOR_LIVE_DATA;
                 }
 
                 // The label column takes the leftover width, and the value and unit columns size
