@@ -95,7 +95,7 @@ namespace XF_Plugins_Charting
                 }
 
                 // Check if chart needs to be preemptively updated.
-                var newMaxValue = (bindable as BarChart).Data.Max(dp => dp.Value);
+                var newMaxValue = chart.Data.Max(dp => dp.Value);
 
                 // Applies the same floor as Redraw so an all-zero data set compares against the
                 // stored maximum.
